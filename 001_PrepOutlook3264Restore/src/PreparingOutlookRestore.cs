@@ -1,0 +1,49 @@
+using System;
+using Microsoft.VisualBasic;
+using Microsoft.Win32;
+
+namespace PrepOutlook3264Restore
+{
+    static class PreparingOutlookRestore
+    {
+        [STAThread]
+        public static void Main()
+        {
+            var regkeyoutlook = default(RegistryKey);
+            var iSubKeyCount = 0;
+
+            // A missing Addins key, denied access or any other exception ends the run silently.
+            try
+            {
+                iSubKeyCount = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", false).SubKeyCount;
+
+                for (var i = 1; i <= iSubKeyCount; i++)
+                {
+                    // Reopens the Addins key with write access on every pass, and matching is
+                    // ordinal, so a name differing only in case is not matched.
+                    if (string.CompareOrdinal(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", true).GetSubKeyNames()[i - 1], @"MSNCON.Addin.1") == 0)
+                    {
+                        regkeyoutlook = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\MSNCON.Addin.1\", true);
+                        // The string "3" is stored as a DWORD; SetValue converts it to the number
+                        // 3, which Office reads as load at startup and load now.
+                        regkeyoutlook.SetValue("LoadBehavior", @"3", RegistryValueKind.DWord);
+                    }
+                }
+
+            }
+
+            catch (Exception)
+            {
+            }
+
+            finally
+            {
+                if (regkeyoutlook != null)
+                {
+                    regkeyoutlook.Close();
+                }
+                iSubKeyCount = 0;
+            }
+        }
+    }
+}

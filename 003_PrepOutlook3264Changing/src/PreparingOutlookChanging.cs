@@ -1,0 +1,44 @@
+using System;
+using Microsoft.Win32;
+
+namespace PrepOutlook3264Changing
+{
+    static class PreparingOutlookChanging
+    {
+        [STAThread]
+        static void Main()
+        {
+            RegistryKey regkey = null;
+            int Num = 0;
+
+            try
+            {
+                // If the Addins key is absent, OpenSubKey returns null and the exception is
+                // swallowed below, so nothing changes.
+                Num = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", false).SubKeyCount;
+
+                for (int i = 1; i <= Num; i++)
+                {
+                    // The loop runs 1 to Num, so i - 1 indexes names 0 to Num - 1.
+                    if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", true).GetSubKeyNames()[i - 1].ToString() == "MSNCON.Addin.1")
+                    {
+                        regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\MSNCON.Addin.1\", true);
+                        // LoadBehavior 0 keeps the add-in from loading at startup; the string "0"
+                        // is converted to a DWORD when written.
+                        regkey.SetValue("LoadBehavior", "0", RegistryValueKind.DWord);
+                    }
+                }
+            }
+            catch
+            {
+            }
+            finally
+            {
+                // regkey stays null unless the connector entry was found.
+                if (regkey != null)
+                    regkey.Close();
+                Num = 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System.Configuration;
+
+namespace RALBETO.Client.Data
+{
+    public static class Settings
+    {
+        /// <summary>
+        /// False when the key is missing or is not a boolean.
+        /// </summary>
+        public static bool UseAuthentication
+        {
+            get
+            {
+                var setting = bool.TryParse(ConfigurationManager.AppSettings.Get("UseAuthentication"), out var b);
+                return setting && b;
+            }
+        }
+
+        public static string WebApiBaseUri => ConfigurationManager.AppSettings.Get("WebApiBaseUri");
+
+        public static string DocumentServerBaseUrl => ConfigurationManager.AppSettings.Get("DocumentServerBaseUrl");
+
+        /// <summary>
+        /// Value in seconds; falls back to 30 when the key is missing or not numeric. It is read on
+        /// every access, but the cached clients keep the value they were built with.
+        /// </summary>
+        public static int WebApiRequestTimeout
+        {
+            get
+            {
+                if (!int.TryParse(ConfigurationManager.AppSettings.Get("WebApiRequestTimeout"), out var b)) return 30;
+                return b;
+            }
+        }
+    }
+}
