@@ -91,7 +91,7 @@ namespace RALBETO.Client.Common
         #endregion Pias
 
         private delegate bool ExistsAppDelegate(string ver, string path, string assemblyString);
-        private static readonly string winDir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+        private static readonly string winDir = Environment.GetEnvironmentVariable("windir");
 
         private static string AccessGac { get; set; }
 
@@ -194,6 +194,9 @@ namespace RALBETO.Client.Common
         private static string GetAssemblyString(EOfficeApp app, string version = "2013")
         {
             var r = string.Empty;
+            // ADODB and DAO keep one version for every Office release (see their GAC paths above).
+            if (app == EOfficeApp.AdoDb) return "ADODB, Version=7.0.3300.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
+            if (app == EOfficeApp.Dao) return "dao, Version=10.0.4504.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35";
             switch (version)
             {
                 case "2007":

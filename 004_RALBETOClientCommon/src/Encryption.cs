@@ -37,7 +37,7 @@ namespace RALBETO.Client.Common
                 {
                     cs.Write(cipherBytes, 0, cipherBytes.Length);
                 }
-                return Encoding.Default.GetString(ms.ToArray());
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
         }
 
@@ -116,7 +116,7 @@ namespace RALBETO.Client.Common
                     {
                         using (var cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Write))
                         {
-                            byte[] bytes = Encoding.Default.GetBytes(stringToEncrypt);
+                            byte[] bytes = Encoding.UTF8.GetBytes(stringToEncrypt);
                             cryptoStream.Write(bytes, 0, bytes.Length);
                             cryptoStream.FlushFinalBlock();
                             results = System.Convert.ToBase64String(stream.ToArray());

@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using log4net;
-using RALBETO.Client.Common.Extentions;
+using static RALBETO.Client.Common.Extentions;
 using RALBETO.Client.Common.Global;
 
 namespace RALBETO.Client.Common
@@ -371,10 +371,10 @@ namespace RALBETO.Client.Common
 
                 var result = await Task.Run(() =>
                 {
-                    Parallel.ForEach(files, async (file) =>
+                    Parallel.ForEach(files, (file) =>
                      {
-                         var filePath = Path.Combine(sourceBaseDirectory, file.Replace("/", "\\"));
-                         var copyPath = destinationDirectory + "\\" + file.Substring(file.LastIndexOf("/", StringComparison.Ordinal) + 1);
+                         var filePath = Path.Combine(sourceBaseDirectory, file.Replace('/', Path.DirectorySeparatorChar));
+                         var copyPath = Path.Combine(destinationDirectory, file.Substring(file.LastIndexOf("/", StringComparison.Ordinal) + 1));
                          if (!File.Exists(filePath) || File.Exists(copyPath))
                          {
                              return;
@@ -384,7 +384,7 @@ namespace RALBETO.Client.Common
                          {
                              using (var destinationStream = File.Create(copyPath))
                              {
-                                 await sourceStream.CopyToAsync(destinationStream);
+                                 sourceStream.CopyTo(destinationStream);
                                  destinationStream.Flush(true);
                              }
 
@@ -438,7 +438,7 @@ namespace RALBETO.Client.Common
                 {
                 }
 
-                return !Directory.Exists(path);
+                return !Directory.Exists(path) || !Directory.EnumerateFiles(path).Any();
             });
         }
 

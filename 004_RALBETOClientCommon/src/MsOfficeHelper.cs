@@ -1,10 +1,12 @@
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Win32;
+using RALBETO.Client.Common.Global;
 using RALBETO.Client.Common.StringExts;
 using RALBETO.Client.Models.Enum;
 using System;
 using System.CodeDom;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
@@ -339,7 +341,6 @@ namespace RALBETO.Client.Common
 
             }
 
-            officeAppfield = "Word.Application";
             fullyQualifiedFieldType = $"{officeAppNamespace}.Application";
         }
 
@@ -351,6 +352,30 @@ namespace RALBETO.Client.Common
 
             var prod = GetOfficeAppEnumValue(product);
             return CheckPia(version, prod);
+        }
+
+        /// <summary>
+        /// Checks that a test can run here: the Office PIA of the product's application and
+        /// version is installed (not needed by simulation tests, which run without Office), else
+        /// PIA; and the test's folder of the sample-document archive for the language exists,
+        /// else FOLDER.
+        /// </summary>
+        public bool VerifyTest(ETestRunType runType, string productName, long version, string docsFolder, out EioErrorType error, string language)
+        {
+            if (runType != ETestRunType.Simulation && !VerifyOfficeVersion(productName, version))
+            {
+                error = EioErrorType.PIA;
+                return false;
+            }
+
+            if (docsFolder.IsBlank() || !Directory.Exists(Path.Combine(ClientPaths.Instance.GetSampleDocsLanguagePathBuild(language), docsFolder)))
+            {
+                error = EioErrorType.FOLDER;
+                return false;
+            }
+
+            error = EioErrorType.NONE;
+            return true;
         }
 
         public static EOfficeApp GetOfficeAppEnumValue(string product)
@@ -367,27 +392,27 @@ namespace RALBETO.Client.Common
             }
 
 
-            if (localproduct.Contains("EXCEL"))
-            {
-                return EOfficeApp.Excel;
-            }
-
-
             if (localproduct.Contains("EXCELEXPERT"))
             {
                 return EOfficeApp.ExcelExpert;
             }
 
 
-            if (localproduct.Contains("WORD"))
+            if (localproduct.Contains("EXCEL"))
             {
-                return EOfficeApp.Word;
+                return EOfficeApp.Excel;
             }
 
 
             if (localproduct.Contains("WORDEXPERT"))
             {
                 return EOfficeApp.WordExpert;
+            }
+
+
+            if (localproduct.Contains("WORD"))
+            {
+                return EOfficeApp.Word;
             }
 
 

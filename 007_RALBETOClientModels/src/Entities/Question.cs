@@ -71,7 +71,8 @@ namespace RALBETO.Client.Models.Entities
         {
             App = app;
             EOfficeApp value;
-            OfficeApp = app != null && System.Enum.TryParse(app.Replace(" ", string.Empty), true, out value) && !IsNumber(app)
+            OfficeApp = app != null && System.Enum.TryParse(app.Replace(" ", string.Empty), true, out value)
+                        && System.Enum.IsDefined(typeof(EOfficeApp), value)
                             ? value
                             : EOfficeApp.None;
         }
@@ -158,11 +159,6 @@ namespace RALBETO.Client.Models.Entities
             int value;
             var attribute = element.Attribute(name);
             return attribute != null && int.TryParse(attribute.Value, out value) ? value : 0;
-        }
-
-        private static bool IsNumber(string text)
-        {
-            return text.Trim().All(c => char.IsDigit(c) || c == '-');
         }
     }
 

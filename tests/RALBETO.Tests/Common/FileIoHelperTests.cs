@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using RALBETO.Client.Common;
+using RALBETO.Client.Common.Global;
+using Xunit;
+
+namespace RALBETO.Tests.Common
+{
+    [Collection(ClientEnvironmentCollection.Name)]
+    public class FileIoHelperTests
+    {
+        private readonly ClientEnvironment _env;
+
+        public FileIoHelperTests(ClientEnvironment env)
+        {
+            _env = env;
+            env.UseUserFolders();
+        }
+
+        [Fact]
+        public void PersistProxyFile_WritesTheEncryptedSettingsThatDecryptStringReadsBack()
+        {
+            const string settings = "useProxy=1;ip=127.0.0.1;port=3128;user=señor";
+
+            FileIoHelper.PersistProxyFile(Encryption.EncryptString(settings));
+
+            var stored = File.ReadAllText(ClientPaths.Instance.ProxySetupFile);
+            Assert.NotEqual(settings, stored);
+            Assert.Equal(settings, Encryption.DecryptString(stored));
+        }
+
+        [Fact]
+        public async Task EnsureDirectories_CreatesTheClientTree()
+        {
+            var failed = await FileIoHelper.EnsureDirectories();
+
+            Assert.Equal("", failed);
+            foreach (var dir in new[]
+                     {
+                         ClientPaths.Instance.CommonAppDataRoot, ClientPaths.Instance.ConfigurationDirectoryCommon,
+                         ClientPaths.Instance.LogsOutputDirectory, ClientPaths.Instance.AppDataRoot,
+                         ClientPaths.Instance.SystemSettingsDirectory, ClientPaths.Instance.UserSettingsDirectory,
+                         ClientPaths.Instance.OutlookConfigurationDirectory,
+                         ClientPaths.Instance.GetOutlookLanguagePath(ClientSettings.Instance.Language)
+                     })
+            {
+                Assert.True(Directory.Exists(dir), dir);
+            }
+        }
+
+        [Fact]
+        public async Task CopyFilesAsync_AnswersOnceTheDocumentsAreCopied_AndDeletingTheContentsEmptiesTheFolder()
+        {
+            var archive = Path.Combine(_env.Root, "archive", "en-US");
+            Directory.CreateDirectory(Path.Combine(archive, "Letters"));
+            var files = new List<string>();
+            for (var i = 0; i < 20; i++)
+            {
+                File.WriteAllBytes(Path.Combine(archive, "Letters", $"doc{i}.docx"), new byte[64 * 1024]);
+                files.Add($"Letters/doc{i}.docx");
+            }
+
+            var copied = await FileIoHelper.CopyFilesAsync(archive, files, ClientPaths.Instance.MySampleDocumentsRoot);
+
+            Assert.True(copied);
+            foreach (var file in files)
+            {
+                var copy = new FileInfo(Path.Combine(ClientPaths.Instance.MySampleDocumentsRoot, Path.GetFileName(file)));
+                Assert.True(copy.Exists, copy.FullName);
+                Assert.Equal(64 * 1024, copy.Length);
+            }
+
+            Assert.True(await FileIoHelper.DeleteSampleDocsUserDirectoryContentsAsync());
+            Assert.Empty(Directory.GetFiles(ClientPaths.Instance.MySampleDocumentsRoot));
+        }
+    }
+}
