@@ -99,8 +99,7 @@ namespace RALBETO.Client.Common.Global
         }
         public int FlowDirection
         {
-            // Always 0, whatever SetRtl was given.
-            get { return FLOW_DIRECTION; }
+            get { return _isRtl ? 1 : FLOW_DIRECTION; }
         }
         public string IpAddressFromService { get; set; }
         public bool IsAdaActive { get; set; }
@@ -204,6 +203,7 @@ namespace RALBETO.Client.Common.Global
         public void SetTemporarySelectedLanguageItem(LanguageItem languageValue)
         {
             _temporarySelectedLanguageItem = languageValue;
+            Application.Current.Properties["SelectedLanguageItem"] = languageValue;
         }
         public static ClientSettings Instance
         {
