@@ -29,13 +29,9 @@ namespace RALBETO.Client.Data
             return repository;
         }
 
-        /// <summary>
-        /// This method always constructs the repository with no proxy, whereas
-        /// CreateGeoIpRepositoryRepository passes the given one.
-        /// </summary>
         public IGeoIpRepository CreateGeoIpRepository(WebProxy proxy)
         {
-            var repository = new GeoIpRepository(null);
+            var repository = new GeoIpRepository(proxy);
 
             return repository;
         }

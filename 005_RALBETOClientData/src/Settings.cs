@@ -21,6 +21,13 @@ namespace RALBETO.Client.Data
         public static string DocumentServerBaseUrl => ConfigurationManager.AppSettings.Get("DocumentServerBaseUrl");
 
         /// <summary>
+        /// Application id and shared secret that HmacAuthenticationDelegatingHandler signs with.
+        /// </summary>
+        public static string ApiAppId => ConfigurationManager.AppSettings.Get("ApiAppId");
+
+        public static string ApiSecretKey => ConfigurationManager.AppSettings.Get("ApiSecretKey");
+
+        /// <summary>
         /// Value in seconds; falls back to 30 when the key is missing or not numeric. It is read on
         /// every access, but the cached clients keep the value they were built with.
         /// </summary>

@@ -38,7 +38,7 @@ namespace RALBETO.Client.Data.Repository
                 {
                     var result = response.Content.ReadAsAsync<XElement>().Result;
                     LogExiting("GetActivatedCodes");
-                    return XmlResponseFactory(result);
+                    return XmlResponseFactory(result, 1);
                 }
             }
             catch (Exception ex)
@@ -66,7 +66,7 @@ namespace RALBETO.Client.Data.Repository
                     // passed on. The other calls read the body as XML directly.
                     var result = response.Content.ReadAsAsync<DataResultResponse>().Result;
                     LogExiting("GetPracticeTests");
-                    return XmlResponseFactory(result.Data);
+                    return XmlResponseFactory(result.Data, 1);
                 }
             }
             catch (Exception ex)
@@ -89,7 +89,7 @@ namespace RALBETO.Client.Data.Repository
                 {
                     var result = response.Content.ReadAsAsync<XElement>().Result;
                     LogExiting("ValidateAccessCode");
-                    return XmlResponseFactory(result);
+                    return XmlResponseFactory(result, 1);
                 }
             }
             catch (Exception ex)

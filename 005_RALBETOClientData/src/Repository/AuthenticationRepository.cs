@@ -41,8 +41,8 @@ namespace RALBETO.Client.Data.Repository
                 if (response.IsSuccessStatusCode)
                 {                    
                     var result = await response.Content.ReadAsAsync<AuthenticationResponse>();
-                    // Success 1 means authenticated. Any other value still copies Data into the
-                    // new User, so result.Data must be non-null even on failure.
+                    // Success 1 means authenticated. Any other value still builds a User (Id 0
+                    // when the service sends no Data), so the service's message reaches the caller.
                     if (result.Message.Success == 1)
                     {
                         sguid += $"-{Convert.ToString(result.Data.Id)}";
@@ -59,7 +59,7 @@ namespace RALBETO.Client.Data.Repository
                             Success = result.Message.Success,
                             MessageSuccess = result.Message.MessageSuccess
                         },
-                        Data = new User(result.Data.Id, result.Data.FirstName, result.Data.LastName, sguid)
+                        Data = new User(result.Data?.Id ?? 0, result.Data?.FirstName, result.Data?.LastName, sguid)
                     };
 
                 }

@@ -1,0 +1,8 @@
+namespace RALBETO.Client.Data.Entities.Response
+{
+    public class AuthenticationResponse
+    {
+        public ResponseMessage Message { get; set; }
+        public User Data { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace RALBETO.Client.Data.Entities.Response
+{
+    /// <summary>
+    /// Outcome of a service call: Success 1 = done, 0 = refused, -1 = error (see
+    /// ServiceRequestStatusEnum).
+    /// </summary>
+    public class ResponseMessage
+    {
+        public short Success { get; set; }
+        public string MessageSuccess { get; set; }
+        public Exception Exception { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Xml.Linq;
+
+namespace RALBETO.Client.Data.Entities.WebApiResponse
+{
+    public class DataResultResponse
+    {
+        public XElement Data { get; set; }
+    }
+}

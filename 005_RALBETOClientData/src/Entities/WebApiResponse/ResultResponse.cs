@@ -1,0 +1,7 @@
+namespace RALBETO.Client.Data.Entities.WebApiResponse
+{
+    public class ResultResponse
+    {
+        public bool Success { get; set; }
+    }
+}
