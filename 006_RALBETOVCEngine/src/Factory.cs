@@ -51,7 +51,8 @@ namespace RALBETO.VC.Engine
                     BlueWords = blueWords,
                     RedWords = redWords,
                     GreenWords = greenWords,
-                    PurpleWords = purpleWords
+                    PurpleWords = purpleWords,
+                    YellowWords = yellowWords
                 };
         }
 
@@ -87,7 +88,8 @@ namespace RALBETO.VC.Engine
                     BlueWords = blueWords,
                     RedWords = redWords,
                     GreenWords = greenWords,
-                    PurpleWords = purpleWords
+                    PurpleWords = purpleWords,
+                    YellowWords = yellowWords
                 };
         }
 

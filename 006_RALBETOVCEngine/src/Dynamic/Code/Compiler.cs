@@ -31,6 +31,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
         {
             StructVToolAssembly = sVToolAssembly;
             _officeAppValue = sVToolAssembly.Application;
+            TestVersion = sVToolAssembly.Version.ToString();
         }
 
         /// <summary>
@@ -41,6 +42,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
         {
             StructVToolAssembly = sVToolAssembly;
             _officeAppValue = sVToolAssembly.Application;
+            TestVersion = sVToolAssembly.Version.ToString();
         }
 
         /// <summary>
@@ -628,7 +630,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                     ee = "Microsoft.Office.Interop.Outlook.dll";
                     break;
             }
-            // TestVersion is only read here in this class and appears in the message as it stands.
+            // TestVersion is the Office version of the assembly, set in the constructors.
             var msg = TestVersion;
             return string.Format("Failed to load {0} PIA file for Office {1} because it doesn't exist or it wasn't found",
                 ee, msg);
@@ -891,8 +893,9 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                 }
                 return result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                exceptions = CreateExceptionMessage("Exception PRECDE-PT #001", ex.Message);
                 return false;
             }
         }

@@ -198,6 +198,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             try {
 
                 string srcProfileFullPath = Path.Combine(sourcePath, outlookPrf);
+                string srcEmailFullPath = Path.Combine(sourcePath, outlookPst);
                 string finalProfileFullPath = Path.Combine(finalPath, string.Format("{0}.prf", outlookPrf));
                 string finalEmailFullPath = Path.Combine(finalPath, string.Format("{0}.pst", outlookPst));
 
@@ -216,10 +217,8 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
                     CreateOutlookPRF(content, finalProfileFullPath);
                 }
 
-                // Source and destination are the same path here. CreateOutlookPST deletes that
-                // file first, so the following `File.Copy` finds no source and throws, which ends
-                // the rest of this method in the outer catch.
-                CreateOutlookPST(finalEmailFullPath, finalEmailFullPath);
+                // The mail store is copied from the source folder, where it is named as given.
+                CreateOutlookPST(srcEmailFullPath, finalEmailFullPath);
                 // Registry changes run after the .prf is written because they point Outlook's
                 // setup at that file through `ImportPRF`.
                 MakeOutlookRegistryChanges(finalProfileFullPath);
@@ -702,8 +701,8 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
                     sb.AppendLine("            For Each item As Object In ofInbox.Items");
                     sb.AppendLine("                item.Delete()");
                     sb.AppendLine("            Next");
-                    sb.AppendLine("            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(MyOfficeApp)");
-                    sb.AppendLine("            MyOfficeApp = Nothing");
+                    sb.AppendLine("            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ofInbox)");
+                    sb.AppendLine("            ofInbox = Nothing");
                     sb.AppendLine("        End If");
                     sb.AppendLine("        MyOfficeApp.Quit()");
                     sb.AppendLine("    End If");
@@ -1157,8 +1156,6 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
                     sb.AppendLine("    Me.MyOfficeApp.DoCmd.Save()");
                     // The copy overwrites an existing target file.
                     sb.AppendLine("    System.IO.File.Copy(sourcePath, filePath,True)");
-                    sb.AppendLine("    MessageBox.Show(sourcePath)");
-                    sb.AppendLine("    MessageBox.Show(filePath)");
                     break;
                 case EOfficeApp.PowerPointPr:
                     sb.AppendLine("    With Me.MyOfficeApp.ActivePresentation");
