@@ -16,7 +16,7 @@ namespace RALBETO.Client.ObviVan
     using MahApps.Metro;
 
     using RALBETO.Client.Common;
-    using RALBETO.Client.Common.Extentions;
+    using static RALBETO.Client.Common.Extentions;
     using RALBETO.Client.Common.Global;
     using RALBETO.Client.ObviVan.BusinessLogic.Core;
     using RALBETO.Client.ObviVan.BusinessLogic.Factory;
@@ -152,9 +152,9 @@ namespace RALBETO.Client.ObviVan
             //Delete any of the old sample docs that are not in the register... since this could be caused by a crash or closing
             FileIoHelper.DeleteSampleDocsUserDirectoryAsync();
 
-            // Any argument containing "vt" in any case sets the flag. For example, both "/VT" and
-            // "invtest" match.
-            ClientSettings.Instance.SetIsValidationTool(e.Args.Any(arg => arg.ToLower().Contains("vt")));
+            // Any argument containing "vt" in any case sets the flag (for example "/VT"), except
+            // name=value switches: their values (encrypted credentials) may contain "vt" by chance.
+            ClientSettings.Instance.SetIsValidationTool(e.Args.Any(arg => !arg.Contains("=") && arg.ToLower().Contains("vt")));
 
             //Discover the cultures supported by this application. (And cache in ClientSettings)
             await Task.Run(() => this.GetSupportedCultures());

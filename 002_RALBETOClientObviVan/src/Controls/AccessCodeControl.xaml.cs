@@ -14,6 +14,7 @@ using RALBETO.Client.ObviVan.BusinessLogic.Factory;
 using RALBETO.Client.ObviVan.BusinessLogic.Items;
 using RALBETO.Client.ObviVan.Resources;
 using log4net;
+using Global = RALBETO.Client.Common.Global;
 
 namespace RALBETO.Client.ObviVan.Controls
 {
@@ -56,7 +57,8 @@ namespace RALBETO.Client.ObviVan.Controls
         public async void ValidateAccessCode(WebProxy proxy)
         {
             // Validate input
-            if (BoundCode.AccessCode.Trim().Length == 0)
+            // Nothing typed yet leaves the code null, which counts as blank too.
+            if (BoundCode.AccessCode.IsBlank())
             {
                 BoundCode.Message = GlobalRsrc.AccessCodeCannotBeEmpty;
                 return;

@@ -11,7 +11,7 @@ namespace RALBETO.Client.ObviVan.Controls
     {
         public static readonly DependencyProperty BoundResourceProperty =
                                                DependencyProperty.Register("BoundResource",
-                                                    typeof(TestItem), typeof(ResourceItemControl),
+                                                    typeof(ResourceItem), typeof(ResourceItemControl),
                                                     new FrameworkPropertyMetadata(new
                                                     PropertyChangedCallback(OnBoundResourceChanged)));
 

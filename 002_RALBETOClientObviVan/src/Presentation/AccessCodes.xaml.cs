@@ -129,9 +129,9 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         private void GotoTestSelection(object sender, RoutedEventArgs e)
         {
-            // Navigation happens only when the bound code's MessageId is "#VC000". Any other id
+            // Navigation happens only when the bound code's MessageId is "#VC000". Any other id, or none,
             // leaves the page in place, but the routed event is still marked handled.
-            if (ActivateAccessCodeCtrl.BoundCode.MessageId.Equals("#VC000"))
+            if ("#VC000".Equals(ActivateAccessCodeCtrl.BoundCode.MessageId))
             {
                 RootWnd.AccessCode = new AccessCode(ActivateAccessCodeCtrl.BoundCode.Id, ActivateAccessCodeCtrl.BoundCode.AccessCode);
                 RootWnd.RootFrame.Navigate(new TestSelection());

@@ -100,8 +100,8 @@ namespace RALBETO.Client.ObviVan.Presentation
             }            
         }
         /// <summary>
-        /// The test data and the note are loaded without awaiting, so the note can arrive before or
-        /// after the test details.
+        /// The test data are loaded without awaiting; the note is asked for once the test's id is
+        /// known (at once for a new test, after the load for a saved one).
         /// </summary>
         void ConfirmTestPage_OnLoaded(object sender, RoutedEventArgs e)
         {
@@ -114,14 +114,13 @@ namespace RALBETO.Client.ObviVan.Presentation
             if (IsNewTest)
             {
                 GetDataTest();
+                // Get Test Note
+                GetTestNote();
             }
             else
             {
                 GetDataSavedTest();
             }
-
-            // Get Test Note
-            GetTestNote();
         }
         void NextCmd_OnClick(object sender, RoutedEventArgs e)
         {
@@ -143,6 +142,15 @@ namespace RALBETO.Client.ObviVan.Presentation
                 default:
                     return ETestMode.Practice;
             }
+        }
+
+        /// <summary>
+        /// Maps the server's test type text to the displayed type and the run type (shared with
+        /// Loader.DetermineTestType).
+        /// </summary>
+        public void GetTestType(string typeText, out TypeTest type, out ETestRunType runType)
+        {
+            TypeTest.FromServerType(typeText, out type, out runType);
         }
 
         #region Private Area
@@ -305,6 +313,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 }
                 
                 DisplayTestData(_selectedTest);
+                GetTestNote();
             }
             catch (Exception ex)
             {
@@ -336,9 +345,9 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             try
             {
-                // Test takes priority over UserTest. For a saved test, GetTestNote runs before the
-                // async load finishes, so the UserTest read here is whatever RootWnd already held;
-                // if both are null, the error is caught and logged.
+                // Test takes priority over UserTest. For a saved test, GetTestNote runs after the
+                // load has set UserTest with the test's id; if both are null, the error is caught
+                // and logged.
                 var testId = Test != null ? Test.Id : UserTest.Id;
 
                 var test = await PracticeTestContext.GetNoteAsync(testId, ClientSettings.Instance.CurrentLanguagePrefix);

@@ -328,17 +328,20 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         /// <summary>
         /// The switches are stopped first, then a new root window is opened on the test selection
-        /// page with the same session data.
+        /// page with the same session data, and this window closes.
         /// </summary>
         private void GoBack()
         {
             CommObject.StopSwitches();
-            new RootWindow
+            var rootWindow = new RootWindow
             {
                 AccessCode = AccessCode,
                 CommObject = CommObject,
                 UserSigned = UserSigned
-            }.RootFrame.Navigate(new TestSelection());
+            };
+            rootWindow.Show();
+            rootWindow.RootFrame.Navigate(new TestSelection());
+            Close();
         }
 
         /// <summary>
@@ -807,8 +810,8 @@ namespace RALBETO.Client.ObviVan.Presentation
         #region [ Public ]
 
         /// <summary>
-        /// Once the build finishes or fails, the window navigates back. On success OnGoNext has
-        /// already opened the runner and closed this window before GoBack runs.
+        /// On success OnGoNext opens the runner and closes this window; when the build fails, the
+        /// window navigates back.
         /// </summary>
         private async void BuildNewProjectTest()
         {
@@ -834,6 +837,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                     if (getGuideFromUserTestResult.Item1)
                     {
                         OnGoNext();
+                        return;
                     }
                 }
             }
@@ -867,6 +871,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                     if (getGuideFromUserTestResult.Item1)
                     {
                         OnGoNext();
+                        return;
                     }
                 }
             }
@@ -1017,6 +1022,15 @@ namespace RALBETO.Client.ObviVan.Presentation
                 default:
                     return ETestMode.WebLogGraded;
             }
+        }
+
+        /// <summary>
+        /// Maps the server's test type text to the displayed type and the run type (shared with
+        /// ConfirmTest.GetTestType).
+        /// </summary>
+        private static void DetermineTestType(string typeText, out TypeTest type, out ETestRunType runType)
+        {
+            TypeTest.FromServerType(typeText, out type, out runType);
         }
 
         #endregion // [ Public ]

@@ -189,8 +189,9 @@ namespace RALBETO.Client.ObviVan.Presentation
         private void ColorComboB_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var accent = ColorComboB.SelectedItem as Accent;
-            // Skip when the accent is already the stored one, so the style is not applied again.
-            if (accent != null && ClientSettings.Instance.CurrentAccentColorName == accent.Name) return;
+            // Skip when nothing is selected or the accent is already the stored one, so the style
+            // is not applied again.
+            if (accent == null || ClientSettings.Instance.CurrentAccentColorName == accent.Name) return;
            
             ClientSettings.Instance.CurrentAccentColorName = accent.Name;
             ThemeManager.ChangeAppStyle(Application.Current, accent, ThemesComboB.SelectedItem as AppTheme);
@@ -204,6 +205,15 @@ namespace RALBETO.Client.ObviVan.Presentation
                 CurrentGtDirectory = ClientPaths.Instance.EnvDocuments;
             else
                 CurrentGtDirectory = ClientPaths.Instance.SampleDocumentsUpdatable;
+        }
+        private void DefaultSavedProjectsCheckB_OnChecked(object sender, RoutedEventArgs e)
+        {
+            var gspCheck = e.Source as CheckBox;
+            // Checked selects EnvDocuments; unchecked returns to SavedProjectsUpdatable.
+            if (gspCheck != null && gspCheck.IsChecked != null && gspCheck.IsChecked.Value)
+                CurrentGspDirectory = ClientPaths.Instance.EnvDocuments;
+            else
+                CurrentGspDirectory = ClientPaths.Instance.SavedProjectsUpdatable;
         }
         private void Options_OnLoaded(object sender, RoutedEventArgs e)
         {
@@ -259,7 +269,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             TxtIp.Text = "";
             TxtPort.Text = "";
             TxtUser.Text = "";
-            TxtUser.Text = "";
+            TxtPass.Password = "";
             TxtDomain.Text = "";
             ChkAuthProxy.IsChecked = false;
             ChkUseProxy.IsChecked = false;

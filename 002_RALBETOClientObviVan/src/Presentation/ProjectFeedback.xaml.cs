@@ -147,7 +147,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             }
             else
             {
-                var sortedQuestions1 = questions.OrderBy(q => q.NavId).ToArray();
+                var sortedQuestions1 = questions?.OrderBy(q => q.NavId).ToArray();
                 if (questions == null)
                     return;
 

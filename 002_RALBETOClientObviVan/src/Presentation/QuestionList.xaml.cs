@@ -162,7 +162,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             var theme = ThemeManager.AppThemes.FirstOrDefault(acc => acc.Name == ClientSettings.Instance.CurrentAppThemeName);
             // Apps without a case (and 2013 versions of those without one) keep the detected style
             // unchanged.
-            switch (UserTest.GetCurrentQuestion().OfficeApp)
+            switch (UserTest.GetCurrentQuestion()?.OfficeApp)
             {
                 case EOfficeApp.Word: ThemeManager.ChangeAppStyle(this, ThemeManager.Accents.FirstOrDefault(acc => acc.Name == "Word"), theme);
                     break;

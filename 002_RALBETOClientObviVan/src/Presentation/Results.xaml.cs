@@ -190,6 +190,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 
                 }
 
+                LblMessage.Content = GlobalRsrc.ResourceManager.GetString(UserTest.FinalScore.Status == 1 ? "txtTestPassed" : "txtTestFailed");
                 if (UserTest.FinalScore.Status == 1)
                 {
                     LblMessage.Foreground = new System.Windows.Media.BrushConverter().ConvertFromString("#60A917") as System.Windows.Media.Brush;
@@ -216,7 +217,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             {
                 id = UserTest.UserTestId;
             }
-            var testRunType = UserTest.TestRunType;
+            var testRunType = UserTest?.TestRunType;
             var lang = Global.ClientSettings.Instance.CurrentLanguagePrefix;
             ReportWebBrowser.Source = testRunType == ETestRunType.ProjectSim ? new Uri(string.Format(Global.ClientUri.Instance.UriProjectResultsBrowser, id, lang)) : new Uri(string.Format(Global.ClientUri.Instance.UriTestResultsBrowser, id, lang));
         }

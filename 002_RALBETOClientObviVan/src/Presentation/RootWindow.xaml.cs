@@ -209,10 +209,15 @@ namespace RALBETO.Client.ObviVan.Presentation
             }
 
             // Outside the validation tool, an existing access code sends the user straight to the
-            // access-code page.
+            // access-code page; a fresh sign-in (no code or test carried in, no page yet) opens the
+            // home page, SavedTest, which moves on to AccessCodes when there is no saved test.
             if (!ClientSettings.Instance.IsValidationTool && !CommObject.Code.IsBlank())
             {
                 GotoAccessCodes();
+            }
+            else if (!ClientSettings.Instance.IsValidationTool && RootFrame.Content == null && AccessCode == null && Test == null && UserTest == null)
+            {
+                RootFrame.Navigate(new SavedTest());
             }
         }
 

@@ -111,7 +111,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 Trace.WriteLine(ex.Message);
             }
             // Restore outlook values
-            if (UserTest.StrProducts.ToLower() == "outlook")
+            if (UserTest.StrProducts?.ToLower() == "outlook")
             {        
                 try
                 {
@@ -214,8 +214,8 @@ namespace RALBETO.Client.ObviVan.Presentation
             WaitCtrl.Visibility = Visibility.Visible;
             try
             {
-                // Actions other than Save and Complete do nothing here and leave the wait control
-                // showing.
+                // Finish is the same value as Complete, and Autosave, SaveRemote and SaveLocal the
+                // same as Save, so every action sent here has a case.
                 switch (action)
                 {
                     case ESyncAction.Save:
@@ -361,12 +361,14 @@ namespace RALBETO.Client.ObviVan.Presentation
                     UserTest.RemainingTime.Hours, UserTest.RemainingTime.Minutes, UserTest.RemainingTime.Seconds,
                     UserTest.GetCurrentQuestionId(), 0, UserTest.PracticeTestTestGuide);
 
+                // A null response counts as not saved.
+                var saved = result != null && result.Success == 1;
                 WaitCtrl.Visibility = Visibility.Collapsed;
                 MessageContainer.DataContext = new SyncMessageItem
                 {
-                    IsSuccess = result.Success == 1,
+                    IsSuccess = saved,
                     SubmessageText = _strThanks,
-                    MessageText = result.Success == 1 ? _strSaveOk : _strSaveEr
+                    MessageText = saved ? _strSaveOk : _strSaveEr
                 };
                 MessageContainer.Visibility = Visibility.Visible;
             }

@@ -21,6 +21,7 @@ using RALBETO.Client.ObviVan.Controls;
 using RALBETO.Client.ObviVan.Presentation.Downloader;
 using RALBETO.Client.ObviVan.Resources;
 using System.IO;
+using UserTest = RALBETO.Client.ObviVan.BusinessLogic.Models.UserTest;
 
 namespace RALBETO.Client.ObviVan.Presentation
 {

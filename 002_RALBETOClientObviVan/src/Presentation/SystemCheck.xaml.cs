@@ -134,7 +134,16 @@ namespace RALBETO.Client.ObviVan.Presentation
 
             // The helper is already asynchronous, so no Task.Run is needed here. The await resumes
             // on the UI thread before the state and the controls are touched.
-            var connectionSuccessed = await SysCheckHelper.CanConnectToObviVanAsync();
+            // Offline the helper faults; that counts as no connection.
+            var connectionSuccessed = false;
+            try
+            {
+                connectionSuccessed = await SysCheckHelper.CanConnectToObviVanAsync();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogE("SystemCheck internet check", ex);
+            }
             ViewModel.InternetConnectionCheck.State = connectionSuccessed ? ESysCheckItemState.Success : ESysCheckItemState.Failed;
             InternetCheckUc.LinkButtonIsEnabled = true;
             TxtUpdateUser.Text = ResourceManagerService.GetResourceString("GlobalRsrc", "SystemCheck_OnInternetCheck_Finished");
@@ -347,7 +356,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             OfficeAccessDao13Uc.LinkButtonIsEnabled = false;
             try
             {
-                var res = await Task.Run(() => SysCheckHelper.CheckPiaAccess("2013"));
+                var res = await Task.Run(() => SysCheckHelper.CheckPiaAccessDoa("2013"));
                 ViewModel.OfficeAccessDao13.State = res ? ESysCheckItemState.Success : ESysCheckItemState.Failed;
             }
             catch (Exception ex)

@@ -581,7 +581,8 @@ namespace RALBETO.Client.ObviVan.Presentation
         /// <returns></returns>
         private bool OnValidate()
         {
-            if (ProductComboB.SelectedIndex < 0)
+            // Index 0 is the "select one" placeholder in both lists.
+            if (ProductComboB.SelectedIndex < 1)
             {
                 ProductComboB.Focus();
                 return false;
@@ -597,7 +598,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 return false;
             }
             
-            if (TestPoolComboB.SelectedIndex < 0)
+            if (TestPoolComboB.SelectedIndex < 1)
             {
                 TestPoolComboB.Focus();
                 return false;

@@ -46,6 +46,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
         /// This is static, so every editor instance shares it and each constructor rebuilds it.
         /// </summary>
         private static List<string> _completionWordsCollection;
+        private const string ScriptPlaceholder = "* * * * * * * * * * * *";
         private readonly log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(Login));
         private readonly IValidationToolRespository _vToolContext;
         private CompletionWindow _completionWindow;
@@ -367,8 +368,10 @@ namespace RALBETO.Client.ObviVan.PresentationVt
 
         private void CodeEditor_Loaded(object sender, RoutedEventArgs e)
         {
-            //  Set the stopAtCodeEditor for navigating to either confirmation or just close
+            //  Set the stopAtCodeEditor for navigating to either confirmation or just close. A run
+            //  without stopping (Take Test) is used once: later editors stop again.
             _stopHere = CommObject.StopAtCodeEditor;
+            CommObject.StopAtCodeEditor = true;
 
             //  Now we can navigate backward
             CommObject.AllowGoBackward = true;
@@ -695,7 +698,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 sb.AppendLine(string.Format("{0,-17}  =>  {1,-20}  {2,-60}", "Index ", "Cast To Type", "Description"));
                 sb.AppendLine(string.Format("{0,-16}  =>  {1,-20}  {2,-60}", "----------------", "--------------------", "---------------------------"));
                 sb.AppendLine(string.Format("{0,13}  =>  {1,-22}  {2,-30}", "parameters(0)", "Boolean:", "Run Precode or Postcode"));
-                sb.AppendLine(string.Format("{0,13}  =>  {1,-23}  {2,-30}", "parameters(1)", "String():", "Templates Array"));
+                sb.AppendLine(string.Format("{0,13}  =>  {1,-23}  {2,-30}", "parameters(1)", "List(Of String):", "Templates Array"));
                 sb.AppendLine(string.Format("{0,13}  =>  {1,-24}  {2,-30}", "parameters(2)", "String:", "Saved Project Path"));
                 sb.AppendLine(string.Format("{0,13}  =>  {1,-21}  {2,-30}", "parameters(3)", "List(Of String):", "OrangeWords"));
                 sb.AppendLine(string.Format("{0,13}  =>  {1,-21}  {2,-30}", "parameters(4)", "List(Of String):", "BlueWords"));
@@ -708,7 +711,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 sb.AppendLine(string.Format("{0,-17}  =>  {1,-20}  {2,-60}", "Index ", "Cast To Type", "Description"));
                 sb.AppendLine(string.Format("{0,-16}  =>  {1,-20}  {2,-60}", "----------------", "--------------------", "---------------------------"));
                 sb.AppendLine(string.Format("{0,13}  =>  {1,-22}  {2,-30}", "parameters(0)", "Boolean:", "Run Precode or Postcode"));
-                sb.AppendLine(string.Format("{0,13}  =>  {1,-23}  {2,-30}", "parameters(1)", "String():", "Sample Files Array"));
+                sb.AppendLine(string.Format("{0,13}  =>  {1,-23}  {2,-30}", "parameters(1)", "List(Of String):", "Sample Files Array"));
                 sb.AppendLine(string.Format("{0,13}  =>  {1,-24}  {2,-30}", "parameters(2)", "List(Of String):", "OrangeWords"));
                 sb.AppendLine(string.Format("{0,13}  =>  {1,-21}  {2,-30}", "parameters(3)", "List(Of String):", "BlueWords"));
                 sb.AppendLine(string.Format("{0,13}  =>  {1,-21}  {2,-30}", "parameters(4)", "List(Of String):", "RedWords"));
@@ -758,8 +761,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             }
 
 
-            // For users who cannot update, the editor keeps the previous question's text and only
-            // becomes read-only. It never shows this question's script.
+            // Users who cannot update see this question's script in a read-only editor.
             if (!string.IsNullOrEmpty(SelectedData.Questions.Current.Script))
             {
                 if (UserSigned.CanUpdate)
@@ -768,21 +770,24 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 }
                 else
                 {
+                    SourceCodeEditor.Text = SelectedData.Questions.Current.Script;
                     SourceCodeEditor.IsReadOnly = true;
                 }
             }
             else
             {
-                // An empty script shows a placeholder of asterisks. SaveSourceCode would then
-                // store that placeholder as the script if the user navigates away without editing.
+                // An empty script shows a placeholder of asterisks, which GetRtbSourceCode reads
+                // as empty.
                 SourceCodeEditor.Text = "* * * * * * * * * * * *";
             }
         }
 
         private string GetRtbSourceCode()
         {
-            // Trimming means whitespace-only text counts as empty for the save checks.
-            return SourceCodeEditor.Text.Trim();
+            // Trimming means whitespace-only text counts as empty for the save checks; so does the
+            // empty-script placeholder, which is never stored or saved as a script.
+            var sourceCode = SourceCodeEditor.Text.Trim();
+            return sourceCode == ScriptPlaceholder ? string.Empty : sourceCode;
         }
 
 
@@ -1227,9 +1232,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
 
                 if (rr.Success)
                 {
-                    // This reuses the live success text and code, so mirror and live saves report
-                    // the same message.
-                    DialogFactory.CreateErrorDialog("The source code of the question has been saved successfully in LIVE SITE", "6567").ShowDialog();
+                    DialogFactory.CreateErrorDialog("The source code of the question has been saved successfully in MIRROR SITE", "6567").ShowDialog();
                 }
                 else
                 {

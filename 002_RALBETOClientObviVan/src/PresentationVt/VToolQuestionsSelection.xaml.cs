@@ -108,7 +108,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             _goNext = true;
             if (QuestionsDataGrid.SelectedItems != null
                 && _selectedTestRunType != ETestRunType.Kahoot
-                && _selectedTestRunType != ETestRunType.Kahoot
+                && _selectedTestRunType != ETestRunType.GFactoring
                 && (QuestionsDataGrid.SelectedItems == null || QuestionsDataGrid.SelectedItems.Count <= 0))
             {
                 DialogFactory.CreateErrorDialog("Please select a question from the list.", "0000", true).ShowDialog();
@@ -777,7 +777,6 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                     }
                 }
 
-                QuestionsDataGrid.SelectAll();
                 QuestionsDataGrid.Items.Refresh();
                 return;
             }
@@ -926,7 +925,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             _goNext = true;
             if (QuestionsDataGrid.SelectedItems != null
                 && _selectedTestRunType != ETestRunType.Kahoot
-                && _selectedTestRunType != ETestRunType.Kahoot
+                && _selectedTestRunType != ETestRunType.GFactoring
                 && (QuestionsDataGrid.SelectedItems == null || QuestionsDataGrid.SelectedItems.Count <= 0))
             {
                 DialogFactory.CreateErrorDialog("Please select a question from the list.", "0000", true).ShowDialog();

@@ -120,10 +120,10 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 			catch (Exception ex)
 			{
 				((Window)DialogFactory.CreateErrorDialog(
-					message: GlobalRsrc.ProxyHandler_CheckSetupProxyDirErrorMessage,
-					ex: ex,
-					errorCode: "PXH:0001",
-					showReport: true)).Show();
+					messagetext: GlobalRsrc.ProxyHandler_CheckSetupProxyDirErrorMessage,
+					exception: ex,
+					exLabel: "PXH:0001",
+					enableShowException: true)).Show();
 
 				LoggingService.Instance.GetLogger(typeof(UserProxyDataHandler)).LogE(GlobalRsrc.ProxyHandler_CheckSetupProxyDirErrorMessage, ex);
 			}

@@ -472,7 +472,8 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
 
             EnsureAttribute(ref items, "possiblePnts", Convert.ToString(possibleScored));
             EnsureAttribute(ref items, "earnedPnts", Convert.ToString(corrects));
-            bool isQuestionCorrect = possibleScored == corrects;
+            // Every point of the question must have a result and be correct.
+            bool isQuestionCorrect = possibleScored == corrects && corrects == items.Elements().Count();
             items.SetAttributeValue("correct", Convert.ToInt32(isQuestionCorrect));
         }
 
@@ -639,7 +640,8 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
             // In case the current is set as missing which can be true when question is marked and selects Validate Tool from File Menu
             if (currentItem == null && naviMode == ENavigationMode.NaviToSeeLater)
             {
-                GetCurrentQuestionId(naviMode);
+                int currentId = GetCurrentQuestionId(naviMode);
+                currentItem = Guide.Elements("question").FirstOrDefault(q => q.Attribute("id").GetValue<int>() == currentId);
             }
 
             switch (navAction)

@@ -36,6 +36,8 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
         private Stopwatch _stopWatch;
         private string _totalText;
         private string _messageText;
+        private bool _downloading;
+        private int _selectedTabIndex;
 
         #endregion
 
@@ -165,6 +167,36 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
                 }
                 _messageText = value;
                 RaisePropertyChanged("MessageText");
+            }
+        }
+
+        /// <summary>True while the files are being fetched; the window shows percent and speed only then.</summary>
+        public bool Downloading
+        {
+            get { return _downloading; }
+            set
+            {
+                if (value == _downloading)
+                {
+                    return;
+                }
+                _downloading = value;
+                RaisePropertyChanged("Downloading");
+            }
+        }
+
+        /// <summary>The window's tab: 0 shows the progress and Cancel, 1 the OK button once all is installed.</summary>
+        public int SelectedTabIndex
+        {
+            get { return _selectedTabIndex; }
+            set
+            {
+                if (value == _selectedTabIndex)
+                {
+                    return;
+                }
+                _selectedTabIndex = value;
+                RaisePropertyChanged("SelectedTabIndex");
             }
         }
 
@@ -358,6 +390,7 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
         public async void StartDownloads()
         {
             _stopWatch = Stopwatch.StartNew();
+            Downloading = true;
             if (_relativeResourcePaths.Count > 0)
             {
                 foreach (string resource in _relativeResourcePaths)
@@ -387,11 +420,14 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
                 }
             }
 
-            // The success message appears only when both flags are true after the last await.
+            Downloading = false;
+            // The success message and the OK tab appear only when both flags are true after the
+            // last await; otherwise the window stays on Cancel.
             if (DownloadResourcesCompleted && CopyResourcesCompleted)
             {
                 _stopWatch.Stop();
                 MessageText = "All resources have successfully completed downloading and are installed!";
+                SelectedTabIndex = 1;
             }
         }
 

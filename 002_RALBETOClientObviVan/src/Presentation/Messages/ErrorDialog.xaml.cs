@@ -44,8 +44,8 @@ namespace RALBETO.Client.ObviVan.Presentation.Messages {
             : this() {
             MessageText = messageText;
             ExceptionLabelText = exLabel;
-            // A true value collapses the label button, through the inverted converter in the XAML.
-            ExceptionIconDisabled = enableShowException;
+            // A false value collapses the label button, through the inverted converter in the XAML.
+            ExceptionIconDisabled = !enableShowException;
         }
 
         public ErrorDialog(string messageText, FlowDocument doucment, string exLabel = "0000", bool enableShowException = true)
@@ -138,7 +138,7 @@ namespace RALBETO.Client.ObviVan.Presentation.Messages {
         #endregion Constructors
         #region Fields
 
-        public static readonly DependencyProperty ExceptionLabelTextProperty = DependencyProperty.Register("ExceptionLabelTextText", typeof(string), typeof(ErrorDialog), new PropertyMetadata("EX-0000"));
+        public static readonly DependencyProperty ExceptionLabelTextProperty = DependencyProperty.Register("ExceptionLabelText", typeof(string), typeof(ErrorDialog), new PropertyMetadata("EX-0000"));
         public static readonly DependencyProperty ExceptionDocumentProperty = DependencyProperty.Register("ExceptionDocument", typeof(FlowDocument), typeof(ErrorDialog), new PropertyMetadata(OnExceptionDocumentChanging));
 
         /// <summary>

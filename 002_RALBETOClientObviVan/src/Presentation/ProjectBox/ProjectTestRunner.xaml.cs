@@ -498,6 +498,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
             if (UserTest == null)
             {
                 DialogFactory.CreateErrorDialog(GlobalRsrc.txtNoGuide, "PTR:0016-0").ShowDialog();
+                return;
             }
             if (ClientSettings.Instance.IsValidationTool == false
                 && UserTest != null && UserTest.ValidateAttempts() == false)
@@ -759,12 +760,13 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
 
                 item.PointsList = new List<bool>();
 
-                foreach (var t in results)
+                // A failed script gives no results; the question then scores no points.
+                foreach (var t in results ?? new object[0])
                 {
                     item.PointsList.Add((bool)t);
                 }
 
-                item.Correct = true;
+                item.Correct = item.PointsList.Count > 0 && item.PointsList.All(p => p);
 
                 _guideHelper.ScoreQuestion(qid, isQuestionCorrect);
                 UserTest.UpdateQuestion(qid);

@@ -1,0 +1,81 @@
+// Stand-in for AvalonEdit (ICSharpCode.AvalonEdit): only the members this project calls; not the library.
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using ICSharpCode.AvalonEdit.Document;
+
+namespace ICSharpCode.AvalonEdit.Folding
+{
+    /// <summary>
+    /// Folds every XML element and comment that spans more than one line. On malformed XML the
+    /// foldings found before the error are returned and the error position is reported.
+    /// </summary>
+    public class XmlFoldingStrategy : AbstractFoldingStrategy
+    {
+        public override IEnumerable<NewFolding> CreateNewFoldings(TextDocument document, out int firstErrorOffset)
+        {
+            var foldings = new List<NewFolding>();
+            var open = new Stack<NewFolding>();
+            var openLines = new Stack<int>();
+            firstErrorOffset = -1;
+
+            var settings = new XmlReaderSettings
+            {
+                ConformanceLevel = ConformanceLevel.Fragment,
+                DtdProcessing = DtdProcessing.Ignore,
+                XmlResolver = null
+            };
+            try
+            {
+                using (var reader = XmlReader.Create(new StringReader(document.Text), settings))
+                {
+                    var position = (IXmlLineInfo)reader;
+                    while (reader.Read())
+                    {
+                        // LinePosition is the column of the node's name (or comment text), after its markup.
+                        int at = document.GetOffset(position.LineNumber, position.LinePosition);
+                        switch (reader.NodeType)
+                        {
+                            case XmlNodeType.Element:
+                                if (reader.IsEmptyElement) break;
+                                open.Push(new NewFolding { StartOffset = at - 1, Name = "<" + reader.Name + ">" });
+                                openLines.Push(position.LineNumber);
+                                break;
+                            case XmlNodeType.EndElement:
+                                if (open.Count == 0) break;
+                                var element = open.Pop();
+                                int startLine = openLines.Pop();
+                                int close = document.Text.IndexOf('>', at);
+                                if (position.LineNumber > startLine && close >= 0)
+                                {
+                                    element.EndOffset = close + 1;
+                                    foldings.Add(element);
+                                }
+                                break;
+                            case XmlNodeType.Comment:
+                                int start = at - "<!--".Length;
+                                int end = document.Text.IndexOf("-->", at, System.StringComparison.Ordinal);
+                                if (end >= 0 && document.GetLineByOffset(end).LineNumber > position.LineNumber)
+                                    foldings.Add(new NewFolding(start, end + "-->".Length) { Name = "<!--" + FirstLine(reader.Value) + "-->" });
+                                break;
+                        }
+                    }
+                }
+            }
+            catch (XmlException ex)
+            {
+                firstErrorOffset = document.GetOffset(ex.LineNumber, ex.LinePosition);
+            }
+
+            foldings.Sort((a, b) => a.StartOffset.CompareTo(b.StartOffset));
+            return foldings;
+        }
+
+        private static string FirstLine(string text)
+        {
+            var trimmed = text.Trim();
+            int lineEnd = trimmed.IndexOfAny(new[] { '\r', '\n' });
+            return lineEnd < 0 ? trimmed : trimmed.Substring(0, lineEnd) + "...";
+        }
+    }
+}
