@@ -61,9 +61,9 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             if (ClientSettings.Instance.IsValidationTool)
             {
-                // In the validation tool, Back goes to the validation confirm page and passes on
-                // StopAtConfirm.
-                var page4 = new ConfirmTestVt(new ValidationToolRespository(RootWnd.CommObject.UserProxyDataHandler.Proxy), RootWnd.CommObject.StopAtConfirm);
+                // In the validation tool, Back goes to the validation confirm page, which must not
+                // run its Next path by itself (its flag means "go straight on").
+                var page4 = new ConfirmTestVt(new ValidationToolRespository(RootWnd.CommObject.UserProxyDataHandler.Proxy), false);
                 RootWnd.RootFrame.Navigate(page4);
                 return;
             }

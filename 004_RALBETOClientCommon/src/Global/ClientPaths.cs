@@ -42,9 +42,10 @@ namespace RALBETO.Client.Common.Global
             get { return Path.Combine(CommonAppDataRoot, ClientConstants.LOG_OUTPUT_DIRECTORY_NAME); }
         }
 
+        // The log configuration ships beside the executable.
         public string LogConfigurationFile
         {
-            get { return Path.Combine(ConfigurationDirectoryCommon, ClientConstants.LOG_CONFIGURATION_FILE_NAME_WITHEXT); }
+            get { return Path.Combine(EnvDeployBase, ClientConstants.LOG_CONFIGURATION_FILE_NAME_WITHEXT); }
         }
 
         public string ProxySetupDirectory

@@ -1,14 +1,15 @@
 using System;
 using System.IO;
+using System.Xml.Linq;
 using RALBETO.Client.Common.Global;
 using Xunit;
 
 namespace RALBETO.Tests.Common
 {
     /// <summary>
-    /// One temporary place for the client's folders. Mono takes the user's application-data folder
-    /// from XDG_CONFIG_HOME, and the PIA checks read windir; both are set here, before ClientPaths is
-    /// first built. The user-chosen folders go through ClientPaths' own setters. The machine-wide
+    /// One temporary place for the client's folders (the user's application-data folder is moved for
+    /// the whole run, see TestRun). The PIA checks read windir, set here. The user-chosen folders go
+    /// through ClientPaths' own setters. The machine-wide
     /// root (CommonApplicationData, /usr/share under Mono) cannot be moved: it is removed again
     /// when the tests created it.
     /// </summary>
@@ -20,7 +21,6 @@ namespace RALBETO.Tests.Common
         {
             Root = Path.Combine(Path.GetTempPath(), "ralbeto-common-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             Environment.SetEnvironmentVariable("windir", Path.Combine(Root, "windows"));
 
             _commonRootExisted = Directory.Exists(ClientPaths.Instance.CommonAppDataRoot);
@@ -38,6 +38,15 @@ namespace RALBETO.Tests.Common
         {
             ClientPaths.Instance.SetUserSelectedDocumentsPath(Documents);
             ClientPaths.Instance.SetUserSelectedSavedProjectsPath(Projects);
+        }
+
+        /// <summary>
+        /// Reads an XML file without keeping the client's background writers out (Mono enforces share modes).
+        /// </summary>
+        public static XElement LoadShared(string file)
+        {
+            using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                return XElement.Load(stream);
         }
 
         public void Dispose()

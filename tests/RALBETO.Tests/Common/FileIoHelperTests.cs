@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -46,6 +47,24 @@ namespace RALBETO.Tests.Common
                      })
             {
                 Assert.True(Directory.Exists(dir), dir);
+            }
+
+            // The user configuration file is written in the background (async void): wait for it, so that
+            // it does not land in the middle of a later test.
+            for (var i = 0; i < 100 && !IsLoadable(ClientPaths.Instance.UserConfigurationFilePath); i++)
+                await Task.Delay(50);
+            Assert.True(IsLoadable(ClientPaths.Instance.UserConfigurationFilePath));
+        }
+
+        private static bool IsLoadable(string file)
+        {
+            try
+            {
+                return ClientEnvironment.LoadShared(file).Name == "ObviVanUserConfigurationExtension";
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 

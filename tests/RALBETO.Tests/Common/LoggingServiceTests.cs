@@ -20,7 +20,6 @@ namespace RALBETO.Tests.Common
         public void GetLogger_WritesThroughTheLog4netConfigurationAtLogConfigurationFile()
         {
             var logFile = Path.Combine(_env.Root, "logs", "client.log");
-            Directory.CreateDirectory(ClientPaths.Instance.ConfigurationDirectoryCommon);
             File.WriteAllText(ClientPaths.Instance.LogConfigurationFile,
                 "<log4net>" +
                 "<appender name='File' type='log4net.Appender.FileAppender'>" +
@@ -43,6 +42,7 @@ namespace RALBETO.Tests.Common
             {
                 // Later log calls must not write into the temporary folder once it is gone.
                 log4net.LogManager.ResetConfiguration();
+                File.Delete(ClientPaths.Instance.LogConfigurationFile);
             }
         }
     }

@@ -73,7 +73,7 @@ namespace RALBETO.Tests.Common
             {
                 try
                 {
-                    var config = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
+                    var config = ClientEnvironment.LoadShared(ClientPaths.Instance.UserConfigurationFilePath);
                     if (condition(config)) return config;
                 }
                 catch (IOException)

@@ -71,6 +71,8 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 				commOb.QuestionIds = questions.Split(',')
 					.Where(q => int.TryParse(q.Trim(), out qid))
 					.Select(q => int.Parse(q.Trim())).ToList();
+				// Preselected questions carry the validation tool on to the code editor.
+				commOb.AllowGoForward = true;
 			}
 
 			// An interactive start waits for the user on every screen.
