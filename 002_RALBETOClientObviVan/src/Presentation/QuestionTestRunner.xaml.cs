@@ -436,7 +436,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             else if (question != null)
             {
                 question.PointsList = points.Select(p => p is bool && (bool)p).ToList();
-                question.Correct = true;
+                question.Correct = question.PointsList.Count > 0 && question.PointsList.All(p => p);
             }
 
             try
