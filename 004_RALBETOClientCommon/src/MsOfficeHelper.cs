@@ -368,7 +368,10 @@ namespace RALBETO.Client.Common
                 return false;
             }
 
-            if (docsFolder.IsBlank() || !Directory.Exists(Path.Combine(ClientPaths.Instance.GetSampleDocsLanguagePathBuild(language), docsFolder)))
+            // Project tests download their documents after this check (TestSelection), so only
+            // the other tests need their folder now.
+            if (runType != ETestRunType.Project && runType != ETestRunType.Project2 &&
+                (docsFolder.IsBlank() || !Directory.Exists(Path.Combine(ClientPaths.Instance.GetSampleDocsLanguagePathBuild(language), docsFolder))))
             {
                 error = EioErrorType.FOLDER;
                 return false;

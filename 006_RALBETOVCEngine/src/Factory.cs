@@ -70,7 +70,8 @@ namespace RALBETO.VC.Engine
                            BlueWords = question.BlueWords,
                            RedWords = question.RedWords,
                            GreenWords = question.GreenWords,
-                           PurpleWords = question.PurpleWords
+                           PurpleWords = question.PurpleWords,
+                           YellowWords = question.YellowWords
                        };
         }
 

@@ -76,7 +76,8 @@ namespace TestPortal
                 Console.WriteLine($"{req.HttpMethod} {raw}");
                 if (path.StartsWith("docs/")) { ServeDocument(ctx, path.Substring(5)); return; }
                 if (!path.StartsWith("api/")) { Send(ctx, 404, "text/plain", "not found"); return; }
-                if (_secret != null && !SignatureValid(req, raw, body)) { Send(ctx, 401, "text/plain", "signature refused"); return; }
+                // The geo-IP lookup stands for an outside service, which the client calls unsigned.
+                if (_secret != null && path != "api/GeoIp/Ip" && !SignatureValid(req, raw, body)) { Send(ctx, 401, "text/plain", "signature refused"); return; }
                 Reply r;
                 lock (Gate) r = Route(req.HttpMethod, path.Substring(4).Split('/'), query, body, req);
                 Send(ctx, r.Status, r.Type, r.Text);
@@ -229,7 +230,7 @@ namespace TestPortal
                 case "GET PracticeTest/Guide/Trial":
                     {
                         var test = TrialTest(ids[0]);
-                        return test == null ? NotFound("no such trial test") : Xml(NewGuide(QuestionsOf(test)));
+                        return test == null ? NotFound("no such trial test") : Xml(NewGuide(test, QuestionsOf(test)));
                     }
                 case "GET PracticeTest/Guide/UserTest":
                     {
@@ -287,7 +288,7 @@ namespace TestPortal
                         var test = ById("tests", ids[0]);
                         if (test == null) return NotFound("no such test");
                         var chosen = GuideIds(json);
-                        return Xml(NewGuide(QuestionsOf(test).Where(x => chosen == null || chosen.Contains(A(x, "id")))));
+                        return Xml(NewGuide(test, QuestionsOf(test).Where(x => chosen == null || chosen.Contains(A(x, "id")))));
                     }
                 case "POST ObviVanTWS4/UpdateScript/Live": return UpdateScript(json, "script");
                 case "POST ObviVanTWS4/UpdateScript/Mirror": return UpdateScript(json, "mirrorScript");
@@ -358,12 +359,14 @@ namespace TestPortal
             var products = list.Select(ProductOf).Distinct().Select(p => new XElement("Product",
                 new XAttribute("productId", A(p, "id")), new XAttribute("product", A(p, "name")), new XAttribute("category", A(CategoryOf(p), "name")),
                 new XAttribute("version", A(p, "version")), new XAttribute("mode", ModeName(A(p, "mode")))));
-            return new XElement("catalogue", new XElement("Products", products), new XElement("Tests", list.Select(t => new XElement("Test",
-                new XAttribute("testId", A(t, "id")), new XAttribute("testName", A(t, "name")), new XAttribute("productId", A(t, "productId")),
-                new XAttribute("product", A(ProductOf(t), "name")), new XAttribute("version", A(ProductOf(t), "version")), new XAttribute("mode", ModeName(A(t, "mode"))),
-                new XAttribute("totQuestions", QuestionsOf(t).Count()), new XAttribute("hrs", A(t, "hrs")), new XAttribute("min", A(t, "min")),
-                new XAttribute("sec", A(t, "sec")), new XAttribute("minScore", A(t, "minScore")), new XAttribute("multiApp", A(t, "multiApp")),
-                new XAttribute("typeTest", A(t, "typeTest")), new XAttribute("templateFolder", A(t, "folder"))))));
+            // A test offered in both modes is listed once for each: the client lists the tests of one mode.
+            var entries = list.SelectMany(t => (A(t, "mode") == "3" ? new[] { "1", "2" } : new[] { A(t, "mode") }).Select(mode => new { t, mode }));
+            return new XElement("catalogue", new XElement("Products", products), new XElement("Tests", entries.Select(e => new XElement("Test",
+                new XAttribute("testId", A(e.t, "id")), new XAttribute("testName", A(e.t, "name")), new XAttribute("productId", A(e.t, "productId")),
+                new XAttribute("product", A(ProductOf(e.t), "name")), new XAttribute("version", A(ProductOf(e.t), "version")), new XAttribute("mode", ModeName(e.mode)),
+                new XAttribute("totQuestions", QuestionsOf(e.t).Count()), new XAttribute("hrs", A(e.t, "hrs")), new XAttribute("min", A(e.t, "min")),
+                new XAttribute("sec", A(e.t, "sec")), new XAttribute("minScore", A(e.t, "minScore")), new XAttribute("multiApp", A(e.t, "multiApp")),
+                new XAttribute("typeTest", A(e.t, "typeTest")), new XAttribute("templateFolder", A(e.t, "folder"))))));
         }
 
         private static IEnumerable<object> DocList(XElement owner)
@@ -385,11 +388,13 @@ namespace TestPortal
             Instructions = x.Element("instructions").ToString(SaveOptions.DisableFormatting), SampleDocsFolder = A(x, "folder")
         };
 
-        private static XElement NewGuide(IEnumerable<XElement> questions) =>
-            new XElement("guide", questions.Select((x, n) => new XElement("question", new XAttribute("id", A(x, "id")), new XAttribute("displayOrder", n + 1),
+        // The guide's id is the test's (the runners read it for a resumed test).
+        private static XElement NewGuide(XElement test, IEnumerable<XElement> questions) =>
+            new XElement("guide", new XAttribute("id", A(test, "id")), questions.Select((x, n) => new XElement("question", new XAttribute("id", A(x, "id")), new XAttribute("displayOrder", n + 1),
                 new XAttribute("current", n == 0 ? 1 : 0), new XAttribute("looked", 0), new XAttribute("marked", 0), new XAttribute("isCorrect", 0),
                 new XAttribute("answered", 0), new XAttribute("skipped", 0), new XAttribute("lck", 0),
-                new XAttribute("correct", x.Element("instructions").Elements("i").Count()), new XAttribute("obtained", 0))));
+                new XAttribute("correct", 0), new XAttribute("obtained", 0),
+                x.Element("instructions").Elements("i").Select(i => new XElement("point", new XAttribute("id", A(i, "Id")), new XAttribute("isCorrect", 0), new XAttribute("lck", 0))))));
 
         private static HashSet<string> GuideIds(JObject b)
         {
@@ -442,7 +447,7 @@ namespace TestPortal
             {
                 Id = ++_nextUserTestId, StudentId = userId, CodeId = codeId, Test = test, Started = DateTime.Now, Status = 1, InProcess = 1,
                 Attempt = UserTests.Count(u => u.StudentId == userId && u.Test == test) + 1,
-                Hrs = (int)L(A(test, "hrs")), Min = (int)L(A(test, "min")), Sec = (int)L(A(test, "sec")), Guide = NewGuide(QuestionsOf(test))
+                Hrs = (int)L(A(test, "hrs")), Min = (int)L(A(test, "min")), Sec = (int)L(A(test, "sec")), Guide = NewGuide(test, QuestionsOf(test))
             };
             UserTests.Add(ut);
             var x = new XElement("run", new XElement("test", TestData(test, ut)), new XElement("Result", new XAttribute("userTestId", ut.Id)));
@@ -452,7 +457,7 @@ namespace TestPortal
         private static Reply SavedTests(long studentId)
         {
             if (Student(studentId) == null) return NotFound("no such student");
-            return Xml(new XElement("tests", UserTests.Where(u => u.StudentId == studentId).Select(u =>
+            return Xml(new XElement("tests", UserTests.Where(u => u.StudentId == studentId && u.Status == 1).Select(u =>
             {
                 var p = ProductOf(u.Test);
                 return new XElement("test", new XElement("testResultId", u.Id), new XElement("testId", A(u.Test, "id")),

@@ -131,6 +131,8 @@ namespace RALBETO.Client.ObviVan.Presentation
             if (UserTest == null || UserTest.PracticeTestTestGuide == null)
             {
                 DialogFactory.CreateErrorDialog(GlobalRsrc.txtNoGuide, "QTR:0001-0").ShowDialog();
+                _leaving = true;
+                Close();
                 return;
             }
 
@@ -278,6 +280,19 @@ namespace RALBETO.Client.ObviVan.Presentation
             await GoToNextQuestion();
         }
 
+        /// <summary>
+        /// Goes back to the question before the one on screen, in the order of the guide.
+        /// </summary>
+        private async void BackCmd_Click(object sender, RoutedEventArgs e)
+        {
+            var previous = _guide.Elements("question")
+                .TakeWhile(q => q.Attribute("id").GetValue<int>() != _currentQuestionId)
+                .LastOrDefault();
+            if (previous == null) return;
+
+            await SetCurrentQuestionById(previous.Attribute("id").GetValue<int>());
+        }
+
         private async void SkipCmd_Click(object sender, RoutedEventArgs e)
         {
             DisableButtons();
@@ -360,6 +375,8 @@ namespace RALBETO.Client.ObviVan.Presentation
             if (question == null)
             {
                 _logger.LogE(string.Format("QTR:0003-0 Question {0} of the guide is not in the test.", id));
+                // Seen and skipped, so that it is not chosen again.
+                _guideHelper.SetAction(EQuestionAction.StartUs, true);
                 _guideHelper.SetNavigation(ENavigationAction.Skip, true);
                 UserTest.SetGuide(_guide);
                 await GoToNextQuestion();
@@ -628,6 +645,7 @@ namespace RALBETO.Client.ObviVan.Presentation
         private void DisableButtons()
         {
             ResetCmd.IsEnabled = false;
+            BackCmd.IsEnabled = false;
             MarkCmd.IsEnabled = false;
             SkipCmd.IsEnabled = false;
             SubmitCmd.IsEnabled = false;
@@ -636,6 +654,7 @@ namespace RALBETO.Client.ObviVan.Presentation
         private void EnableButtons()
         {
             ResetCmd.IsEnabled = true;
+            BackCmd.IsEnabled = true;
             MarkCmd.IsEnabled = true;
             SkipCmd.IsEnabled = true;
             SubmitCmd.IsEnabled = true;
@@ -684,6 +703,8 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             _leaving = true;
             CloseHelpBox();
+            var list = Application.Current.GetWindow<QuestionList>("QuestionListWindow");
+            if (list != null) list.Close();
             var root = CreateRootWindow();
             root.Show();
             if (IsTrialTest || IsReviewRun)

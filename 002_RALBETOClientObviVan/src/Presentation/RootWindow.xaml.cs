@@ -208,14 +208,16 @@ namespace RALBETO.Client.ObviVan.Presentation
                     break;
             }
 
-            // Outside the validation tool, an existing access code sends the user straight to the
-            // access-code page; a fresh sign-in (no code or test carried in, no page yet) opens the
-            // home page, SavedTest, which moves on to AccessCodes when there is no saved test.
-            if (!ClientSettings.Instance.IsValidationTool && !CommObject.Code.IsBlank())
+            // Outside the validation tool, the window opened by a sign-in (no code or test carried
+            // in) sends an existing access code straight to the access-code page; without one it
+            // opens the home page, SavedTest, which moves on to AccessCodes when there is no saved
+            // test. Windows opened later in a test keep the page they are given.
+            var signIn = !ClientSettings.Instance.IsValidationTool && AccessCode == null && Test == null && UserTest == null;
+            if (signIn && !CommObject.Code.IsBlank())
             {
                 GotoAccessCodes();
             }
-            else if (!ClientSettings.Instance.IsValidationTool && RootFrame.Content == null && AccessCode == null && Test == null && UserTest == null)
+            else if (signIn && RootFrame.Content == null)
             {
                 RootFrame.Navigate(new SavedTest());
             }

@@ -27,6 +27,7 @@ namespace RALBETO.Client.Models.Interfaces
         List<string> PurpleWords { get; }
         List<string> OrangeWords { get; }
         List<string> BlueWords { get; }
+        List<string> YellowWords { get; }
         List<string> BlackWords { get; }
 
         List<IInstruction> Instructions { get; }

@@ -22,7 +22,7 @@ namespace RALBETO.Tests.Client
         }
 
         [Fact]
-        public void EncryptedCredentialsReachLoginAsGivenAndDoNotStop()
+        public void EncryptedCredentialsReachLoginAsGivenAndStillStopAtEveryScreen()
         {
             var user = Encryption.EncryptLogin("alice@example.org");
             var pass = Encryption.EncryptLogin("s3cret=");
@@ -35,7 +35,7 @@ namespace RALBETO.Tests.Client
             Assert.Equal("alice@example.org", Encryption.DecryptLogin(commOb.Username));
             Assert.Equal("s3cret=", Encryption.DecryptLogin(commOb.Password));
             Assert.Equal(ENavigationTo.TESTSELECTION, commOb.ENavTo);
-            Assert.False(commOb.StopAtConfirm);
+            Assert.True(commOb.StopAtConfirm);
         }
 
         [Fact]

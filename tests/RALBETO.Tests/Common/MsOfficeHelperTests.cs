@@ -95,7 +95,7 @@ namespace RALBETO.Tests.Common
         {
             var docsFolder = "WordLetters" + Guid.NewGuid().ToString("N");
 
-            Assert.False(MsOfficeHelper.Instance.VerifyTest(ETestRunType.Project, "Microsoft Word", 2013, docsFolder, out var error, "en-US"));
+            Assert.False(MsOfficeHelper.Instance.VerifyTest(ETestRunType.Live, "Microsoft Word", 2013, docsFolder, out var error, "en-US"));
             Assert.Equal(EioErrorType.PIA, error);
 
             // The PIA file in the GAC folder under %windir%, and the assembly the loader finds there
@@ -107,14 +107,14 @@ namespace RALBETO.Tests.Common
             AppDomain.CurrentDomain.AssemblyResolve += gac;
             try
             {
-                Assert.False(MsOfficeHelper.Instance.VerifyTest(ETestRunType.Project, "Microsoft Word", 2013, docsFolder, out error, "en-US"));
+                Assert.False(MsOfficeHelper.Instance.VerifyTest(ETestRunType.Live, "Microsoft Word", 2013, docsFolder, out error, "en-US"));
                 Assert.Equal(EioErrorType.FOLDER, error);
 
                 var folder = Path.Combine(ClientPaths.Instance.GetSampleDocsLanguagePathBuild("en-US"), docsFolder);
                 Directory.CreateDirectory(folder);
                 try
                 {
-                    Assert.True(MsOfficeHelper.Instance.VerifyTest(ETestRunType.Project, "Microsoft Word", 2013, docsFolder, out error, "en-US"));
+                    Assert.True(MsOfficeHelper.Instance.VerifyTest(ETestRunType.Live, "Microsoft Word", 2013, docsFolder, out error, "en-US"));
                     Assert.Equal(EioErrorType.NONE, error);
                 }
                 finally

@@ -60,7 +60,7 @@ namespace RALBETO.Tests.Data
             Assert.Equal("8", (string)good.Data.Element("data").Attribute("codeId"));
             Assert.Contains(bruno.Data.Elements("code"), c => (string)c.Element("codeId") == "8");
             Assert.Equal(1, tests.Message.Success);
-            Assert.Equal(new[] { "101", "103" }, tests.Data.Descendants("Test").Select(t => (string)t.Attribute("testId")).ToArray());
+            Assert.Equal(new[] { "101 Testing", "103 Training", "103 Testing" }, tests.Data.Descendants("Test").Select(t => (string)t.Attribute("testId") + " " + (string)t.Attribute("mode")).ToArray());
             Assert.Equal("Excel 2013", (string)tests.Data.Descendants("Products").Elements().Single().Attribute("product"));
         }
 
@@ -74,7 +74,7 @@ namespace RALBETO.Tests.Data
             var guide = await repository.GetXmlGuideFromTrialTestAsync(102);
             var questions = await repository.GetQuestionsFromTrialTestAsync(102, "en-US", guide.Data);
 
-            Assert.Equal(new[] { "100", "102" }, trials.Data.Descendants("Test").Select(t => (string)t.Attribute("testId")).ToArray());
+            Assert.Equal(new[] { "100", "102" }, trials.Data.Descendants("Test").Select(t => (string)t.Attribute("testId")).Distinct().ToArray());
             var data = run.Data.Element("test").Element("data");
             Assert.Equal("4", (string)data.Attribute("type"));
             Assert.Equal(2, data.Element("prjPoints").Element("points").Elements().Count());
@@ -99,11 +99,12 @@ namespace RALBETO.Tests.Data
             guide.Elements("question").First().SetAttributeValue("answered", 1);
             var saved = await repository.SaveUserTestAsync(userTestId, 0, 12, 30, 2, 0, guide);
             var savedData = await repository.GetSavedTestDataAsync(userTestId, "en-US");
+            var savedTests = await repository.GetSavedTestsAsync(1001, "en-US");
             var completed = await repository.CompleteUserTestAsync(new UserTest
             {
                 UserTestId = userTestId, Hrs = 0, Min = 5, Sec = 1, CurrentQuestionId = 2, StatusScore = 1, Score = 85, Guide = guide
             });
-            var savedTests = await repository.GetSavedTestsAsync(1001, "en-US");
+            var savedAfterComplete = await repository.GetSavedTestsAsync(1001, "en-US");
             var completedData = await repository.GetSavedTestDataAsync(userTestId, "en-US");
             var storedGuide = await repository.GetXmlGuideFromUserTestAsync(userTestId);
             var saveAfterComplete = await repository.SaveUserTestAsync(userTestId, 0, 1, 0, 1, 0, guide);
@@ -123,6 +124,7 @@ namespace RALBETO.Tests.Data
             Assert.Equal(1, completed.Success);
             var listed = savedTests.Data.Elements("test").Single(t => (long)t.Element("testResultId") == userTestId);
             Assert.Equal("Word 2013 Basics", (string)listed.Element("testName"));
+            Assert.DoesNotContain(savedAfterComplete.Data.Elements("test"), t => (long)t.Element("testResultId") == userTestId);
             Assert.Equal("85", (string)completedData.Data.Element("data").Attribute("score"));
             Assert.Equal("5", (string)completedData.Data.Element("data").Attribute("min"));
             Assert.Equal("1", (string)storedGuide.Data.Elements("question").First().Attribute("answered"));

@@ -61,7 +61,8 @@ namespace RALBETO.Tests.Engine
                        BlueWords = question.BlueWords,
                        RedWords = question.RedWords,
                        GreenWords = question.GreenWords,
-                       PurpleWords = question.PurpleWords
+                       PurpleWords = question.PurpleWords,
+                       YellowWords = question.YellowWords
                    };
         }
 

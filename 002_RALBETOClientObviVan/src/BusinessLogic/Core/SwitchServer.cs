@@ -11,12 +11,13 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 	/// user and pass (encrypted with Encryption.EncryptLogin; Login decrypts them, the validation
 	/// tool takes them as they are), code, test (test id), saved (saved user-test id) and, for the
 	/// validation tool's preselection, category, product, mode, lang and questions (comma
-	/// separated ids). A start without any of these jump arguments is interactive and stops at
+	/// separated ids). A start that names no test to go to (test, saved or questions) stops at
 	/// every screen.
 	/// </summary>
 	public static class SwitchServer
 	{
-		private static readonly string[] JumpArgs = { "user", "pass", "code", "test", "saved", "category", "product", "mode", "lang", "questions" };
+		// The arguments that name a test to go to; the screens on the way there do not wait.
+		private static readonly string[] JumpArgs = { "test", "saved", "questions" };
 
 		[Obsolete("The command line switches are kept for the launcher and the validation tool only.")]
 		public static CommandObject Switch()
@@ -78,6 +79,8 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 			// An interactive start waits for the user on every screen.
 			if (!JumpArgs.Any(values.ContainsKey))
 				commOb.StopSwitches();
+			// The validation tool's editor always waits for the tester; Take Test starts a run itself.
+			commOb.StopAtCodeEditor = true;
 
 			return commOb;
 		}

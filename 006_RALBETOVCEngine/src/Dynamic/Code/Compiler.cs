@@ -895,7 +895,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
             }
             catch (Exception ex)
             {
-                exceptions = CreateExceptionMessage("Exception PRECDE-PT #001", ex.Message);
+                exceptions = CreateExceptionMessage("Exception PRECDE-PT #001", (ex.InnerException ?? ex).Message);
                 return false;
             }
         }
