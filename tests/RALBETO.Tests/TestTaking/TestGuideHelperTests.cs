@@ -179,5 +179,20 @@ namespace RALBETO.Tests.TestTaking
             Assert.Equal(10, helper.GetCurrentQuestionId(ENavigationMode.NaviToSeeLater));
             Assert.Equal("1", (string)Q(guide, 11).Attribute("looked"));
         }
+
+        [Fact]
+        public void ResumingAGuideWithoutACurrentQuestionKeepsTheAnswers()
+        {
+            // Loader.InitPracticeTestGuide on a saved guide whose first question was answered.
+            var guide = new XElement("test", Question(10, 1, 1, looked: "1"), Question(11, 2, 1));
+            Q(guide, 10).SetAttributeValue("answered", 1);
+            var helper = new TestGuideHelper(ref guide);
+            int outOfSync = 0;
+
+            helper.CheckNavigation(ref outOfSync);
+
+            Assert.Equal(0, outOfSync);
+            Assert.Equal("1", (string)Q(guide, 10).Attribute("answered"));
+        }
     }
 }

@@ -89,7 +89,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
             try
             {
                 // If there's no unseen question and no current question, so need to start over
-                if ((notToSeeCount == 0 & questionsCount == toSeeCount & currentCount == 0) | currentCount == 0)
+                if (notToSeeCount == 0 & questionsCount == toSeeCount & currentCount == 0)
                 {
                     XElement q = Guide.Elements(XName.Get("question")).FirstOrDefault();
                     if (q != null)
