@@ -70,18 +70,18 @@ namespace RALBETO.Tests.Data
             var repository = RepositoryFactory.Instance.CreatePracticeTestRepository(null);
 
             var trials = await repository.GetTrialTestsAsync("en-US");
-            var run = await repository.RunTrialTestAsync(102, "en-US");
-            var guide = await repository.GetXmlGuideFromTrialTestAsync(102);
-            var questions = await repository.GetQuestionsFromTrialTestAsync(102, "en-US", guide.Data);
+            var run = await repository.RunTrialTestAsync(100, "en-US");
+            var guide = await repository.GetXmlGuideFromTrialTestAsync(100);
+            var questions = await repository.GetQuestionsFromTrialTestAsync(100, "en-US", guide.Data);
 
-            Assert.Equal(new[] { "100", "102" }, trials.Data.Descendants("Test").Select(t => (string)t.Attribute("testId")).Distinct().ToArray());
-            var data = run.Data.Element("test").Element("data");
-            Assert.Equal("4", (string)data.Attribute("type"));
-            Assert.Equal(2, data.Element("prjPoints").Element("points").Elements().Count());
-            Assert.Equal("4", (string)guide.Data.Element("question").Attribute("id"));
-            var question = questions.Data.Single();
-            Assert.Equal(new[] { "Heading 1" }, question.BlueWords.ToArray());
-            Assert.Equal(new[] { "Landscape" }, question.OrangeWords.ToArray());
+            // The client runs question tests only as trials.
+            Assert.Equal(new[] { "100" }, trials.Data.Descendants("Test").Select(t => (string)t.Attribute("testId")).Distinct().ToArray());
+            Assert.Equal("1", (string)run.Data.Element("test").Element("data").Attribute("type"));
+            Assert.Equal("100", (string)guide.Data.Attribute("id"));
+            Assert.Equal(new[] { 1, 2 }, guide.Data.Elements("question").Select(q => q.Elements("point").Count()).ToArray());
+            var question = questions.Data[1];
+            Assert.Equal(new[] { "customer" }, question.BlueWords.ToArray());
+            Assert.Equal(new[] { "client" }, question.OrangeWords.ToArray());
             Assert.Equal(2, question.XPoints.Elements("i").Count());
         }
 
