@@ -71,18 +71,11 @@ namespace ICSharpCode.AvalonEdit
             UpdateLineNumbers();
         }
 
-        /// <summary>Raised after every change of the text.</summary>
-        public event EventHandler TextChanged;
-
         public TextArea TextArea { get; }
 
         public TextDocument Document => TextArea.Document;
 
-        public TextEditorOptions Options
-        {
-            get { return TextArea.Options; }
-            set { TextArea.Options = value; }
-        }
+        public TextEditorOptions Options => TextArea.Options;
 
         /// <summary>The whole text; setting it puts the caret at the start.</summary>
         public string Text
@@ -91,7 +84,7 @@ namespace ICSharpCode.AvalonEdit
             set
             {
                 Document.Text = value;
-                CaretOffset = 0;
+                TextArea.CaretIndex = 0;
                 TextArea.ScrollToHome();
             }
         }
@@ -114,31 +107,11 @@ namespace ICSharpCode.AvalonEdit
             set { SetValue(SyntaxHighlightingProperty, value); }
         }
 
-        public int LineCount => Document.LineCount;
+        public int SelectionStart => TextArea.SelectionStart;
 
-        public int CaretOffset
-        {
-            get { return TextArea.CaretIndex; }
-            set { TextArea.CaretIndex = value; }
-        }
+        public int SelectionLength => TextArea.SelectionLength;
 
-        public int SelectionStart
-        {
-            get { return TextArea.SelectionStart; }
-            set { TextArea.SelectionStart = value; }
-        }
-
-        public int SelectionLength
-        {
-            get { return TextArea.SelectionLength; }
-            set { TextArea.SelectionLength = value; }
-        }
-
-        public string SelectedText
-        {
-            get { return TextArea.SelectedText; }
-            set { TextArea.SelectedText = value; }
-        }
+        public string SelectedText => TextArea.SelectedText;
 
         public void Select(int start, int length)
         {
@@ -150,16 +123,6 @@ namespace ICSharpCode.AvalonEdit
         {
             TextArea.UpdateLayout();
             if (TextArea.LineCount > 0) TextArea.ScrollToLine(Math.Max(0, Math.Min(line - 1, TextArea.LineCount - 1)));
-        }
-
-        /// <summary>Scrolls the 1-based <paramref name="line"/> and <paramref name="column"/> into view.</summary>
-        public void ScrollTo(int line, int column)
-        {
-            ScrollToLine(line);
-            TextArea.UpdateLayout();
-            var rect = TextArea.GetRectFromCharacterIndex(Document.GetOffset(line, column));
-            if (rect.IsEmpty || (rect.Left >= 0 && rect.Right <= TextArea.ViewportWidth)) return;
-            TextArea.ScrollToHorizontalOffset(Math.Max(0, TextArea.HorizontalOffset + rect.Left - TextArea.ViewportWidth / 2));
         }
 
         protected override int VisualChildrenCount => 1;
@@ -186,7 +149,6 @@ namespace ICSharpCode.AvalonEdit
         {
             UpdateLineNumbers();
             _marks.InvalidateVisual();
-            TextChanged?.Invoke(this, e);
         }
 
         private void OnTextScrolled(object sender, ScrollChangedEventArgs e)
@@ -218,6 +180,7 @@ namespace ICSharpCode.AvalonEdit
         /// <summary>Draws the tab, line-end and column-ruler marks over the visible lines of the text area.</summary>
         private sealed class MarkLayer : FrameworkElement
         {
+            private const int ColumnRulerPosition = 80;
             private static readonly Brush MarkBrush = Brushes.DarkGray;
             private readonly TextArea _textArea;
 
@@ -256,7 +219,7 @@ namespace ICSharpCode.AvalonEdit
                 if (options.ShowColumnRuler)
                 {
                     var origin = _textArea.GetRectFromCharacterIndex(_textArea.GetCharacterIndexFromLineIndex(first));
-                    double x = origin.Left + Format("0").WidthIncludingTrailingWhitespace * options.ColumnRulerPosition;
+                    double x = origin.Left + Format("0").WidthIncludingTrailingWhitespace * ColumnRulerPosition;
                     drawingContext.DrawLine(new Pen(MarkBrush, 1), new Point(x, 0), new Point(x, _textArea.ViewportHeight));
                 }
                 drawingContext.Pop();

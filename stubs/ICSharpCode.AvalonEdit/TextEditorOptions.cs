@@ -4,10 +4,8 @@ namespace ICSharpCode.AvalonEdit
     /// <summary>Display and indentation settings of a <see cref="TextEditor"/>.</summary>
     public class TextEditorOptions
     {
-        /// <summary>Draws a vertical line at <see cref="ColumnRulerPosition"/>.</summary>
+        /// <summary>Draws a vertical line at column 80.</summary>
         public bool ShowColumnRuler { get; set; }
-
-        public int ColumnRulerPosition { get; set; } = 80;
 
         /// <summary>Marks each line end with a pilcrow.</summary>
         public bool ShowEndOfLine { get; set; }
@@ -15,11 +13,7 @@ namespace ICSharpCode.AvalonEdit
         /// <summary>Marks each tab character with a chevron.</summary>
         public bool ShowTabs { get; set; }
 
-        public int IndentationSize { get; set; } = 4;
-
-        public bool ConvertTabsToSpaces { get; set; }
-
-        /// <summary>One level of indentation: a tab, or <see cref="IndentationSize"/> spaces.</summary>
-        public string IndentationString => ConvertTabsToSpaces ? new string(' ', IndentationSize) : "\t";
+        /// <summary>One level of indentation: a tab.</summary>
+        public string IndentationString => "\t";
     }
 }

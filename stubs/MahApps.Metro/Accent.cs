@@ -13,8 +13,6 @@ namespace MahApps.Metro
 
         public Accent(string name, Uri resourceAddress)
         {
-            if (name == null) throw new ArgumentNullException(nameof(name));
-            if (resourceAddress == null) throw new ArgumentNullException(nameof(resourceAddress));
             Name = name;
             ResourceAddress = resourceAddress;
         }
@@ -28,15 +26,10 @@ namespace MahApps.Metro
             get { return _resources ?? (_resources = new ResourceDictionary { Source = ResourceAddress }); }
         }
 
-        /// <summary>True when the dictionary is this accent's: the same instance or loaded from the same place.</summary>
+        /// <summary>True when the dictionary is this accent's: loaded from the same place.</summary>
         internal bool Owns(ResourceDictionary dictionary)
         {
-            return ReferenceEquals(dictionary, _resources) || ThemeManager.SameSource(dictionary.Source, ResourceAddress);
-        }
-
-        public override string ToString()
-        {
-            return Name;
+            return Equals(dictionary.Source, ResourceAddress);
         }
     }
 }

@@ -13,8 +13,6 @@ namespace MahApps.Metro
 
         public AppTheme(string name, Uri resourceAddress)
         {
-            if (name == null) throw new ArgumentNullException(nameof(name));
-            if (resourceAddress == null) throw new ArgumentNullException(nameof(resourceAddress));
             Name = name;
             ResourceAddress = resourceAddress;
         }
@@ -30,12 +28,7 @@ namespace MahApps.Metro
 
         internal bool Owns(ResourceDictionary dictionary)
         {
-            return ReferenceEquals(dictionary, _resources) || ThemeManager.SameSource(dictionary.Source, ResourceAddress);
-        }
-
-        public override string ToString()
-        {
-            return Name;
+            return Equals(dictionary.Source, ResourceAddress);
         }
     }
 }

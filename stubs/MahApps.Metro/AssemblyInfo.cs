@@ -4,4 +4,3 @@ using System.Windows.Markup;
 
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/controls", "MahApps.Metro.Controls")]
-[assembly: XmlnsPrefix("http://metro.mahapps.com/winfx/xaml/controls", "mah")]

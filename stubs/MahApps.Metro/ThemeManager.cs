@@ -1,8 +1,6 @@
 // Stand-in for MahApps.Metro: only the members this project calls; not the library.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO.Packaging;
 using System.Linq;
 using System.Windows;
 
@@ -19,9 +17,7 @@ namespace MahApps.Metro
 
         static ThemeManager()
         {
-            // Reading the scheme name registers "pack:" before the first pack URI is built.
-            var packScheme = PackUriHelper.UriSchemePack;
-            var baseAddress = packScheme + "://application:,,,/MahApps.Metro;component/Styles/Accents/";
+            const string baseAddress = "pack://application:,,,/MahApps.Metro;component/Styles/Accents/";
 
             AccentList.Add(new Accent("Blue", new Uri(baseAddress + "Blue.xaml")));
             AppThemeList.Add(new AppTheme("BaseLight", new Uri(baseAddress + "BaseLight.xaml")));
@@ -30,20 +26,18 @@ namespace MahApps.Metro
 
         public static IEnumerable<Accent> Accents
         {
-            get { return new ReadOnlyCollection<Accent>(AccentList); }
+            get { return AccentList; }
         }
 
         public static IEnumerable<AppTheme> AppThemes
         {
-            get { return new ReadOnlyCollection<AppTheme>(AppThemeList); }
+            get { return AppThemeList; }
         }
 
-        /// <summary>Registers an accent; false when one with that name is already known.</summary>
-        public static bool AddAccent(string name, Uri resourceAddress)
+        /// <summary>Registers an accent, unless one with that name is already known.</summary>
+        public static void AddAccent(string name, Uri resourceAddress)
         {
-            if (GetAccent(name) != null) return false;
-            AccentList.Add(new Accent(name, resourceAddress));
-            return true;
+            if (GetAccent(name) == null) AccentList.Add(new Accent(name, resourceAddress));
         }
 
         public static Accent GetAccent(string accentName)
@@ -59,44 +53,29 @@ namespace MahApps.Metro
         /// <summary>Applies the accent and theme to the whole application; a null one leaves that part as it is.</summary>
         public static void ChangeAppStyle(Application app, Accent newAccent, AppTheme newTheme)
         {
-            if (app == null) throw new ArgumentNullException(nameof(app));
             ApplyStyle(app.Resources, newAccent, newTheme);
         }
 
         /// <summary>Applies the accent and theme to one window only; a null one leaves that part as it is.</summary>
         public static void ChangeAppStyle(Window window, Accent newAccent, AppTheme newTheme)
         {
-            if (window == null) throw new ArgumentNullException(nameof(window));
             ApplyStyle(window.Resources, newAccent, newTheme);
         }
 
         /// <summary>The theme and accent merged into the application's resources; null when there is neither.</summary>
         public static Tuple<AppTheme, Accent> DetectAppStyle(Application app)
         {
-            if (app == null) throw new ArgumentNullException(nameof(app));
             return Detect(app.Resources);
         }
 
         /// <summary>The theme and accent in effect for the window: its own, else the application's.</summary>
         public static Tuple<AppTheme, Accent> DetectAppStyle(Window window)
         {
-            if (window == null) throw new ArgumentNullException(nameof(window));
             var own = Detect(window.Resources);
             var app = Application.Current == null ? null : Detect(Application.Current.Resources);
             if (own == null) return app;
             if (app == null) return own;
             return Tuple.Create(own.Item1 ?? app.Item1, own.Item2 ?? app.Item2);
-        }
-
-        internal static bool SameSource(Uri source, Uri address)
-        {
-            return source != null && string.Equals(PathOf(source), PathOf(address), StringComparison.OrdinalIgnoreCase);
-        }
-
-        private static string PathOf(Uri uri)
-        {
-            var path = Uri.UnescapeDataString(uri.IsAbsoluteUri ? uri.AbsolutePath : uri.OriginalString);
-            return "/" + path.TrimStart('/');
         }
 
         private static void ApplyStyle(ResourceDictionary resources, Accent newAccent, AppTheme newTheme)
@@ -121,9 +100,8 @@ namespace MahApps.Metro
             // Later merged dictionaries win, so the last match is the one in effect.
             foreach (var dictionary in resources.MergedDictionaries)
             {
-                var nested = Detect(dictionary);
-                theme = AppThemeList.LastOrDefault(t => t.Owns(dictionary)) ?? nested?.Item1 ?? theme;
-                accent = AccentList.LastOrDefault(a => a.Owns(dictionary)) ?? nested?.Item2 ?? accent;
+                theme = AppThemeList.FirstOrDefault(t => t.Owns(dictionary)) ?? theme;
+                accent = AccentList.FirstOrDefault(a => a.Owns(dictionary)) ?? accent;
             }
             return theme == null && accent == null ? null : Tuple.Create(theme, accent);
         }

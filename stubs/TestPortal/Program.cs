@@ -34,7 +34,6 @@ namespace TestPortal
         private static XElement _seed;
         private static string _secret, _docsRoot;
         private static readonly List<UserTestRecord> UserTests = new List<UserTestRecord>();
-        private static readonly List<XElement> ScriptHistory = new List<XElement>();
         private static long _nextUserTestId = 5000, _nextUserCodeId = 900;
         private static readonly object Gate = new object();
 
@@ -94,15 +93,20 @@ namespace TestPortal
         private static Reply Json(object o) => new Reply { Status = 200, Type = "application/json", Text = o is string s ? s : JsonConvert.SerializeObject(o) };
         private static Reply NotFound(string why) => new Reply { Status = 404, Type = "text/plain", Text = why };
         private static Reply Forbidden(string why) => new Reply { Status = 403, Type = "text/plain", Text = why };
+        // The reply for a record that was looked up: 404 when there is none.
+        private static Reply Found<T>(T record, string what, Func<T, Reply> reply) where T : class =>
+            record == null ? NotFound("no such " + what) : reply(record);
         // An XElement as Json.NET's XmlNodeConverter writes it, so that XElement members of the
         // client's wrapper types read it back.
         private static JRaw XJson(XElement x) => x == null ? null : new JRaw(JsonConvert.SerializeXNode(x));
 
-        private static void Send(HttpListenerContext ctx, int status, string type, string text)
+        private static void Send(HttpListenerContext ctx, int status, string type, string text) =>
+            Send(ctx, status, type + "; charset=utf-8", new UTF8Encoding(false).GetBytes(text ?? ""));
+
+        private static void Send(HttpListenerContext ctx, int status, string type, byte[] bytes)
         {
-            var bytes = new UTF8Encoding(false).GetBytes(text ?? "");
             ctx.Response.StatusCode = status;
-            ctx.Response.ContentType = type + "; charset=utf-8";
+            ctx.Response.ContentType = type;
             ctx.Response.ContentLength64 = bytes.Length;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.Close();
@@ -112,11 +116,7 @@ namespace TestPortal
         {
             var full = Path.GetFullPath(Path.Combine(_docsRoot, relative.Replace('/', Path.DirectorySeparatorChar)));
             if (!full.StartsWith(Path.GetFullPath(_docsRoot)) || !File.Exists(full)) { Send(ctx, 404, "text/plain", "no such document"); return; }
-            var bytes = File.ReadAllBytes(full);
-            ctx.Response.ContentType = "application/octet-stream";
-            ctx.Response.ContentLength64 = bytes.Length;
-            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
+            Send(ctx, 200, "application/octet-stream", File.ReadAllBytes(full));
         }
 
         // Authorization: amx {appId}:{base64 HMAC-SHA256}:{nonce}:{unix seconds}; the HMAC covers
@@ -150,6 +150,8 @@ namespace TestPortal
         private static IEnumerable<XElement> Seed(string list) => _seed.Element(list).Elements();
         private static XElement ById(string list, long id) => Seed(list).FirstOrDefault(e => L(A(e, "id")) == id);
         private static XElement Student(long id) => ById("students", id);
+        private static XElement Test(long id) => ById("tests", id);
+        private static UserTestRecord UserTest(long? id) => UserTests.FirstOrDefault(u => u.Id == id);
         private static IEnumerable<XElement> QuestionsOf(XElement test) => Seed("questions").Where(x => A(x, "testId") == A(test, "id"));
         private static XElement ProductOf(XElement test) => ById("products", L(A(test, "productId")));
         private static XElement CategoryOf(XElement product) => ById("categories", L(A(product, "categoryId")));
@@ -165,7 +167,6 @@ namespace TestPortal
         {
             var route = string.Join("/", s.TakeWhile(p => !char.IsDigit(p.FirstOrDefault())));
             var ids = s.Skip(route.Split('/').Length).Select(L).ToArray();
-            var lang = Arg(query, "lang") ?? "en-US";
             JObject json = body.Length > 0 && body[0] == (byte)'{' ? JObject.Parse(Encoding.UTF8.GetString(body)) : null;
             switch (verb + " " + route)
             {
@@ -179,16 +180,8 @@ namespace TestPortal
                         return Json(new { Data = XJson(Catalogue(TestsOfCode(code))) });
                     }
                 case "GET AccessCode/Validate": return ValidateCode(ids[0], query);
-                case "GET Ralbeto/SampleDocuments/Test":
-                    {
-                        var test = ById("tests", ids[0]);
-                        return test == null ? NotFound("no such test") : Json(DocList(test));
-                    }
-                case "GET Ralbeto/SampleDocuments/Question":
-                    {
-                        var question = ById("questions", ids[0]);
-                        return question == null ? NotFound("no such question") : Json(DocList(question));
-                    }
+                case "GET Ralbeto/SampleDocuments/Test": return Found(Test(ids[0]), "test", t => Json(DocList(t)));
+                case "GET Ralbeto/SampleDocuments/Question": return Found(ById("questions", ids[0]), "question", x => Json(DocList(x)));
                 case "GET Ralbeto/Statistics":
                     if (Student(ids[0]) == null) return NotFound("no such student");
                     return Xml(new XElement("statistics", new XElement("c",
@@ -198,45 +191,20 @@ namespace TestPortal
                 case "GET Ralbeto/FeedbackCategories": return Json(Seed("feedbackCategories").Select(c => c.Value).ToList());
                 case "GET PracticeTest/TrialTests": return Json(new { Data = XJson(Catalogue(Seed("tests").Where(t => A(t, "trial") == "1"))) });
                 case "GET PracticeTest/RunNew": return RunNew(ids[0], ids[1], ids[2], Arg(query, "ada") == "True");
-                case "GET PracticeTest/RunTrial":
-                    {
-                        var test = TrialTest(ids[0]);
-                        return test == null ? NotFound("no such trial test") : Xml(new XElement("run", new XElement("test", TestData(test, null))));
-                    }
+                case "GET PracticeTest/RunTrial": return Found(TrialTest(ids[0]), "trial test", t => Xml(Run(t, null)));
                 case "GET PracticeTest/Note":
-                    {
-                        var test = ById("tests", ids[0]);
-                        if (test == null) return NotFound("no such test");
-                        return Xml(A(test, "note") == "" ? new XElement("nil") : new XElement("notes", new XElement("note", new XAttribute("Text", A(test, "note")))));
-                    }
+                    return Found(Test(ids[0]), "test", t => Xml(A(t, "note") == "" ? new XElement("nil") : new XElement("notes", new XElement("note", new XAttribute("Text", A(t, "note"))))));
                 case "GET PracticeTest/Questions/TestTaken":
+                    return Found(UserTest(ids[0]), "user test", ut =>
                     {
-                        var ut = UserTests.FirstOrDefault(u => u.Id == ids[0]);
-                        if (ut == null) return NotFound("no such user test");
                         var order = ut.Guide.Elements("question").Select(g => A(g, "id")).ToList();
                         return Json(QuestionsOf(ut.Test).OrderBy(x => order.IndexOf(A(x, "id"))).Select(QuestionRow));
-                    }
-                case "GET PracticeTest/Questions/Trial":
-                    {
-                        var test = TrialTest(ids[0]);
-                        return test == null ? NotFound("no such trial test") : Json(QuestionsOf(test).Select(QuestionRow));
-                    }
-                case "GET PracticeTest/SavedTestData":
-                    {
-                        var ut = UserTests.FirstOrDefault(u => u.Id == ids[0]);
-                        return ut == null ? NotFound("no such user test") : Xml(new XElement("saved", TestData(ut.Test, ut)));
-                    }
+                    });
+                case "GET PracticeTest/Questions/Trial": return Found(TrialTest(ids[0]), "trial test", t => Json(QuestionsOf(t).Select(QuestionRow)));
+                case "GET PracticeTest/SavedTestData": return Found(UserTest(ids[0]), "user test", ut => Xml(new XElement("saved", TestData(ut.Test, ut))));
                 case "GET PracticeTest/SavedTests": return SavedTests(ids[0]);
-                case "GET PracticeTest/Guide/Trial":
-                    {
-                        var test = TrialTest(ids[0]);
-                        return test == null ? NotFound("no such trial test") : Xml(NewGuide(test, QuestionsOf(test)));
-                    }
-                case "GET PracticeTest/Guide/UserTest":
-                    {
-                        var ut = UserTests.FirstOrDefault(u => u.Id == ids[0]);
-                        return ut == null ? NotFound("no such user test") : Xml(ut.Guide);
-                    }
+                case "GET PracticeTest/Guide/Trial": return Found(TrialTest(ids[0]), "trial test", t => Xml(NewGuide(t, QuestionsOf(t))));
+                case "GET PracticeTest/Guide/UserTest": return Found(UserTest(ids[0]), "user test", ut => Xml(ut.Guide));
                 case "POST PracticeTest/Save": return Store(json, false);
                 case "POST PracticeTest/Complete": return Store(json, true);
                 // Validation-tool services
@@ -257,39 +225,20 @@ namespace TestPortal
                         .Select(t => new { Id = L(A(t, "id")), Name = A(t, "name"), TemplateFolder = A(t, "folder") }));
                 case "GET ObviVanTWS4/TestType":
                     {
-                        var test = ById("tests", ids[0]);
+                        var test = Test(ids[0]);
                         return Json(test == null ? -1 : L(A(test, "typeTest")));
                     }
                 case "GET ObviVanTWS4/QuestionNames":
-                    {
-                        var test = ById("tests", ids[0]);
-                        return test == null ? NotFound("no such test") : Json(QuestionsOf(test).Select(x => new { Id = L(A(x, "id")), Name = A(x, "name"), Version = L(A(x, "ver")) }));
-                    }
+                    return Found(Test(ids[0]), "test", t => Json(QuestionsOf(t).Select(x => new { Id = L(A(x, "id")), Name = A(x, "name"), Version = L(A(x, "ver")) })));
                 case "GET ObviVanTWS4/QuestionInfo":
                     {
                         var question = ById("questions", ids[0]);
                         if (question == null || ById("cultures", ids[1]) == null) return NotFound("no such question or language");
                         return Json(QuestionRow(question));
                     }
-                case "GET ObviVanTWS4/RunTest":
-                    {
-                        var test = ById("tests", ids[0]);
-                        return test == null ? NotFound("no such test") : Xml(new XElement("run", new XElement("test", TestData(test, null))));
-                    }
-                case "POST ObviVanTWS4/QuestionsFromGuide":
-                    {
-                        var test = ById("tests", ids[0]);
-                        if (test == null) return NotFound("no such test");
-                        var chosen = GuideIds(json);
-                        return Json(QuestionsOf(test).Where(x => chosen == null || chosen.Contains(A(x, "id"))).Select(QuestionRow));
-                    }
-                case "POST ObviVanTWS4/GuideFromUserTest":
-                    {
-                        var test = ById("tests", ids[0]);
-                        if (test == null) return NotFound("no such test");
-                        var chosen = GuideIds(json);
-                        return Xml(NewGuide(test, QuestionsOf(test).Where(x => chosen == null || chosen.Contains(A(x, "id")))));
-                    }
+                case "GET ObviVanTWS4/RunTest": return Found(Test(ids[0]), "test", t => Xml(Run(t, null)));
+                case "POST ObviVanTWS4/QuestionsFromGuide": return Found(Test(ids[0]), "test", t => Json(GuideQuestions(t, json).Select(QuestionRow)));
+                case "POST ObviVanTWS4/GuideFromUserTest": return Found(Test(ids[0]), "test", t => Xml(NewGuide(t, GuideQuestions(t, json))));
                 case "POST ObviVanTWS4/UpdateScript/Live": return UpdateScript(json, "script");
                 case "POST ObviVanTWS4/UpdateScript/Mirror": return UpdateScript(json, "mirrorScript");
             }
@@ -301,8 +250,6 @@ namespace TestPortal
             var st = Seed("students").FirstOrDefault(x => string.Equals(A(x, "user"), (string)b?["Uname"], StringComparison.OrdinalIgnoreCase) && A(x, "pass") == (string)b["Pass"]);
             if (st == null)
                 return Json(new { Message = new { Success = 0, MessageSuccess = "The user name or password is not correct." }, Data = (object)null });
-            st.SetAttributeValue("lastLoginId", (string)b["LoginId"]);
-            st.SetAttributeValue("lastIp", (string)b["IpAddress"]);
             return Json(new { Message = new { Success = 1, MessageSuccess = "Welcome " + A(st, "firstName") }, Data = new { Id = L(A(st, "id")), FirstName = A(st, "firstName"), LastName = A(st, "lastName") } });
         }
 
@@ -313,12 +260,12 @@ namespace TestPortal
             foreach (var a in Activations(studentId))
             {
                 var c = Code(L(A(a, "codeId")));
+                var used = UsedRuns(studentId, L(A(c, "codeId")));
                 x.Add(new XElement("code",
                     new XElement("codeId", A(c, "codeId")), new XElement("userCodeId", A(a, "userCodeId")), new XElement("code", A(c, "code")),
                     new XElement("typeCodeId", A(c, "typeCodeId")), new XElement("mode", A(c, "mode")), new XElement("isAssociate", "0"),
                     new XElement("reviewResults", A(c, "reviewResults")), new XElement("ucExpirationDate", A(c, "expiration")),
-                    new XElement("userCodeAvailable", L(A(c, "uses")) - UsedRuns(studentId, L(A(c, "codeId")))),
-                    new XElement("userCodeUsed", UsedRuns(studentId, L(A(c, "codeId")))),
+                    new XElement("userCodeAvailable", L(A(c, "uses")) - used), new XElement("userCodeUsed", used),
                     new XElement("assocProdId", A(c, "products").Split(' ')[0]), new XElement("isProctor", A(c, "isProctor")), new XElement("isADA", A(c, "isADA"))));
             }
             return Xml(x);
@@ -377,7 +324,7 @@ namespace TestPortal
 
         private static XElement TrialTest(long id)
         {
-            var t = ById("tests", id);
+            var t = Test(id);
             return t != null && A(t, "trial") == "1" ? t : null;
         }
 
@@ -396,11 +343,16 @@ namespace TestPortal
                 new XAttribute("correct", 0), new XAttribute("obtained", 0),
                 x.Element("instructions").Elements("i").Select(i => new XElement("point", new XAttribute("id", A(i, "Id")), new XAttribute("isCorrect", 0), new XAttribute("lck", 0))))));
 
-        private static HashSet<string> GuideIds(JObject b)
+        // The questions of the test that the posted guide lists (all of them without a guide).
+        private static IEnumerable<XElement> GuideQuestions(XElement test, JObject b)
         {
             var text = (string)b?["Guide"];
-            return string.IsNullOrWhiteSpace(text) ? null : new HashSet<string>(XElement.Parse(text).Elements("q").Select(e => A(e, "id")));
+            if (string.IsNullOrWhiteSpace(text)) return QuestionsOf(test);
+            var chosen = new HashSet<string>(XElement.Parse(text).Elements("q").Select(e => A(e, "id")));
+            return QuestionsOf(test).Where(x => chosen.Contains(A(x, "id")));
         }
+
+        private static XElement Run(XElement test, UserTestRecord ut) => new XElement("run", new XElement("test", TestData(test, ut)));
 
         // test/data as RunNew, RunTrial, RunTest and SavedTestData give it; ut is null for a run
         // without a user test.
@@ -432,7 +384,7 @@ namespace TestPortal
         private static Reply RunNew(long userId, long testId, long codeId, bool ada)
         {
             string refusal = null;
-            var test = ById("tests", testId);
+            var test = Test(testId);
             var code = Code(codeId);
             if (Student(userId) == null) refusal = "Unknown student.";
             else if (test == null) refusal = "Unknown test.";
@@ -450,7 +402,8 @@ namespace TestPortal
                 Hrs = (int)L(A(test, "hrs")), Min = (int)L(A(test, "min")), Sec = (int)L(A(test, "sec")), Guide = NewGuide(test, QuestionsOf(test))
             };
             UserTests.Add(ut);
-            var x = new XElement("run", new XElement("test", TestData(test, ut)), new XElement("Result", new XAttribute("userTestId", ut.Id)));
+            var x = Run(test, ut);
+            x.Add(new XElement("Result", new XAttribute("userTestId", ut.Id)));
             return Json(new { Data = XJson(x), Message = new { Success = 1, MessageSuccess = "Test created." } });
         }
 
@@ -469,7 +422,7 @@ namespace TestPortal
 
         private static Reply Store(JObject b, bool complete)
         {
-            var ut = UserTests.FirstOrDefault(u => u.Id == (long?)b?["userTestId"]);
+            var ut = UserTest((long?)b?["userTestId"]);
             if (ut == null) return Json(new { Success = 0, MessageSuccess = "Unknown user test." });
             if (ut.Status == 2) return Json(new { Success = 0, MessageSuccess = "The test is already completed." });
             XElement guide;
@@ -504,8 +457,6 @@ namespace TestPortal
             if (question == null || tester == null || A(tester, "canUpdate") != "1" || string.IsNullOrWhiteSpace((string)b["Script"]))
                 return Json(new { Success = false });
             question.SetElementValue(target, (string)b["Script"]);
-            ScriptHistory.Add(new XElement("update", new XAttribute("question", A(question, "id")), new XAttribute("target", target),
-                new XAttribute("user", user), new XAttribute("comment", (string)b["Comment"] ?? ""), new XAttribute("at", DateTime.Now.ToString("s"))));
             return Json(new { Success = true });
         }
     }

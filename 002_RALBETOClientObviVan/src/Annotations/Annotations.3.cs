@@ -14,13 +14,5 @@ namespace RALBETO.Client.ObviVan.Annotations {
     /// </summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute {
-        public NotifyPropertyChangedInvocatorAttribute() {
-        }
-
-        public NotifyPropertyChangedInvocatorAttribute(string parameterName) {
-            ParameterName = parameterName;
-        }
-
-        public string ParameterName { get; private set; }
     }
 }

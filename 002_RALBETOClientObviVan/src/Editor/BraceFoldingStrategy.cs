@@ -15,9 +15,6 @@ namespace RALBETO.Client.ObviVan.Editor
 
         public void UpdateFoldings(FoldingManager manager, TextDocument document)
         {
-            if (manager == null || document == null)
-                return;
-
             manager.UpdateFoldings(CreateNewFoldings(document.Text), -1);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Media;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
@@ -17,27 +16,7 @@ namespace RALBETO.Client.ObviVan.Editor
             Text = text;
         }
 
-        public ImageSource Image
-        {
-            get { return null; }
-        }
-
         public string Text { get; private set; }
-
-        public object Content
-        {
-            get { return Text; }
-        }
-
-        public object Description
-        {
-            get { return Text; }
-        }
-
-        public double Priority
-        {
-            get { return 0; }
-        }
 
         public void Complete(TextArea textArea, ISegment completionSegment, EventArgs insertionRequestEventArgs)
         {

@@ -11,8 +11,6 @@ namespace RALBETO.Client.ObviVan.Presentation
         /// </summary>
         public static T GetWindow<T>(this Application app, string windowName) where T : Window
         {
-            if (app == null) return null;
-
             return app.Windows.OfType<T>().FirstOrDefault(w => w.Name == windowName);
         }
     }

@@ -12,7 +12,6 @@ using MahApps.Metro;
 using RALBETO.Client.Common;
 using RALBETO.Client.Common.Global;
 using RALBETO.Client.Data;
-using RALBETO.Client.Data.Repository;
 using RALBETO.Client.Models.Enum;
 using RALBETO.Client.Models.Interfaces;
 using RALBETO.Client.ObviVan.BusinessLogic.Core;
@@ -39,10 +38,8 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         private TestGuideHelper _guideHelper;
         private XElement _guide;
-        private IRalbetoRepository _ralbetoContext;
         private int _currentQuestionId;
         private bool _leaving;
-        private bool _helpBoxOpen;
 
         public QuestionTestRunner()
         {
@@ -56,15 +53,6 @@ namespace RALBETO.Client.ObviVan.Presentation
             Left = 0;
             Top = 0;
             FlowDirection = (FlowDirection)ClientSettings.Instance.FlowDirection;
-        }
-
-        /// <summary>
-        /// When no repository has been assigned, each read creates a new one from the factory.
-        /// </summary>
-        public IRalbetoRepository RalbetoContext
-        {
-            get { return _ralbetoContext ?? RepositoryFactory.Instance.CreateRalbetoRepository(CommObject.UserProxyDataHandler.Proxy); }
-            set { _ralbetoContext = value; }
         }
 
         private bool IsReviewRun
@@ -97,7 +85,6 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         public void HelpBoxWindowClosed()
         {
-            _helpBoxOpen = false;
             HelpCmd.IsEnabled = true;
         }
 
@@ -208,38 +195,20 @@ namespace RALBETO.Client.ObviVan.Presentation
             }
         }
 
+        /// <summary>
+        /// The help box stays single: the button is off while it is open (HelpBoxWindowClosed).
+        /// </summary>
         private void HelpCmd_Click(object sender, RoutedEventArgs e)
         {
-            if (_helpBoxOpen) return;
+            var help = WithSession(new HelpBox { ParentTop = Top });
 
-            var help = new HelpBox
-            {
-                ParentTop = Top,
-                IsTrialTest = IsTrialTest,
-                UserSigned = UserSigned,
-                Test = Test,
-                UserTest = UserTest,
-                CommObject = CommObject
-            };
-            if (ClientSettings.Instance.IsValidationTool) help.SelectedData = SelectedData;
-
-            _helpBoxOpen = true;
             HelpCmd.IsEnabled = false;
             help.Show();
         }
 
         private void QuestionListCmd_Click(object sender, RoutedEventArgs e)
         {
-            var list = new QuestionList(Top)
-            {
-                IsTrialTest = IsTrialTest,
-                IsReviewTest = IsReviewTest,
-                UserSigned = UserSigned,
-                Test = Test,
-                UserTest = UserTest,
-                CommObject = CommObject
-            };
-            if (ClientSettings.Instance.IsValidationTool) list.SelectedData = SelectedData;
+            var list = WithSession(new QuestionList(Top));
 
             // The runner waits while the list is open; the list calls QuestionListWindowClosed.
             DisableButtons();
@@ -274,10 +243,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             _guideHelper.SetAction(EQuestionAction.StartUs, false);
             _guideHelper.SetAction(EQuestionAction.Marked, true);
             _guideHelper.SetAction(EQuestionAction.MakeCurrent, false);
-            UserTest.SetGuide(_guide);
-            UserTest.UpdateQuestion(_currentQuestionId);
-            await CloseOfficeAppAsync();
-            await GoToNextQuestion();
+            await LeaveQuestionAsync();
         }
 
         /// <summary>
@@ -297,10 +263,7 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             DisableButtons();
             _guideHelper.SetNavigation(ENavigationAction.Skip, true);
-            UserTest.SetGuide(_guide);
-            UserTest.UpdateQuestion(_currentQuestionId);
-            await CloseOfficeAppAsync();
-            await GoToNextQuestion();
+            await LeaveQuestionAsync();
         }
 
         /// <summary>
@@ -341,7 +304,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 // Without a test the id comes from the id attribute of the guide.
                 if (testId <= 0) testId = UserTest.PracticeTestTestGuide.Attribute(XName.Get("id")).GetValue<long>();
 
-                var results = await RalbetoContext.GetSampleDocumentsForTestAsync(testId, ClientSettings.Instance.CurrentLanguagePrefix);
+                var results = await RepositoryFactory.Instance.CreateRalbetoRepository(CommObject.UserProxyDataHandler.Proxy).GetSampleDocumentsForTestAsync(testId, ClientSettings.Instance.CurrentLanguagePrefix);
                 templates = results.Select(res => res.FilePath).Distinct().ToList();
                 if (templates.Count == 0) return true;
             }
@@ -415,10 +378,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             {
                 ShowUserPreValidationCodeError(id, errors);
                 _guideHelper.SetNavigation(ENavigationAction.Skip, true);
-                UserTest.SetGuide(_guide);
-                UserTest.UpdateQuestion(id);
-                await CloseOfficeAppAsync();
-                await GoToNextQuestion();
+                await LeaveQuestionAsync();
                 return;
             }
 
@@ -493,6 +453,18 @@ namespace RALBETO.Client.ObviVan.Presentation
                 return id;
 
             return 0;
+        }
+
+        /// <summary>
+        /// After the guide entry of the question on screen has been changed: the change is kept on
+        /// the user test, the Office application is closed and the next question comes up.
+        /// </summary>
+        private async Task LeaveQuestionAsync()
+        {
+            UserTest.SetGuide(_guide);
+            UserTest.UpdateQuestion(_currentQuestionId);
+            await CloseOfficeAppAsync();
+            await GoToNextQuestion();
         }
 
         private async Task GoToNextQuestion()
@@ -609,15 +581,11 @@ namespace RALBETO.Client.ObviVan.Presentation
         /// </summary>
         private void SetUpCountDown()
         {
-            if (UserTest.ElapsedTime == null) UserTest.ElapsedTime = new TestTime(0, 0, 0);
-
-            var remaining = UserTest.RemainingTime == null
-                                ? TimeSpan.Zero
-                                : new TimeSpan(UserTest.RemainingTime.Hours, UserTest.RemainingTime.Minutes, UserTest.RemainingTime.Seconds);
+            var remaining = ToTimeSpan(UserTest.RemainingTime);
 
             CountDownTimerControl.IsCountDown = UserTest.Mode != ETestMode.Training && !IsReviewRun && remaining > TimeSpan.Zero;
             CountDownTimerControl.TimeSpan = CountDownTimerControl.IsCountDown ? remaining : TimeSpan.Zero;
-            CountDownTimerControl.ElapsedTimeSpan = new TimeSpan(UserTest.ElapsedTime.Hours, UserTest.ElapsedTime.Minutes, UserTest.ElapsedTime.Seconds);
+            CountDownTimerControl.ElapsedTimeSpan = ToTimeSpan(UserTest.ElapsedTime);
         }
 
         private void StartCountDown()
@@ -636,10 +604,16 @@ namespace RALBETO.Client.ObviVan.Presentation
 
             var remaining = CountDownTimerControl.IsCountDown
                                 ? CountDownTimerControl.TimeSpan
-                                : UserTest.RemainingTime == null
-                                      ? TimeSpan.Zero
-                                      : new TimeSpan(UserTest.RemainingTime.Hours, UserTest.RemainingTime.Minutes, UserTest.RemainingTime.Seconds);
+                                : ToTimeSpan(UserTest.RemainingTime);
             UserTest.UpdateTimes(remaining, CountDownTimerControl.ElapsedTimeSpan);
+        }
+
+        /// <summary>
+        /// A clock value of the user test as a TimeSpan; none counts as zero.
+        /// </summary>
+        private static TimeSpan ToTimeSpan(TestTime time)
+        {
+            return time == null ? TimeSpan.Zero : new TimeSpan(time.Hours, time.Minutes, time.Seconds);
         }
 
         private void DisableButtons()
@@ -666,19 +640,20 @@ namespace RALBETO.Client.ObviVan.Presentation
             if (help != null) help.Close();
         }
 
-        private RootWindow CreateRootWindow()
+        /// <summary>
+        /// Hands the session on to a window this runner opens (the validation tool's selection
+        /// only in the validation tool).
+        /// </summary>
+        private T WithSession<T>(T window) where T : WindowBase
         {
-            var root = new RootWindow
-            {
-                IsTrialTest = IsTrialTest,
-                IsReviewTest = IsReviewTest,
-                UserSigned = UserSigned,
-                Test = Test,
-                UserTest = UserTest,
-                CommObject = CommObject
-            };
-            if (ClientSettings.Instance.IsValidationTool) root.SelectedData = SelectedData;
-            return root;
+            window.IsTrialTest = IsTrialTest;
+            window.IsReviewTest = IsReviewTest;
+            window.UserSigned = UserSigned;
+            window.Test = Test;
+            window.UserTest = UserTest;
+            window.CommObject = CommObject;
+            if (ClientSettings.Instance.IsValidationTool) window.SelectedData = SelectedData;
+            return window;
         }
 
         /// <summary>
@@ -689,7 +664,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             StopCountDown();
             _leaving = true;
             CloseHelpBox();
-            var root = CreateRootWindow();
+            var root = WithSession(new RootWindow());
             root.Show();
             root.RootFrame.Navigate(new Feedback { FeedId = questionId });
             Close();
@@ -705,7 +680,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             CloseHelpBox();
             var list = Application.Current.GetWindow<QuestionList>("QuestionListWindow");
             if (list != null) list.Close();
-            var root = CreateRootWindow();
+            var root = WithSession(new RootWindow());
             root.Show();
             if (IsTrialTest || IsReviewRun)
                 root.RootFrame.Navigate(new Results());

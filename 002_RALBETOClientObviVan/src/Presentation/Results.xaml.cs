@@ -190,7 +190,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 
                 }
 
-                LblMessage.Content = GlobalRsrc.ResourceManager.GetString(UserTest.FinalScore.Status == 1 ? "txtTestPassed" : "txtTestFailed");
+                LblMessage.Content = UserTest.FinalScore.Status == 1 ? GlobalRsrc.txtTestPassed : GlobalRsrc.txtTestFailed;
                 if (UserTest.FinalScore.Status == 1)
                 {
                     LblMessage.Foreground = new System.Windows.Media.BrushConverter().ConvertFromString("#60A917") as System.Windows.Media.Brush;

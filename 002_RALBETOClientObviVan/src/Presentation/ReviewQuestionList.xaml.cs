@@ -27,8 +27,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 {
                     Id = q.Id,
                     QuestionName = string.Format("({0:000000}) {1}", q.Id, q.Name),
-                    Number = q.NavId,
-                    Status = q.Status
+                    Number = q.NavId
                 }).ToList();
         }
 

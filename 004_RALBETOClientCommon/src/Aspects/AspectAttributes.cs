@@ -20,9 +20,6 @@ namespace RALBETO.Client.Common.Aspects
     {
         public TracingVariablesLockContractAttribute(string[] variables)
         {
-            Variables = variables;
         }
-
-        public string[] Variables { get; private set; }
     }
 }

@@ -12,10 +12,8 @@ namespace RALBETO.Client.Common.WpfAppBar.Interop
     /// <summary>Screen edge a window docks to as an application bar (shell ABE_* values).</summary>
     public enum ABEdge
     {
-        Left = 0,
-        Top,
-        Right,
-        Bottom,
+        Top = 1,
+        Bottom = 3,
         None
     }
 
@@ -191,35 +189,17 @@ namespace RALBETO.Client.Common.WpfAppBar
             var workTopLeft = toPixel.Transform(new Point(actualWorkArea.Left, actualWorkArea.Top));
             var workBottomRight = toPixel.Transform(new Point(actualWorkArea.Right, actualWorkArea.Bottom));
 
-            if (barData.uEdge == (int)ABEdge.Left || barData.uEdge == (int)ABEdge.Right)
+            barData.rc.left = (int)workTopLeft.X;
+            barData.rc.right = (int)workBottomRight.X;
+            if (edge == ABEdge.Top)
             {
                 barData.rc.top = (int)workTopLeft.Y;
-                barData.rc.bottom = (int)workBottomRight.Y;
-                if (barData.uEdge == (int)ABEdge.Left)
-                {
-                    barData.rc.left = (int)workTopLeft.X;
-                    barData.rc.right = (int)Math.Round(workTopLeft.X + sizeInPixels.X);
-                }
-                else
-                {
-                    barData.rc.right = (int)workBottomRight.X;
-                    barData.rc.left = (int)Math.Round(workBottomRight.X - sizeInPixels.X);
-                }
+                barData.rc.bottom = (int)Math.Round(workTopLeft.Y + sizeInPixels.Y);
             }
             else
             {
-                barData.rc.left = (int)workTopLeft.X;
-                barData.rc.right = (int)workBottomRight.X;
-                if (barData.uEdge == (int)ABEdge.Top)
-                {
-                    barData.rc.top = (int)workTopLeft.Y;
-                    barData.rc.bottom = (int)Math.Round(workTopLeft.Y + sizeInPixels.Y);
-                }
-                else
-                {
-                    barData.rc.bottom = (int)workBottomRight.Y;
-                    barData.rc.top = (int)Math.Round(workBottomRight.Y - sizeInPixels.Y);
-                }
+                barData.rc.bottom = (int)workBottomRight.Y;
+                barData.rc.top = (int)Math.Round(workBottomRight.Y - sizeInPixels.Y);
             }
 
             NativeMethods.SHAppBarMessage(NativeMethods.ABM_QUERYPOS, ref barData);

@@ -15,11 +15,6 @@ namespace RALBETO.Client.Models.Entities
         public int Id { get; set; }
         public string Name { get; set; }
         public int Version { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public class ProductItem
@@ -32,11 +27,6 @@ namespace RALBETO.Client.Models.Entities
 
         public int Id { get; set; }
         public string Name { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public class TestItem
@@ -51,11 +41,6 @@ namespace RALBETO.Client.Models.Entities
         public int Id { get; set; }
         public string Name { get; set; }
         public string TemplateFolder { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public class LanguageItem
@@ -72,11 +57,6 @@ namespace RALBETO.Client.Models.Entities
 
         /// <summary>Culture name, e.g. "en-US".</summary>
         public string Prefix { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>A question row of the validation tool.</summary>

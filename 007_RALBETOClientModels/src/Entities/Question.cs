@@ -144,11 +144,6 @@ namespace RALBETO.Client.Models.Entities
             }
         }
 
-        public override string ToString()
-        {
-            return Name;
-        }
-
         private static List<string> Join(List<string> current, List<string> words)
         {
             return current == null ? new List<string>(words) : current.Concat(words).ToList();

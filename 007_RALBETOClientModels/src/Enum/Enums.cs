@@ -117,8 +117,7 @@ namespace RALBETO.Client.Models.Enum
 
     public enum EUrl
     {
-        Home = 0,
-        SignUp,
+        SignUp = 0,
         ForgotPassword
     }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 
@@ -11,7 +10,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
 {
     /// <summary>
     /// The list of a <see cref="CompletionWindow"/>: shows the entries whose text contains the typed
-    /// text and selects the best one (starting with it, then by priority).
+    /// text and selects the first one starting with it.
     /// </summary>
     public class CompletionList : ListBox
     {
@@ -23,29 +22,13 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         {
             _view = new ListCollectionView(_data) { Filter = Matches };
             ItemsSource = _view;
+            DisplayMemberPath = nameof(ICompletionData.Text);
             MaxHeight = 200;
             MinWidth = 150;
-
-            var row = new FrameworkElementFactory(typeof(StackPanel));
-            row.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-            var image = new FrameworkElementFactory(typeof(Image));
-            image.SetValue(WidthProperty, 16.0);
-            image.SetValue(HeightProperty, 16.0);
-            image.SetValue(MarginProperty, new Thickness(0, 0, 4, 0));
-            image.SetBinding(Image.SourceProperty, new Binding(nameof(ICompletionData.Image)));
-            var content = new FrameworkElementFactory(typeof(ContentPresenter));
-            content.SetBinding(ContentPresenter.ContentProperty, new Binding(nameof(ICompletionData.Content)));
-            row.AppendChild(image);
-            row.AppendChild(content);
-            ItemTemplate = new DataTemplate { VisualTree = row };
-
-            var itemStyle = new Style(typeof(ListBoxItem));
-            itemStyle.Setters.Add(new Setter(ToolTipProperty, new Binding(nameof(ICompletionData.Description))));
-            ItemContainerStyle = itemStyle;
         }
 
         /// <summary>Asks the owner (the completion window) to insert the selected entry.</summary>
-        public event EventHandler InsertionRequested;
+        internal event EventHandler InsertionRequested;
 
         public IList<ICompletionData> CompletionData => _data;
 
@@ -55,9 +38,9 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         }
 
         /// <summary>Filters the list by <paramref name="text"/> and selects the best match; with no match every entry shows and none is selected.</summary>
-        public void SelectItem(string text)
+        internal void SelectItem(string text)
         {
-            _filter = text ?? string.Empty;
+            _filter = text;
             _view.Refresh();
             var visible = _view.Cast<ICompletionData>().ToList();
             if (visible.Count == 0)
@@ -68,9 +51,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
                 return;
             }
 
-            var best = visible.Where(d => d.Text.StartsWith(_filter, StringComparison.OrdinalIgnoreCase))
-                              .OrderByDescending(d => d.Priority)
-                              .FirstOrDefault() ?? visible[0];
+            var best = visible.FirstOrDefault(d => d.Text.StartsWith(_filter, StringComparison.OrdinalIgnoreCase)) ?? visible[0];
             SelectedItem = best;
             ScrollIntoView(best);
         }

@@ -20,13 +20,16 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
     {
         private const int PageStep = 8;
         private readonly TextArea _textArea;
+        // The text that the chosen entry replaces: from the caret when the window opened to the caret now.
+        private readonly int _startOffset;
+        private int _endOffset;
         private bool _wasActivated;
         private bool _closed;
 
         public CompletionWindow(TextArea textArea)
         {
-            _textArea = textArea ?? throw new ArgumentNullException(nameof(textArea));
-            StartOffset = EndOffset = textArea.CaretIndex;
+            _textArea = textArea;
+            _startOffset = _endOffset = textArea.CaretIndex;
 
             WindowStyle = WindowStyle.None;
             ResizeMode = ResizeMode.NoResize;
@@ -56,12 +59,6 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         }
 
         public CompletionList CompletionList { get; }
-
-        /// <summary>Where the text that the chosen entry replaces starts (the caret when the window opened).</summary>
-        public int StartOffset { get; set; }
-
-        /// <summary>Where the text that the chosen entry replaces ends (follows the caret).</summary>
-        public int EndOffset { get; set; }
 
         protected override void OnClosed(EventArgs e)
         {
@@ -95,16 +92,16 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         private string TypedText()
         {
             string text = _textArea.Text;
-            int end = Math.Min(EndOffset, text.Length);
-            return StartOffset <= end ? text.Substring(StartOffset, end - StartOffset) : string.Empty;
+            int end = Math.Min(_endOffset, text.Length);
+            return _startOffset <= end ? text.Substring(_startOffset, end - _startOffset) : string.Empty;
         }
 
         private void OnInsertionRequested(object sender, EventArgs e)
         {
             var item = CompletionList.SelectedItem as ICompletionData;
-            int end = Math.Min(EndOffset, _textArea.Document.TextLength);
+            int end = Math.Min(_endOffset, _textArea.Document.TextLength);
             Close();
-            if (item != null && StartOffset <= end) item.Complete(_textArea, new TextSegment(StartOffset, end - StartOffset), e);
+            if (item != null && _startOffset <= end) item.Complete(_textArea, new TextSegment(_startOffset, end - _startOffset), e);
         }
 
         private void OnListClicked(object sender, MouseButtonEventArgs e)
@@ -156,12 +153,12 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         private void OnTextAreaCaretMoved(object sender, RoutedEventArgs e)
         {
             int caret = _textArea.CaretIndex;
-            if (caret < StartOffset)
+            if (caret < _startOffset)
             {
                 Close();
                 return;
             }
-            EndOffset = caret;
+            _endOffset = caret;
             CompletionList.SelectItem(TypedText());
         }
 

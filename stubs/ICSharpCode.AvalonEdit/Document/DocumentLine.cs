@@ -7,12 +7,11 @@ namespace ICSharpCode.AvalonEdit.Document
     /// </summary>
     public sealed class DocumentLine : ISegment
     {
-        internal DocumentLine(int lineNumber, int offset, int length, int delimiterLength)
+        internal DocumentLine(int lineNumber, int offset, int length)
         {
             LineNumber = lineNumber;
             Offset = offset;
             Length = length;
-            DelimiterLength = delimiterLength;
         }
 
         /// <summary>1-based.</summary>
@@ -20,7 +19,5 @@ namespace ICSharpCode.AvalonEdit.Document
         public int Offset { get; }
         public int Length { get; }
         public int EndOffset => Offset + Length;
-        public int DelimiterLength { get; }
-        public int TotalLength => Length + DelimiterLength;
     }
 }

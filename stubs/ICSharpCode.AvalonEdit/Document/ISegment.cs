@@ -6,16 +6,6 @@ namespace ICSharpCode.AvalonEdit.Document
     {
         int Offset { get; }
         int Length { get; }
-        int EndOffset { get; }
-    }
-
-    /// <summary>Read access to a text, as folding strategies use it.</summary>
-    public interface ITextSource
-    {
-        string Text { get; }
-        int TextLength { get; }
-        char GetCharAt(int offset);
-        string GetText(int offset, int length);
     }
 
     internal sealed class TextSegment : ISegment
@@ -28,7 +18,6 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public int Offset { get; }
         public int Length { get; }
-        public int EndOffset => Offset + Length;
     }
 
     /// <summary>One change of the document: <see cref="RemovalLength"/> characters at <see cref="Offset"/> became <see cref="InsertedText"/>.</summary>

@@ -7,19 +7,10 @@ namespace ICSharpCode.AvalonEdit.Document
     /// <summary>
     /// The text of an editor, with line lookup. Every change goes through <see cref="Replace(int,int,string)"/>.
     /// </summary>
-    public sealed class TextDocument : ITextSource
+    public sealed class TextDocument
     {
         private string _text = string.Empty;
         private List<int> _lineStarts;
-
-        public TextDocument()
-        {
-        }
-
-        public TextDocument(string initialText)
-        {
-            _text = initialText ?? string.Empty;
-        }
 
         /// <summary>Raised after every change.</summary>
         public event EventHandler TextChanged;
@@ -60,38 +51,18 @@ namespace ICSharpCode.AvalonEdit.Document
             return _text[offset];
         }
 
-        public string GetText(int offset, int length)
-        {
-            return _text.Substring(offset, length);
-        }
-
         public string GetText(ISegment segment)
         {
-            return GetText(segment.Offset, segment.Length);
-        }
-
-        public void Insert(int offset, string text)
-        {
-            Replace(offset, 0, text);
-        }
-
-        public void Remove(int offset, int length)
-        {
-            Replace(offset, length, string.Empty);
+            return _text.Substring(segment.Offset, segment.Length);
         }
 
         public void Replace(ISegment segment, string text)
         {
-            if (segment == null) throw new ArgumentNullException(nameof(segment));
             Replace(segment.Offset, segment.Length, text);
         }
 
         public void Replace(int offset, int length, string text)
         {
-            if (offset < 0 || offset > _text.Length) throw new ArgumentOutOfRangeException(nameof(offset));
-            if (length < 0 || offset + length > _text.Length) throw new ArgumentOutOfRangeException(nameof(length));
-            text = text ?? string.Empty;
-
             _text = _text.Substring(0, offset) + text + _text.Substring(offset + length);
             _lineStarts = null;
             Version++;
@@ -104,20 +75,17 @@ namespace ICSharpCode.AvalonEdit.Document
         public DocumentLine GetLineByNumber(int number)
         {
             var starts = LineStarts;
-            if (number < 1 || number > starts.Count) throw new ArgumentOutOfRangeException(nameof(number));
-
             int offset = starts[number - 1];
             int next = number < starts.Count ? starts[number] : _text.Length;
             int delimiter = 0;
             if (number < starts.Count)
                 delimiter = next - 2 >= offset && _text[next - 1] == '\n' && _text[next - 2] == '\r' ? 2 : 1;
-            return new DocumentLine(number, offset, next - offset - delimiter, delimiter);
+            return new DocumentLine(number, offset, next - offset - delimiter);
         }
 
         /// <summary>The line that holds <paramref name="offset"/> (an offset on a delimiter belongs to its line).</summary>
         public DocumentLine GetLineByOffset(int offset)
         {
-            if (offset < 0 || offset > _text.Length) throw new ArgumentOutOfRangeException(nameof(offset));
             int index = LineStarts.BinarySearch(offset);
             return GetLineByNumber(index >= 0 ? index + 1 : ~index);
         }

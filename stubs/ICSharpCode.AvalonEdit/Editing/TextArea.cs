@@ -15,7 +15,6 @@ namespace ICSharpCode.AvalonEdit.Editing
     /// </summary>
     public class TextArea : TextBox
     {
-        private TextEditorOptions _options = new TextEditorOptions();
         private bool _syncing;
         private int _inputVersion = -1;
         private int _keyVersion;
@@ -46,11 +45,7 @@ namespace ICSharpCode.AvalonEdit.Editing
 
         public TextDocument Document { get; }
 
-        public TextEditorOptions Options
-        {
-            get { return _options; }
-            set { _options = value ?? throw new ArgumentNullException(nameof(value)); }
-        }
+        public TextEditorOptions Options { get; } = new TextEditorOptions();
 
         /// <summary>Indents the line that Enter starts; null leaves new lines unindented.</summary>
         public IIndentationStrategy IndentationStrategy { get; set; } = new DefaultIndentationStrategy();

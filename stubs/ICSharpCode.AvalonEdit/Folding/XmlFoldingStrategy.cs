@@ -8,14 +8,22 @@ namespace ICSharpCode.AvalonEdit.Folding
 {
     /// <summary>
     /// Folds every XML element and comment that spans more than one line. On malformed XML the
-    /// foldings found before the error are returned and the error position is reported.
+    /// foldings found before the error are handed on with the error position.
     /// </summary>
-    public class XmlFoldingStrategy : AbstractFoldingStrategy
+    public class XmlFoldingStrategy
     {
-        public override IEnumerable<NewFolding> CreateNewFoldings(TextDocument document, out int firstErrorOffset)
+        public void UpdateFoldings(FoldingManager manager, TextDocument document)
+        {
+            int firstErrorOffset;
+            var foldings = CreateNewFoldings(document, out firstErrorOffset);
+            manager.UpdateFoldings(foldings, firstErrorOffset);
+        }
+
+        /// <summary>The foldings, ordered by start; <paramref name="firstErrorOffset"/> is -1 or where parsing stopped.</summary>
+        private static IEnumerable<NewFolding> CreateNewFoldings(TextDocument document, out int firstErrorOffset)
         {
             var foldings = new List<NewFolding>();
-            var open = new Stack<NewFolding>();
+            var open = new Stack<int>();
             var openLines = new Stack<int>();
             firstErrorOffset = -1;
 
@@ -38,25 +46,22 @@ namespace ICSharpCode.AvalonEdit.Folding
                         {
                             case XmlNodeType.Element:
                                 if (reader.IsEmptyElement) break;
-                                open.Push(new NewFolding { StartOffset = at - 1, Name = "<" + reader.Name + ">" });
+                                open.Push(at - 1);
                                 openLines.Push(position.LineNumber);
                                 break;
                             case XmlNodeType.EndElement:
                                 if (open.Count == 0) break;
-                                var element = open.Pop();
+                                int elementStart = open.Pop();
                                 int startLine = openLines.Pop();
                                 int close = document.Text.IndexOf('>', at);
                                 if (position.LineNumber > startLine && close >= 0)
-                                {
-                                    element.EndOffset = close + 1;
-                                    foldings.Add(element);
-                                }
+                                    foldings.Add(new NewFolding(elementStart, close + 1));
                                 break;
                             case XmlNodeType.Comment:
                                 int start = at - "<!--".Length;
                                 int end = document.Text.IndexOf("-->", at, System.StringComparison.Ordinal);
                                 if (end >= 0 && document.GetLineByOffset(end).LineNumber > position.LineNumber)
-                                    foldings.Add(new NewFolding(start, end + "-->".Length) { Name = "<!--" + FirstLine(reader.Value) + "-->" });
+                                    foldings.Add(new NewFolding(start, end + "-->".Length));
                                 break;
                         }
                     }
@@ -69,13 +74,6 @@ namespace ICSharpCode.AvalonEdit.Folding
 
             foldings.Sort((a, b) => a.StartOffset.CompareTo(b.StartOffset));
             return foldings;
-        }
-
-        private static string FirstLine(string text)
-        {
-            var trimmed = text.Trim();
-            int lineEnd = trimmed.IndexOfAny(new[] { '\r', '\n' });
-            return lineEnd < 0 ? trimmed : trimmed.Substring(0, lineEnd) + "...";
         }
     }
 }

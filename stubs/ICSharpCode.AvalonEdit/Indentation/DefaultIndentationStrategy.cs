@@ -1,5 +1,4 @@
 // Stand-in for AvalonEdit (ICSharpCode.AvalonEdit): only the members this project calls; not the library.
-using System;
 using ICSharpCode.AvalonEdit.Document;
 
 namespace ICSharpCode.AvalonEdit.Indentation
@@ -9,8 +8,6 @@ namespace ICSharpCode.AvalonEdit.Indentation
     {
         public virtual void IndentLine(TextDocument document, DocumentLine line)
         {
-            if (document == null) throw new ArgumentNullException(nameof(document));
-            if (line == null) throw new ArgumentNullException(nameof(line));
             if (line.LineNumber < 2) return;
 
             var previous = document.GetLineByNumber(line.LineNumber - 1);

@@ -5,9 +5,7 @@
 // check what was done. A workbook file is read and written as comma-separated text (one sheet; a
 // cell starting with "=" is a formula, as when Excel opens a CSV file); a formula's value is
 // worked out from +, -, *, /, brackets, cell references and SUM over ranges.
-// There is no COM here: CreateObject("Excel.Application") finds this class by its ProgId.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Globalization;
@@ -19,11 +17,9 @@ namespace Microsoft.Office.Interop.Excel
     public enum XlWindowState
     {
         xlMaximized = -4137,
-        xlMinimized = -4140,
-        xlNormal = -4143
+        xlMinimized = -4140
     }
 
-    [ProgId("Excel.Application")]
     public class Application
     {
         public Application()
@@ -45,32 +41,24 @@ namespace Microsoft.Office.Interop.Excel
 
         public Worksheet ActiveSheet => ActiveWorkbook?.ActiveSheet;
 
-        /// <summary>True once Quit has run: the stand-in's way to tell that Excel was closed.</summary>
-        public bool HasQuit { get; private set; }
-
         public void Quit()
         {
             foreach (var workbook in Workbooks.ToArray())
-                workbook.Close(false);
+                workbook.Close();
             Visible = false;
-            HasQuit = true;
         }
     }
 
-    public class Workbooks : IEnumerable
+    public class Workbooks
     {
         private readonly List<Workbook> _workbooks = new List<Workbook>();
-        private int _untitled;
 
         public int Count => _workbooks.Count;
 
-        internal Workbook Active { get; set; }
-
-        /// <summary>1-based, as in Excel.</summary>
-        public Workbook this[object index] => _workbooks[Convert.ToInt32(index) - 1];
+        internal Workbook Active { get; private set; }
 
         /// <summary>Opens a workbook: its cells are read from the file.</summary>
-        public Workbook Open(string Filename, object UpdateLinks = null, object ReadOnly = null)
+        public Workbook Open(string Filename)
         {
             var path = Path.GetFullPath(Filename);
             if (!File.Exists(path))
@@ -83,15 +71,10 @@ namespace Microsoft.Office.Interop.Excel
                 for (var column = 0; column < fields.Length; column++)
                     workbook.ActiveSheet.Range(Worksheet.Address(row + 1, column + 1)).Formula = fields[column];
             }
-            return Add(workbook);
+            _workbooks.Add(workbook);
+            Active = workbook;
+            return workbook;
         }
-
-        public Workbook Add(object Template = null)
-        {
-            return Add(new Workbook(this, null) { Name = "Book" + ++_untitled });
-        }
-
-        public IEnumerator GetEnumerator() => _workbooks.ToArray().GetEnumerator();
 
         internal Workbook[] ToArray() => _workbooks.ToArray();
 
@@ -101,55 +84,34 @@ namespace Microsoft.Office.Interop.Excel
             if (Active == workbook)
                 Active = _workbooks.Count > 0 ? _workbooks[_workbooks.Count - 1] : null;
         }
-
-        private Workbook Add(Workbook workbook)
-        {
-            _workbooks.Add(workbook);
-            Active = workbook;
-            return workbook;
-        }
     }
 
     public class Workbook
     {
         private readonly Workbooks _workbooks;
+        // The file the workbook was opened from or last saved to.
+        private string _fullName;
 
         internal Workbook(Workbooks workbooks, string fullName)
         {
             _workbooks = workbooks;
-            FullName = fullName;
-            Name = fullName == null ? null : Path.GetFileName(fullName);
+            _fullName = fullName;
             ActiveSheet = new Worksheet();
         }
 
-        public string Name { get; internal set; }
-
-        /// <summary>The file the workbook was opened from or last saved to (null while never saved).</summary>
-        public string FullName { get; private set; }
-
         public Worksheet ActiveSheet { get; }
 
-        public void Save()
+        public void SaveAs(object Filename, object Password = null, object WriteResPassword = null,
+            object ReadOnlyRecommended = null, object CreateBackup = null)
         {
-            if (FullName == null)
-                throw new COMException("The workbook has no file to be saved to: use SaveAs.");
-            Write(FullName);
-        }
-
-        public void SaveAs(object Filename = null, object FileFormat = null, object Password = null,
-            object WriteResPassword = null, object ReadOnlyRecommended = null, object CreateBackup = null)
-        {
-            Write((Filename ?? FullName ?? Name).ToString());
+            Write(Filename.ToString());
         }
 
         /// <summary>Closes the workbook, first writing it when SaveChanges is true.</summary>
-        public void Close(object SaveChanges = null, object Filename = null)
+        public void Close(object SaveChanges = null)
         {
             if (SaveChanges != null && Convert.ToBoolean(SaveChanges))
-            {
-                if (Filename != null) SaveAs(Filename);
-                else Save();
-            }
+                Write(_fullName);
             _workbooks.Remove(this);
         }
 
@@ -159,8 +121,7 @@ namespace Microsoft.Office.Interop.Excel
             // Like Excel, a name without extension gets the default format's one.
             if (!Path.HasExtension(path)) path += ".xlsx";
             File.WriteAllLines(path, ActiveSheet.Rows());
-            FullName = path;
-            Name = Path.GetFileName(path);
+            _fullName = path;
         }
     }
 
@@ -231,7 +192,6 @@ namespace Microsoft.Office.Interop.Excel
                 var content = _sheet[_address];
                 return content is string text && text.StartsWith("=") ? new Formula(_sheet, text.Substring(1)).Evaluate() : content;
             }
-            set { Formula = value; }
         }
 
         /// <summary>What was typed: a formula such as "=SUM(B2:B3)", or the constant as text.</summary>
@@ -240,13 +200,11 @@ namespace Microsoft.Office.Interop.Excel
             get { return Convert.ToString(_sheet[_address], CultureInfo.InvariantCulture) ?? string.Empty; }
             set
             {
-                if (value is string text)
-                    _sheet[_address] = !text.StartsWith("=") &&
-                                       double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)
-                                           ? (object)number
-                                           : text;
-                else
-                    _sheet[_address] = value == null || value is bool ? value : Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                var text = Convert.ToString(value, CultureInfo.InvariantCulture);
+                _sheet[_address] = !text.StartsWith("=") &&
+                                   double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)
+                                       ? (object)number
+                                       : text;
             }
         }
     }

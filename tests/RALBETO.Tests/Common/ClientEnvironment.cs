@@ -29,15 +29,11 @@ namespace RALBETO.Tests.Common
 
         public string Root { get; }
 
-        public string Documents => Path.Combine(Root, "docs");
-
-        public string Projects => Path.Combine(Root, "projects");
-
         /// <summary>Points the user-chosen template and project folders into the temporary root.</summary>
         public void UseUserFolders()
         {
-            ClientPaths.Instance.SetUserSelectedDocumentsPath(Documents);
-            ClientPaths.Instance.SetUserSelectedSavedProjectsPath(Projects);
+            ClientPaths.Instance.SetUserSelectedDocumentsPath(Path.Combine(Root, "docs"));
+            ClientPaths.Instance.SetUserSelectedSavedProjectsPath(Path.Combine(Root, "projects"));
         }
 
         /// <summary>

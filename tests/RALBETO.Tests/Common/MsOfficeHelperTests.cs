@@ -16,13 +16,6 @@ namespace RALBETO.Tests.Common
     {
         private const string WordPia15 = @"Microsoft.Office.Interop.Word\15.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Word.dll";
 
-        private readonly ClientEnvironment _env;
-
-        public MsOfficeHelperTests(ClientEnvironment env)
-        {
-            _env = env;
-        }
-
         [Theory]
         [InlineData("Word", EOfficeApp.Word)]
         [InlineData("WordExpert", EOfficeApp.WordExpert)]

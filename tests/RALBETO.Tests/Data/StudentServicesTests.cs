@@ -16,13 +16,6 @@ namespace RALBETO.Tests.Data
     [Collection("Portal")]
     public class StudentServicesTests
     {
-        private readonly PortalFixture _portal;
-
-        public StudentServicesTests(PortalFixture portal)
-        {
-            _portal = portal;
-        }
-
         [Fact]
         public async Task SignIn_AcceptsStudentAndRefusesWrongPasswordWithServerMessage()
         {

@@ -12,13 +12,6 @@ namespace RALBETO.Tests.Data
     [Collection("Portal")]
     public class ValidationToolServiceTests
     {
-        private readonly PortalFixture _portal;
-
-        public ValidationToolServiceTests(PortalFixture portal)
-        {
-            _portal = portal;
-        }
-
         [Fact]
         public async Task TesterSignIn_AndSelectionLists()
         {

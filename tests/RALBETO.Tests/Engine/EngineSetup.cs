@@ -50,12 +50,12 @@ namespace RALBETO.Tests.Engine
         /// <summary>
         /// The question's VToolAssembly as Factory.CreateQuestionAssembly builds it. That method reads
         /// ClientSettings.CurrentLanguagePrefix, which touches WPF's Application and cannot run
-        /// under Mono, so the test passes the language itself.
+        /// under Mono, so the language is given here.
         /// </summary>
-        public static VToolAssembly QuestionAssembly(IQuestion question, string language = "en")
+        public static VToolAssembly QuestionAssembly(IQuestion question)
         {
             return new VToolAssembly(question.Script, question.OfficeApp, question.Version, question.SampleDocs,
-                                     language, question.SampleDocsFolder)
+                                     "en", question.SampleDocsFolder)
                    {
                        OrangeWords = question.OrangeWords,
                        BlueWords = question.BlueWords,

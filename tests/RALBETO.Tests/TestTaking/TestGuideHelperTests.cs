@@ -17,7 +17,6 @@ namespace RALBETO.Tests.TestTaking
     /// correct&gt;&lt;point id isCorrect lck/&gt;…) as the runners, Feedback and FinalList move through it
     /// and as ProjectTestRunner scores it.
     /// </summary>
-    [Collection("ClientSettings")]
     public class TestGuideHelperTests
     {
         private static XElement Question(int id, int order, int points, string current = "0", string looked = "0", string marked = "0")
@@ -126,7 +125,7 @@ namespace RALBETO.Tests.TestTaking
         }
 
         [Fact]
-        public void SkipWithoutACurrentQuestionActsOnTheNextMarkedOne()
+        public void SkipOrBackWithoutACurrentQuestionActsOnTheNextMarkedOne()
         {
             // The validation tool may leave a marked question without "current".
             var guide = new XElement("test",
@@ -137,16 +136,12 @@ namespace RALBETO.Tests.TestTaking
 
             Assert.Equal("1", (string)Q(guide, 11).Attribute("skipped"));
             Assert.Equal("0", (string)Q(guide, 12).Attribute("skipped"));
-        }
 
-        [Fact]
-        public void BackWithoutACurrentQuestionActsOnTheNextMarkedOne()
-        {
-            var guide = new XElement("test", Question(10, 1, 1, looked: "1"), Question(11, 2, 1, marked: "1"));
+            var backGuide = new XElement("test", Question(10, 1, 1, looked: "1"), Question(11, 2, 1, marked: "1"));
 
-            new TestGuideHelper(guide).SetNavigation(ENavigationAction.Backward, true, ENavigationMode.NaviToSeeLater);
+            new TestGuideHelper(backGuide).SetNavigation(ENavigationAction.Backward, true, ENavigationMode.NaviToSeeLater);
 
-            Assert.Equal("1", (string)Q(guide, 11).Attribute("answered"));
+            Assert.Equal("1", (string)Q(backGuide, 11).Attribute("answered"));
         }
 
         [Fact]

@@ -1,9 +1,7 @@
-using System;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using Microsoft.VisualBasic;
 using RALBETO.Client.Common;
@@ -17,29 +15,13 @@ namespace RALBETO.Tests.ValidationTool
     /// pasted as the body of ErrorCheckClass.ErrorCheck, compiled with VBCodeProvider against the
     /// Office assemblies at the %windir% paths, and each error is listed at Line - 29. The window
     /// itself is WPF, so the same CodeDOM steps run here through 004's MsOfficeHelper, with the
-    /// vbnc stand-in (stubs/vbnc) and the Office stand-ins laid out under stubs/Office/bin/windir.
+    /// vbnc and Office stand-ins that EngineSetup puts on PATH and windir.
     /// </summary>
+    [Collection("Engine")]
     public class CheckErrorsTests
     {
-        private static string StubsFolder([CallerFilePath] string sourceFile = "")
-        {
-            var dir = new DirectoryInfo(Path.GetDirectoryName(sourceFile));
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "stubs", "vbnc")))
-                dir = dir.Parent;
-            Assert.True(dir != null, "stubs/vbnc not found above " + sourceFile);
-            return Path.Combine(dir.FullName, "stubs");
-        }
-
         private static CompilerErrorCollection CheckErrors(string productName, int categoryVersion, string editorText)
         {
-            var stubs = StubsFolder();
-            var windir = Path.Combine(stubs, "Office", "bin", "windir");
-            Assert.True(Directory.Exists(windir), "Build the Office stand-ins (stubs/Office) first: " + windir);
-            Environment.SetEnvironmentVariable("windir", windir);
-            var path = Environment.GetEnvironmentVariable("PATH") ?? string.Empty;
-            if (!path.Split(Path.PathSeparator).Contains(stubs))
-                Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + path);
-
             var eapp = MsOfficeHelper.Instance.DeterminEapp(productName);
             var refParameters = new CompilerParameters { GenerateInMemory = true };
             refParameters.ReferencedAssemblies.Add("System.dll");

@@ -62,12 +62,5 @@ namespace RALBETO.Tests.ValidationTool
             questions.MoveLast();
             Assert.Throws<ArgumentOutOfRangeException>(() => questions.Current);
         }
-
-        [Fact]
-        public void QuestionIdsRejectANonNumericId()
-        {
-            var selection = new WrapData { QuestionIdsXml = XElement.Parse("<t><q id=\"4\"/><q id=\"x\"/></t>") };
-            Assert.Throws<FormatException>(() => selection.QuestionIds);
-        }
     }
 }

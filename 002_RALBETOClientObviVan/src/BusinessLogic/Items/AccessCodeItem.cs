@@ -6,15 +6,12 @@ using RALBETO.Client.ObviVan.Annotations;
 namespace RALBETO.Client.ObviVan.BusinessLogic.Items
 {
     /// <summary>
-    /// One access code of the user, as listed and as entered for activation. Message and the
-    /// spinner change while the code is validated, so changes are raised.
+    /// One access code of the user, as listed and as entered for activation. Message changes
+    /// while the code is validated, so its changes are raised.
     /// </summary>
     public class AccessCodeItem : INotifyPropertyChanged
     {
         private string _message;
-        private string _messageId;
-        private Visibility _visibleSpin;
-        private string _accessCode;
 
         public AccessCodeItem()
         {
@@ -27,16 +24,10 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Items
             Id = codeId;
             UserCodeId = userCodeId;
             UserId = userId;
-            _accessCode = code;
-            TypeCodeId = typeCodeId;
-            Mode = mode;
-            IsAssociate = isAssociate;
-            ReviewResults = reviewResults;
+            AccessCode = code;
             ExpirationDate = ucExpirationDate;
             Available = available;
             Used = used;
-            AssocProdId = assocProdId;
-            IsProctor = isProctor;
             IsAda = isAda;
         }
 
@@ -45,44 +36,18 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Items
         public long Id { get; set; }
         public long UserCodeId { get; set; }
         public long UserId { get; set; }
-        public short TypeCodeId { get; set; }
-        public short Mode { get; set; }
-        public short IsAssociate { get; set; }
-        public short ReviewResults { get; set; }
+        public string AccessCode { get; set; }
         public string ExpirationDate { get; set; }
         public long Available { get; set; }
         public long Used { get; set; }
-        public long AssocProdId { get; set; }
-        public short IsProctor { get; set; }
         public bool IsAda { get; set; }
-
-        public string AccessCode
-        {
-            get { return _accessCode; }
-            set { _accessCode = value; OnPropertyChanged(); }
-        }
+        public string MessageId { get; set; }
+        public Visibility VisibleSpin { get; set; }
 
         public string Message
         {
             get { return _message; }
             set { _message = value; OnPropertyChanged(); }
-        }
-
-        public string MessageId
-        {
-            get { return _messageId; }
-            set { _messageId = value; OnPropertyChanged(); }
-        }
-
-        public Visibility VisibleSpin
-        {
-            get { return _visibleSpin; }
-            set { _visibleSpin = value; OnPropertyChanged(); }
-        }
-
-        public override string ToString()
-        {
-            return AccessCode;
         }
 
         [NotifyPropertyChangedInvocator]

@@ -30,10 +30,5 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Items
         {
             get { return string.IsNullOrEmpty(Category) ? Product : string.Format("{0} | {1}", Category, Product); }
         }
-
-        public override string ToString()
-        {
-            return CompoundName;
-        }
     }
 }

@@ -25,7 +25,6 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Items
             Min = min;
             Sec = sec;
             MinScore = minScore;
-            MultiApp = multiApp;
             TestRunType = runType;
             DocsFolder = docsFolder;
         }
@@ -41,7 +40,6 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Items
         public int Min { get; set; }
         public int Sec { get; set; }
         public long MinScore { get; set; }
-        public bool MultiApp { get; set; }
         public ETestRunType TestRunType { get; set; }
         public string DocsFolder { get; set; }
         public long ResultId { get; set; }

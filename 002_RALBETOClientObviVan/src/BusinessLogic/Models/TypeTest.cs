@@ -17,11 +17,6 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
     public long Id { get; set; }
     public string Name { get; set; }
 
-    public override string ToString()
-    {
-      return Name;
-    }
-
     /// <summary>
     /// Maps the server's test "type" text (1 Live, 2 Simulation, 4 Project, 6 Project V2, or the
     /// run type's name) to the displayed type and the run type. Anything else is a mixed

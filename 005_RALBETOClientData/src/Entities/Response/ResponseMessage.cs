@@ -3,8 +3,8 @@ using System;
 namespace RALBETO.Client.Data.Entities.Response
 {
     /// <summary>
-    /// Outcome of a service call: Success 1 = done, 0 = refused, -1 = error (see
-    /// ServiceRequestStatusEnum).
+    /// Outcome of a service call: Success 1 = done, 0 = refused, -1 = error
+    /// (ServiceRequestStatusEnum.Error).
     /// </summary>
     public class ResponseMessage
     {

@@ -14,13 +14,11 @@ namespace ICSharpCode.AvalonEdit.Indentation.CSharp
 
         public CSharpIndentationStrategy(TextEditorOptions options)
         {
-            _options = options ?? throw new ArgumentNullException(nameof(options));
+            _options = options;
         }
 
         public override void IndentLine(TextDocument document, DocumentLine line)
         {
-            if (document == null) throw new ArgumentNullException(nameof(document));
-            if (line == null) throw new ArgumentNullException(nameof(line));
 
             // The nearest line above with text sets the base indentation.
             DocumentLine previous = null;
