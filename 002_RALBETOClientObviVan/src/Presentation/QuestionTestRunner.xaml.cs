@@ -136,7 +136,8 @@ namespace RALBETO.Client.ObviVan.Presentation
                          : SelectNextQuestionId();
             UserTest.SetGuide(_guide);
 
-            if (id < 1)
+            // A timed test resumed with no time left ends at once, as when its time runs out.
+            if (id < 1 || UserTest.Mode != ETestMode.Training && !IsReviewRun && !CountDownTimerControl.IsCountDown)
             {
                 NavigateToEnd();
                 return;
@@ -246,19 +247,6 @@ namespace RALBETO.Client.ObviVan.Presentation
             await LeaveQuestionAsync();
         }
 
-        /// <summary>
-        /// Goes back to the question before the one on screen, in the order of the guide.
-        /// </summary>
-        private async void BackCmd_Click(object sender, RoutedEventArgs e)
-        {
-            var previous = _guide.Elements("question")
-                .TakeWhile(q => q.Attribute("id").GetValue<int>() != _currentQuestionId)
-                .LastOrDefault();
-            if (previous == null) return;
-
-            await SetCurrentQuestionById(previous.Attribute("id").GetValue<int>());
-        }
-
         private async void SkipCmd_Click(object sender, RoutedEventArgs e)
         {
             DisableButtons();
@@ -297,13 +285,10 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             var templates = new List<string>();
             var rootDefault = ClientPaths.Instance.GetSampleDocsLanguagePathBuild(ClientSettings.Instance.CurrentLanguagePrefix);
-            long testId = 0;
+            // A resumed test has no Test; the user test carries its test id.
+            var testId = Test != null ? Test.Id : UserTest.Id;
             try
             {
-                if (Test != null) testId = Test.Id;
-                // Without a test the id comes from the id attribute of the guide.
-                if (testId <= 0) testId = UserTest.PracticeTestTestGuide.Attribute(XName.Get("id")).GetValue<long>();
-
                 var results = await RepositoryFactory.Instance.CreateRalbetoRepository(CommObject.UserProxyDataHandler.Proxy).GetSampleDocumentsForTestAsync(testId, ClientSettings.Instance.CurrentLanguagePrefix);
                 templates = results.Select(res => res.FilePath).Distinct().ToList();
                 if (templates.Count == 0) return true;
@@ -391,7 +376,6 @@ namespace RALBETO.Client.ObviVan.Presentation
         /// </summary>
         private void GradeCurrentQuestion()
         {
-            var question = UserTest.GetQuestion(_currentQuestionId);
             object results = null;
             var errors = new StringBuilder();
             try
@@ -409,11 +393,6 @@ namespace RALBETO.Client.ObviVan.Presentation
             if (points == null)
             {
                 DialogFactory.CreateErrorDialog("There was an error with the Question Script. Please see the details below.", errors, "QTR:0004-1").ShowDialog();
-            }
-            else if (question != null)
-            {
-                question.PointsList = points.Select(p => p is bool && (bool)p).ToList();
-                question.Correct = question.PointsList.Count > 0 && question.PointsList.All(p => p);
             }
 
             try
@@ -577,7 +556,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         /// <summary>
         /// Training and review runs count the time spent upwards; the other modes count the
-        /// remaining time down. A test with no time left counts upwards too.
+        /// remaining time down. A timed test with no time left does not count (the runner ends it).
         /// </summary>
         private void SetUpCountDown()
         {
@@ -619,7 +598,6 @@ namespace RALBETO.Client.ObviVan.Presentation
         private void DisableButtons()
         {
             ResetCmd.IsEnabled = false;
-            BackCmd.IsEnabled = false;
             MarkCmd.IsEnabled = false;
             SkipCmd.IsEnabled = false;
             SubmitCmd.IsEnabled = false;
@@ -628,7 +606,6 @@ namespace RALBETO.Client.ObviVan.Presentation
         private void EnableButtons()
         {
             ResetCmd.IsEnabled = true;
-            BackCmd.IsEnabled = true;
             MarkCmd.IsEnabled = true;
             SkipCmd.IsEnabled = true;
             SubmitCmd.IsEnabled = true;

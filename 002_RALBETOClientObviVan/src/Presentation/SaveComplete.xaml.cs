@@ -214,7 +214,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             WaitCtrl.Visibility = Visibility.Visible;
             try
             {
-                // Finish is the same value as Complete, and Autosave, SaveRemote and SaveLocal the
+                // Finish and SaveRemote are the same value as Complete, and Autosave and SaveLocal the
                 // same as Save, so every action sent here has a case.
                 switch (action)
                 {
@@ -345,6 +345,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         private void OnRetry()
         {
+            OnDoAction(SyncAction);
         }
 
         /// <summary>

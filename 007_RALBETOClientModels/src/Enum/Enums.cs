@@ -22,15 +22,15 @@ namespace RALBETO.Client.Models.Enum
         Caution = 3
     }
 
-    /// <summary>What is sent to the server; finishing completes, every kind of save saves.</summary>
+    /// <summary>What is sent to the server; finishing or sending a graded project completes, every other save saves.</summary>
     public enum ESyncAction
     {
         Save = 1,
         Autosave = Save,
-        SaveRemote = Save,
         SaveLocal = Save,
         Complete = 2,
-        Finish = Complete
+        Finish = Complete,
+        SaveRemote = Complete
     }
 
     /// <summary>Status of a user test (server `status`, a number).</summary>

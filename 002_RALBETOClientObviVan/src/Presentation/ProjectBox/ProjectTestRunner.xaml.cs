@@ -488,7 +488,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
 
         /// <summary>
         /// Rebuilds the guide, compiler and office environment for the current question, then
-        /// restarts the timer and enables the buttons.
+        /// restarts the timer and enables the buttons (Save only while attempts remain).
         /// </summary>
         private async Task DeployTest()
         {
@@ -499,11 +499,6 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
             {
                 DialogFactory.CreateErrorDialog(GlobalRsrc.txtNoGuide, "PTR:0016-0").ShowDialog();
                 return;
-            }
-            if (ClientSettings.Instance.IsValidationTool == false
-                && UserTest != null && UserTest.ValidateAttempts() == false)
-            {
-                SaveCmd.IsEnabled = false;
             }
             // The guide is passed by reference, so the helper may replace it. SetGuide then stores
             // whichever guide results.
@@ -542,6 +537,11 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
             TestNameText.Text = UserTest.Name;
             OnResumeTimer();
             EnableButtons();
+            if (ClientSettings.Instance.IsValidationTool == false
+                && UserTest != null && UserTest.ValidateAttempts() == false)
+            {
+                SaveCmd.IsEnabled = false;
+            }
         }
 
         /// <summary>
