@@ -477,6 +477,7 @@ namespace RALBETO.Client.Common
                 config.Add(new XElement("UIRTL", "false"));
                 config.Add(new XElement("DefaultAppTheme", ClientSettings.Instance.CurrentAppThemeName));
                 config.Add(new XElement("DefaultAccentColor", ClientSettings.Instance.CurrentAccentColorName));
+                Directory.CreateDirectory(ClientPaths.Instance.UserSettingsDirectory);
                 config.Save(configFilePath);
             });
         }

@@ -686,8 +686,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 LanguageItem lang = null;
                 if (!string.IsNullOrWhiteSpace(CommObject.TestLanguage))
                 {
-                    // Only the list prefix is lower-cased here, so an incoming language containing
-                    // capitals will not match.
+                    // The list prefix is lower-cased here; SwitchServer lower-cases the incoming language.
                     lang = ((ObservableCollection<LanguageItem>)LanguageCombo.ItemsSource).FirstOrDefault(
                             e => e.Prefix.ToLower().Contains(CommObject.TestLanguage));
                 }

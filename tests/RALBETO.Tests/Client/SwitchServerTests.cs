@@ -49,5 +49,18 @@ namespace RALBETO.Tests.Client
             Assert.Equal(ENavigationTo.RUN_TEST, commOb.ENavTo);
             Assert.False(commOb.StopAtSelection);
         }
+
+        [Fact]
+        public void ValidationToolPreselectionMatchesTheLanguageInAnyCaseAndGoesOnToTheEditor()
+        {
+            var commOb = SwitchServer.Switch(new[] { "category=1", "product=10", "mode=2", "lang=en-US", "questions=3, 5,x" });
+
+            // VToolQuestionsSelection picks the language whose lower-cased prefix contains it.
+            Assert.Contains(commOb.TestLanguage, "en-US".ToLower());
+            Assert.Equal(new[] { 3, 5 }, commOb.QuestionIds);
+            Assert.True(commOb.AllowGoForward);
+            Assert.False(commOb.StopAtSelection);
+            Assert.True(commOb.StopAtCodeEditor);
+        }
     }
 }

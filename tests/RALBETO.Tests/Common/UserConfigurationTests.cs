@@ -67,6 +67,18 @@ namespace RALBETO.Tests.Common
             }
         }
 
+        [Fact]
+        public void LoadUserConfigSettings_FirstStartWritesTheFileBeforeTheUserFolderExists()
+        {
+            if (Directory.Exists(ClientPaths.Instance.UserSettingsDirectory))
+                Directory.Delete(ClientPaths.Instance.UserSettingsDirectory, true);
+
+            Assert.True(FileIoHelper.LoadUserConfigSettings());
+
+            var config = WaitFor(c => (string)c.Element("UICulture") == "en-US");
+            Assert.Equal(ClientSettings.Instance.CurrentAppThemeName, (string)config.Element("DefaultAppTheme"));
+        }
+
         private static XElement WaitFor(Func<XElement, bool> condition)
         {
             for (var i = 0; i < 100; i++)

@@ -64,7 +64,8 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 			commOb.Category = GetInt(values, "category");
 			commOb.Product = GetInt(values, "product");
 			commOb.Mode = GetInt(values, "mode");
-			commOb.TestLanguage = Get(values, "lang");
+			// Lower-cased: the selection matches it against lower-cased language prefixes.
+			commOb.TestLanguage = Get(values, "lang")?.ToLower();
 			var questions = Get(values, "questions");
 			if (!string.IsNullOrWhiteSpace(questions))
 			{
