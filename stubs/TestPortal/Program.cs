@@ -1,9 +1,12 @@
 // Stands in for the ObviVan web API server (student services, practice tests, the validation-tool
-// services under ObviVanTWS4/, the geo-IP lookup) and the sample-document server that the client
-// reaches through RALBETO.Client.Common.Global.ClientUri, WebApiBaseUri and DocumentServerBaseUrl.
-// It listens on the loopback address only and answers from seed.xml beside it plus what clients
-// send: sign-ins are checked, codes are activated, runs create user tests, saves and completions
-// are stored and read back. Usage: TestPortal.exe <port> [--secret <s>]
+// services under ObviVanTWS4/, the geo-IP lookup), the sample-document server and the web site's
+// pages that the client shows in its windows (ObviVan4/ and ObviVanClientQuestions/: test and
+// project results, project task lists, question help, validation-tool instructions and the static
+// tips pages in tips/<lang>/), reached through RALBETO.Client.Common.Global.ClientUri, WebApiBaseUri,
+// DocumentServerBaseUrl and WebSiteBaseUri. The pages the client opens in the outside browser are
+// not served. It listens on the loopback address only and answers from seed.xml beside it plus what
+// clients send: sign-ins are checked, codes are activated, runs create user tests, saves and
+// completions are stored and read back. Usage: TestPortal.exe <port> [--secret <s>]
 // With --secret every /api/ request must carry the HMAC signature of
 // RALBETO.Client.Data.Handlers.HmacAuthenticationDelegatingHandler made with the same secret.
 using System;
@@ -14,6 +17,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -24,7 +28,7 @@ namespace TestPortal
     {
         public long Id, StudentId, CodeId, CurrentQuestionId, Score;
         public XElement Test;
-        public int Attempt, Hrs, Min, Sec, InProcess, StatusScore, Status; // Status: 1 in process, 2 completed
+        public int Attempt, Hrs, Min, Sec, StatusScore, Status; // Status: 1 in process, 2 completed
         public DateTime Started;
         public XElement Guide;
     }
@@ -32,7 +36,7 @@ namespace TestPortal
     internal static class Program
     {
         private static XElement _seed;
-        private static string _secret, _docsRoot;
+        private static string _secret, _docsRoot, _tipsRoot;
         private static readonly List<UserTestRecord> UserTests = new List<UserTestRecord>();
         private static long _nextUserTestId = 5000, _nextUserCodeId = 900;
         private static readonly object Gate = new object();
@@ -49,6 +53,7 @@ namespace TestPortal
             var baseDir = AppDomain.CurrentDomain.BaseDirectory;
             _seed = XElement.Load(Path.Combine(baseDir, "seed.xml"));
             _docsRoot = Path.Combine(baseDir, "docs");
+            _tipsRoot = Path.Combine(baseDir, "tips");
 
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
@@ -73,11 +78,18 @@ namespace TestPortal
                 var path = Uri.UnescapeDataString(q < 0 ? raw : raw.Substring(0, q)).Trim('/');
                 var query = q < 0 ? "" : raw.Substring(q + 1);
                 Console.WriteLine($"{req.HttpMethod} {raw}");
-                if (path.StartsWith("docs/")) { ServeDocument(ctx, path.Substring(5)); return; }
-                if (!path.StartsWith("api/")) { Send(ctx, 404, "text/plain", "not found"); return; }
+                if (path.StartsWith("docs/")) { ServeFile(ctx, _docsRoot, path.Substring(5), "application/octet-stream"); return; }
+                var tips = path.IndexOf("/Tips/", StringComparison.Ordinal);
+                if (tips > 0) { ServeFile(ctx, _tipsRoot, path.Substring(tips + 6), "text/html"); return; }
+                Reply r;
+                if (!path.StartsWith("api/"))
+                {
+                    lock (Gate) r = Page(path, query);
+                    Send(ctx, r.Status, r.Type, r.Text);
+                    return;
+                }
                 // The geo-IP lookup stands for an outside service, which the client calls unsigned.
                 if (_secret != null && path != "api/GeoIp/Ip" && !SignatureValid(req, raw, body)) { Send(ctx, 401, "text/plain", "signature refused"); return; }
-                Reply r;
                 lock (Gate) r = Route(req.HttpMethod, path.Substring(4).Split('/'), query, body, req);
                 Send(ctx, r.Status, r.Type, r.Text);
             }
@@ -112,11 +124,11 @@ namespace TestPortal
             ctx.Response.Close();
         }
 
-        private static void ServeDocument(HttpListenerContext ctx, string relative)
+        private static void ServeFile(HttpListenerContext ctx, string root, string relative, string type)
         {
-            var full = Path.GetFullPath(Path.Combine(_docsRoot, relative.Replace('/', Path.DirectorySeparatorChar)));
-            if (!full.StartsWith(Path.GetFullPath(_docsRoot)) || !File.Exists(full)) { Send(ctx, 404, "text/plain", "no such document"); return; }
-            Send(ctx, 200, "application/octet-stream", File.ReadAllBytes(full));
+            var full = Path.GetFullPath(Path.Combine(root, relative.Replace('/', Path.DirectorySeparatorChar)));
+            if (!full.StartsWith(Path.GetFullPath(root)) || !File.Exists(full)) { Send(ctx, 404, "text/plain", "no such file"); return; }
+            Send(ctx, 200, type, File.ReadAllBytes(full));
         }
 
         // Authorization: amx {appId}:{base64 HMAC-SHA256}:{nonce}:{unix seconds}; the HMAC covers
@@ -191,7 +203,8 @@ namespace TestPortal
                 case "GET Ralbeto/FeedbackCategories": return Json(Seed("feedbackCategories").Select(c => c.Value).ToList());
                 case "GET PracticeTest/TrialTests": return Json(new { Data = XJson(Catalogue(Seed("tests").Where(t => A(t, "trial") == "1"))) });
                 case "GET PracticeTest/RunNew": return RunNew(ids[0], ids[1], ids[2], Arg(query, "ada") == "True");
-                case "GET PracticeTest/RunTrial": return Found(TrialTest(ids[0]), "trial test", t => Xml(Run(t, null)));
+                // A trial runs 3 minutes, as TestSelection shows it.
+                case "GET PracticeTest/RunTrial": return Found(TrialTest(ids[0]), "trial test", t => Xml(Run(t, new UserTestRecord { Min = 3 })));
                 case "GET PracticeTest/Note":
                     return Found(Test(ids[0]), "test", t => Xml(A(t, "note") == "" ? new XElement("nil") : new XElement("notes", new XElement("note", new XAttribute("Text", A(t, "note"))))));
                 case "GET PracticeTest/Questions/TestTaken":
@@ -221,7 +234,7 @@ namespace TestPortal
                 case "GET ObviVanTWS4/Categories": return Json(Seed("categories").Select(c => new { Id = L(A(c, "id")), Name = A(c, "name"), Version = L(A(c, "version")) }));
                 case "GET ObviVanTWS4/Products": return Json(Seed("products").Where(p => L(A(p, "categoryId")) == ids[0]).Select(p => new { Id = L(A(p, "id")), Name = A(p, "name") }));
                 case "GET ObviVanTWS4/Tests":
-                    return Json(Seed("tests").Where(t => L(A(t, "productId")) == ids[0] && (A(t, "mode") == "3" || L(A(t, "mode")) == ids[1]))
+                    return Json(Seed("tests").Where(t => L(A(t, "productId")) == ids[0] && L(A(t, "mode")) == ids[1])
                         .Select(t => new { Id = L(A(t, "id")), Name = A(t, "name"), TemplateFolder = A(t, "folder") }));
                 case "GET ObviVanTWS4/TestType":
                     {
@@ -244,6 +257,50 @@ namespace TestPortal
             }
             return NotFound("no such route: " + verb + " " + string.Join("/", s));
         }
+
+        // The site's pages that the client shows in its windows, as plain HTML.
+        private static Reply Page(string path, string query)
+        {
+            switch (path)
+            {
+                case "ObviVan4/TestResults.aspx":
+                case "ObviVan4/ProjectResults.aspx":
+                    return Found(UserTests.FirstOrDefault(u => u.Id == L(Arg(query, "id")) && u.Status == 2), "completed user test", ResultsPage);
+                case "ObviVan4/ProjectInstructions.aspx":
+                case "ObviVan4/ProjectInstructionsV2.aspx":
+                case "ObviVanClientQuestions/ProjectInstructions.aspx":
+                case "ObviVanClientQuestions/ProjectInstructionsV2.aspx":
+                    return Found(Test(L(Arg(query, "tid"))), "test", t => Html(A(t, "name"),
+                        string.Concat(QuestionsOf(t).Select(x => "<h4>" + WebUtility.HtmlEncode(A(x, "name")) + "</h4>" + Tasks(x, true))) + TaskScript));
+                case "ObviVan4/QuestionHelp.aspx":
+                case "ObviVanClientQuestions/GetInstructions.aspx":
+                    return Found(ById("questions", L(Arg(query, "qid"))), "question", x => Html(A(x, "name"), Tasks(x, false)));
+            }
+            return NotFound("no such page");
+        }
+
+        private static Reply Html(string title, string body) => new Reply
+        {
+            Status = 200, Type = "text/html",
+            Text = $"<html><head><title>{WebUtility.HtmlEncode(title)}</title></head><body><h3>{WebUtility.HtmlEncode(title)}</h3>{body}</body></html>"
+        };
+
+        // A question's instruction texts (HTML), each with a checkbox on the project task list.
+        private static string Tasks(XElement question, bool boxes) => string.Concat(question.Element("instructions").Elements("i").Select(i =>
+            "<div>" + (boxes ? $"<input type=\"checkbox\" id=\"t{A(question, "id")}-{A(i, "Id")}\" onclick=\"store()\"> " : "") + A(i, "InstructionText") + "</div>"));
+
+        // The ticked tasks' ids, comma separated, restored and stored through the project runner's
+        // ScriptingHelper (window.external); the validation tool gives no such object.
+        private const string TaskScript = "<script>function boxes(){return document.getElementsByTagName('input');}" +
+            "function store(){var v=[],b=boxes();for(var i=0;i<b.length;i++)if(b[i].checked)v.push(b[i].id);try{window.external.SetSavedValues(v.join(','));}catch(e){}}" +
+            "window.onload=function(){var s='';try{s=','+window.external.GetSavedValues()+',';}catch(e){}" +
+            "var b=boxes();for(var i=0;i<b.length;i++)b[i].checked=s.indexOf(','+b[i].id+',')>=0;};</script>";
+
+        // The score and pass or fail the client posted, the pass mark and each question's points in the stored guide.
+        private static Reply ResultsPage(UserTestRecord ut) => Html(A(ut.Test, "name"),
+            $"<p>Score: {ut.Score} pts. Pass mark: {A(ut.Test, "minScore")} pts. {(ut.StatusScore == 1 ? "Passed" : "Failed")}</p><table>" +
+            string.Concat(ut.Guide.Elements("question").Select(g => $"<tr><td>{WebUtility.HtmlEncode((string)ById("questions", L(A(g, "id")))?.Attribute("name") ?? A(g, "id"))}</td>" +
+                $"<td>{g.Elements("point").Count(p => A(p, "isCorrect") == "1")} / {g.Elements("point").Count()}</td></tr>")) + "</table>");
 
         private static Reply AuthenticateStudent(JObject b)
         {
@@ -306,14 +363,12 @@ namespace TestPortal
             var products = list.Select(ProductOf).Distinct().Select(p => new XElement("Product",
                 new XAttribute("productId", A(p, "id")), new XAttribute("product", A(p, "name")), new XAttribute("category", A(CategoryOf(p), "name")),
                 new XAttribute("version", A(p, "version")), new XAttribute("mode", ModeName(A(p, "mode")))));
-            // A test offered in both modes is listed once for each: the client lists the tests of one mode.
-            var entries = list.SelectMany(t => (A(t, "mode") == "3" ? new[] { "1", "2" } : new[] { A(t, "mode") }).Select(mode => new { t, mode }));
-            return new XElement("catalogue", new XElement("Products", products), new XElement("Tests", entries.Select(e => new XElement("Test",
-                new XAttribute("testId", A(e.t, "id")), new XAttribute("testName", A(e.t, "name")), new XAttribute("productId", A(e.t, "productId")),
-                new XAttribute("product", A(ProductOf(e.t), "name")), new XAttribute("version", A(ProductOf(e.t), "version")), new XAttribute("mode", ModeName(e.mode)),
-                new XAttribute("totQuestions", QuestionsOf(e.t).Count()), new XAttribute("hrs", A(e.t, "hrs")), new XAttribute("min", A(e.t, "min")),
-                new XAttribute("sec", A(e.t, "sec")), new XAttribute("minScore", A(e.t, "minScore")), new XAttribute("multiApp", A(e.t, "multiApp")),
-                new XAttribute("typeTest", A(e.t, "typeTest")), new XAttribute("templateFolder", A(e.t, "folder"))))));
+            return new XElement("catalogue", new XElement("Products", products), new XElement("Tests", list.Select(t => new XElement("Test",
+                new XAttribute("testId", A(t, "id")), new XAttribute("testName", A(t, "name")), new XAttribute("productId", A(t, "productId")),
+                new XAttribute("product", A(ProductOf(t), "name")), new XAttribute("version", A(ProductOf(t), "version")), new XAttribute("mode", ModeName(A(t, "mode"))),
+                new XAttribute("totQuestions", QuestionsOf(t).Count()), new XAttribute("hrs", A(t, "hrs")), new XAttribute("min", A(t, "min")),
+                new XAttribute("sec", A(t, "sec")), new XAttribute("minScore", A(t, "minScore")), new XAttribute("multiApp", A(t, "multiApp")),
+                new XAttribute("typeTest", A(t, "typeTest")), new XAttribute("templateFolder", A(t, "folder"))))));
         }
 
         private static IEnumerable<object> DocList(XElement owner)
@@ -355,7 +410,8 @@ namespace TestPortal
         private static XElement Run(XElement test, UserTestRecord ut) => new XElement("run", new XElement("test", TestData(test, ut)));
 
         // test/data as RunNew, RunTrial, RunTest and SavedTestData give it; ut is null for a run
-        // without a user test.
+        // without a user test. A project's documents and points carry the names UserTest.AddSampleDocs
+        // and ProjectFeedback read (the documents are the project's templates).
         private static XElement TestData(XElement t, UserTestRecord ut)
         {
             var p = ProductOf(t);
@@ -365,19 +421,17 @@ namespace TestPortal
             var data = new XElement("data",
                 new XAttribute("testId", A(t, "id")), new XAttribute("testName", A(t, "name")), new XAttribute("product", A(p, "name")),
                 new XAttribute("category", A(CategoryOf(p), "name")), new XAttribute("version", A(p, "version")), new XAttribute("folder", A(t, "folder")),
-                new XAttribute("type", A(t, "typeTest")), new XAttribute("status", ut?.Status ?? 0), new XAttribute("mode", A(t, "mode") == "1" ? "1" : "2"),
+                new XAttribute("type", A(t, "typeTest")), new XAttribute("status", ut?.Status ?? 0), new XAttribute("mode", A(t, "mode")),
                 new XAttribute("minScore", A(t, "minScore")), new XAttribute("questions", questions.Count),
                 new XAttribute("current", ut != null && ut.CurrentQuestionId > 0 ? ut.CurrentQuestionId : L(questions.Select(x => A(x, "id")).FirstOrDefault())),
                 new XAttribute("hrs", ut?.Hrs.ToString() ?? A(t, "hrs")), new XAttribute("min", ut?.Min.ToString() ?? A(t, "min")), new XAttribute("sec", ut?.Sec.ToString() ?? A(t, "sec")),
                 new XAttribute("attempt", ut?.Attempt ?? 0), new XAttribute("maxAttempt", code == null ? 0 : L(A(code, "uses"))),
                 new XAttribute("canReview", code == null ? "0" : A(code, "reviewResults")),
-                new XElement("sampleDocs", new XElement("sampledocs", t.Element("sampleDocs").Elements("doc").Select(d => new XElement("doc", d.Value)))));
+                new XElement("sampleDocs", new XElement("sampledocs", t.Element("sampleDocs").Elements("doc").Select(d =>
+                    new XElement("doc", new XAttribute("Resource", d.Value), new XAttribute("TypeId", 2), new XAttribute("IsTemp", 1))))));
             if (project)
                 data.Add(new XElement("prjPoints", new XElement("points", questions.SelectMany(x => x.Element("instructions").Elements("i").Select(i =>
-                    new XElement("point", new XAttribute("questionId", A(x, "id")), new XAttribute("id", A(i, "Id")), new XAttribute("text", A(i, "InstructionText"))))))));
-            if (ut != null)
-                data.Add(new XAttribute("userTestId", ut.Id), new XAttribute("score", ut.Score), new XAttribute("statusScore", ut.StatusScore),
-                    new XAttribute("inProcess", ut.InProcess), new XAttribute("started", ut.Started.ToString("s")));
+                    new XElement("p", new XAttribute("QuesId", A(x, "id")), new XAttribute("PntId", A(i, "Id")), new XAttribute("Pnt", Regex.Replace(A(i, "InstructionText"), "<[^>]*>", ""))))))));
             return data;
         }
 
@@ -397,8 +451,8 @@ namespace TestPortal
                 return Json(new { Data = (object)null, Message = new { Success = 0, MessageSuccess = refusal } });
             var ut = new UserTestRecord
             {
-                Id = ++_nextUserTestId, StudentId = userId, CodeId = codeId, Test = test, Started = DateTime.Now, Status = 1, InProcess = 1,
-                Attempt = UserTests.Count(u => u.StudentId == userId && u.Test == test) + 1,
+                Id = ++_nextUserTestId, StudentId = userId, CodeId = codeId, Test = test, Started = DateTime.Now, Status = 1,
+                Attempt = UsedRuns(userId, codeId) + 1, // counted over the code's runs, as maxAttempt is
                 Hrs = (int)L(A(test, "hrs")), Min = (int)L(A(test, "min")), Sec = (int)L(A(test, "sec")), Guide = NewGuide(test, QuestionsOf(test))
             };
             UserTests.Add(ut);
@@ -416,7 +470,7 @@ namespace TestPortal
                 return new XElement("test", new XElement("testResultId", u.Id), new XElement("testId", A(u.Test, "id")),
                     new XElement("testName", A(u.Test, "name")), new XElement("started", u.Started.ToString("s")), new XElement("category", A(CategoryOf(p), "name")),
                     new XElement("product", A(p, "name")), new XElement("version", A(p, "version")), new XElement("typeTest", A(u.Test, "typeTest")),
-                    new XElement("attempt", u.Attempt), new XElement("maxAttempt", A(Code(u.CodeId), "uses")), new XElement("status", u.Status));
+                    new XElement("attempt", u.Attempt), new XElement("maxAttempt", A(Code(u.CodeId), "uses")));
             })));
         }
 
@@ -431,13 +485,9 @@ namespace TestPortal
             ut.Hrs = (int)b["hrs"]; ut.Min = (int)b["min"]; ut.Sec = (int)b["sec"];
             ut.CurrentQuestionId = (long)b["currentQuestionId"];
             ut.Guide = guide;
-            if (complete)
-            {
-                ut.Status = 2; ut.InProcess = 0; ut.Score = (long)b["score"]; ut.StatusScore = (int)b["statusScore"];
-                return Json(new { Success = 1, MessageSuccess = "Test completed." });
-            }
-            ut.InProcess = (int)b["inProcess"];
-            return Json(new { Success = 1, MessageSuccess = "Test saved." });
+            if (!complete) return Json(new { Success = 1, MessageSuccess = "Test saved." });
+            ut.Status = 2; ut.Score = (long)b["score"]; ut.StatusScore = (int)b["statusScore"];
+            return Json(new { Success = 1, MessageSuccess = "Test completed." });
         }
 
         private static Reply SearchUpdate(string version)

@@ -7,7 +7,8 @@ namespace RALBETO.Client.Common.Global
     /// Addresses the client uses. The Api* routes are format strings relative to the appSettings
     /// WebApiBaseUri (no leading slash; the base ends in one), filled by the repositories with
     /// string.Format. The Uri*/Url* members are the web pages shown in the browser, built from the
-    /// ClientConstants base addresses and folder names.
+    /// appSettings WebSiteBaseUri (ending in a slash; the live site when absent) and the ClientConstants
+    /// folder names.
     /// </summary>
     public class ClientUri
     {
@@ -103,8 +104,9 @@ namespace RALBETO.Client.Common.Global
 
         #region Web pages
 
-        private const string SITE = ClientConstants.LIVE_BASE_URI + "ObviVan4/";
-        private const string VTOOL_SITE = ClientConstants.LIVE_BASE_URI + ClientConstants.VTOOL_SITE_DIRECTORY_NAME;
+        private static string SiteBase => ConfigurationManager.AppSettings.Get("WebSiteBaseUri") ?? ClientConstants.LIVE_BASE_URI;
+        private static string SITE => SiteBase + "ObviVan4/";
+        private static string VTOOL_SITE => SiteBase + ClientConstants.VTOOL_SITE_DIRECTORY_NAME;
 
         public string UriSigninUp => SITE + "SignUp.aspx";
         public string UriForgotPass => SITE + "ForgotPassword.aspx";

@@ -14,7 +14,7 @@ namespace RALBETO.Tests.Data
 {
     /// <summary>
     /// Starts stubs/TestPortal on a free loopback port (under Mono: "mono TestPortal.exe port") and
-    /// points the client's appSettings at it before any repository reads them.
+    /// points the client's appSettings (web API, documents and web site) at it before any repository reads them.
     /// </summary>
     public sealed class PortalFixture : IDisposable
     {
@@ -25,6 +25,7 @@ namespace RALBETO.Tests.Data
             BaseUri = Start(null);
             SetSetting("WebApiBaseUri", BaseUri + "api/");
             SetSetting("DocumentServerBaseUrl", BaseUri + "docs/");
+            SetSetting("WebSiteBaseUri", BaseUri);
             SetSetting("UseAuthentication", "false");
         }
 

@@ -2,9 +2,11 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using RALBETO.Client.Common.Global;
 using RALBETO.Client.Data;
 using RALBETO.Client.Data.Entities;
 using Xunit;
+using ClientUserTest = RALBETO.Client.ObviVan.BusinessLogic.Models.UserTest;
 
 namespace RALBETO.Tests.Data
 {
@@ -53,8 +55,8 @@ namespace RALBETO.Tests.Data
             Assert.Equal("8", (string)good.Data.Element("data").Attribute("codeId"));
             Assert.Contains(bruno.Data.Elements("code"), c => (string)c.Element("codeId") == "8");
             Assert.Equal(1, tests.Message.Success);
-            Assert.Equal(new[] { "101 Testing", "103 Training", "103 Testing" }, tests.Data.Descendants("Test").Select(t => (string)t.Attribute("testId") + " " + (string)t.Attribute("mode")).ToArray());
-            Assert.Equal("Excel 2013", (string)tests.Data.Descendants("Products").Elements().Single().Attribute("product"));
+            Assert.Equal(new[] { "101 Training", "103 Testing" }, tests.Data.Descendants("Test").Select(t => (string)t.Attribute("testId") + " " + (string)t.Attribute("mode")).ToArray());
+            Assert.Equal("Excel", (string)tests.Data.Descendants("Products").Elements().Single().Attribute("product"));
         }
 
         [Fact]
@@ -69,7 +71,10 @@ namespace RALBETO.Tests.Data
 
             // The client runs question tests only as trials.
             Assert.Equal(new[] { "100" }, trials.Data.Descendants("Test").Select(t => (string)t.Attribute("testId")).Distinct().ToArray());
-            Assert.Equal("1", (string)run.Data.Element("test").Element("data").Attribute("type"));
+            var data = run.Data.Element("test").Element("data");
+            Assert.Equal("1", (string)data.Attribute("type"));
+            // TestSelection gives a trial 0:03:00, and the runner counts down what the run replies.
+            Assert.Equal("0:3:0", $"{data.Attribute("hrs").Value}:{data.Attribute("min").Value}:{data.Attribute("sec").Value}");
             Assert.Equal("100", (string)guide.Data.Attribute("id"));
             Assert.Equal(new[] { 1, 2 }, guide.Data.Elements("question").Select(q => q.Elements("point").Count()).ToArray());
             var question = questions.Data[1];
@@ -100,6 +105,9 @@ namespace RALBETO.Tests.Data
             var savedAfterComplete = await repository.GetSavedTestsAsync(1001, "en-US");
             var completedData = await repository.GetSavedTestDataAsync(userTestId, "en-US");
             var storedGuide = await repository.GetXmlGuideFromUserTestAsync(userTestId);
+            string results;
+            using (var client = new HttpClient())
+                results = await client.GetStringAsync(string.Format(ClientUri.Instance.UriTestResultsBrowser, userTestId, "en-US"));
             var saveAfterComplete = await repository.SaveUserTestAsync(userTestId, 0, 1, 0, 1, 0, guide);
 
             Assert.Equal(1, run.Message.Success);
@@ -118,10 +126,33 @@ namespace RALBETO.Tests.Data
             var listed = savedTests.Data.Elements("test").Single(t => (long)t.Element("testResultId") == userTestId);
             Assert.Equal("Word 2013 Basics", (string)listed.Element("testName"));
             Assert.DoesNotContain(savedAfterComplete.Data.Elements("test"), t => (long)t.Element("testResultId") == userTestId);
-            Assert.Equal("85", (string)completedData.Data.Element("data").Attribute("score"));
+            Assert.Contains("Score: 85 pts. Pass mark: 700 pts. Passed", results);
+            Assert.Contains("<td>Bold the title</td><td>0 / 1</td>", results);
             Assert.Equal("5", (string)completedData.Data.Element("data").Attribute("min"));
             Assert.Equal("1", (string)storedGuide.Data.Elements("question").First().Attribute("answered"));
             Assert.Equal(0, saveAfterComplete.Success);
+        }
+
+        [Fact]
+        public async Task ProjectRun_TrainingWithTheDocumentsPointsAndTaskListTheClientReads()
+        {
+            var run = await RepositoryFactory.Instance.CreatePracticeTestRepository(null).RunNewTestAsync(1001, 102, 7, "en-US", false);
+            var data = run.Data.Element("test").Element("data");
+            var code = (await RepositoryFactory.Instance.CreateAccessCodeRepository(null).GetActivatedCodes(1001)).Data.Elements("code").Single(c => (string)c.Element("codeId") == "7");
+            var userTest = new ClientUserTest();
+            userTest.AddSampleDocs(data.Element("sampleDocs").Element("sampledocs"));
+            string tasks;
+            using (var client = new HttpClient())
+                tasks = await client.GetStringAsync(string.Format(ClientUri.Instance.UriProjectInstructions, 102, "en-US"));
+
+            Assert.Equal("1", (string)data.Attribute("mode")); // Training
+            Assert.Equal(new[] { "brochure.txt" }, userTest.Resources.Select(r => r.Resource).ToArray());
+            Assert.Equal(new[] { "4 1 Apply the Heading 1 style to the first line.", "4 2 Set the page orientation to Landscape." },
+                data.Element("prjPoints").Element("points").Elements("p").Select(p => $"{p.Attribute("QuesId").Value} {p.Attribute("PntId").Value} {p.Attribute("Pnt").Value}").ToArray());
+            // ValidateAttempts compares the two: both count the runs on the access code.
+            Assert.Equal((string)code.Element("userCodeUsed"), (string)data.Attribute("attempt"));
+            Assert.Contains("<input type=\"checkbox\" id=\"t4-2\" onclick=\"store()\">", tasks);
+            Assert.Contains("window.external.GetSavedValues()", tasks);
         }
 
         [Fact]

@@ -33,9 +33,9 @@ namespace RALBETO.Tests.Data
             Assert.Equal("", refused.EmailAddress);
             Assert.Equal("en-US", cultures.Single(c => c.Id == 1).Prefix);
             Assert.Equal(2013, categories.Single(c => c.Id == 1).Version);
-            Assert.Equal(new[] { "Word 2013", "Excel 2013" }, products.Select(p => p.Name).ToArray());
-            Assert.Equal(new[] { 100, 102 }, trainingTests.Select(t => t.Id).ToArray());
-            Assert.Equal("Word2013Project", trainingTests[1].TemplateFolder);
+            Assert.Equal(new[] { "Word", "Excel" }, products.Select(p => p.Name).ToArray());
+            Assert.Equal(new[] { 102 }, trainingTests.Select(t => t.Id).ToArray());
+            Assert.Equal("Word2013Project", trainingTests[0].TemplateFolder);
             Assert.Equal(new[] { 100 }, testingTests.Select(t => t.Id).ToArray());
             Assert.Equal(4, projectType);
             Assert.Equal(-1, unknownType);
