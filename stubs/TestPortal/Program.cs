@@ -390,7 +390,7 @@ namespace TestPortal
             Instructions = x.Element("instructions").ToString(SaveOptions.DisableFormatting), SampleDocsFolder = A(x, "folder")
         };
 
-        // The guide's id is the test's (the runners read it for a resumed test).
+        // The guide's id is the test's (ProjectTestRunner reads it for a resumed test).
         private static XElement NewGuide(XElement test, IEnumerable<XElement> questions) =>
             new XElement("guide", new XAttribute("id", A(test, "id")), questions.Select((x, n) => new XElement("question", new XAttribute("id", A(x, "id")), new XAttribute("displayOrder", n + 1),
                 new XAttribute("current", n == 0 ? 1 : 0), new XAttribute("looked", 0), new XAttribute("marked", 0), new XAttribute("isCorrect", 0),

@@ -140,7 +140,7 @@ namespace Microsoft.Office.Interop.Excel
             return name + row;
         }
 
-        internal static void Split(string address, out int row, out int column)
+        private static void Split(string address, out int row, out int column)
         {
             var letters = address.TakeWhile(char.IsLetter).ToArray();
             column = letters.Aggregate(0, (c, l) => c * 26 + char.ToUpperInvariant(l) - 'A' + 1);
