@@ -85,7 +85,8 @@ namespace RALBETO.Client.Common
             "Microsoft.Office.Interop.Excel, Version=15.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c",
             "Microsoft.Office.Interop.PowerPoint, Version=15.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c",
             "Microsoft.Office.Interop.Access, Version=15.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c",
-            "Microsoft.Office.Interop.Outlook, Version=15.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c"
+            "Microsoft.Office.Interop.Outlook, Version=15.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c",
+            "Microsoft.Office.Interop.Outlook, Version=12.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c"
         };
 
         #endregion Pias
@@ -121,17 +122,17 @@ namespace RALBETO.Client.Common
             switch (app)
             {
                 case EOfficeApp.Core:
-                    return version == "2010" ? existsAppDelegate(version, gacOffCore2010,assemblyString) :existsAppDelegate(version, gacOffCore2013, assemblyString);
+                    return version == "2010" ? existsAppDelegate(version, gacOffCore2010,assemblyString) : version == "2007" ? existsAppDelegate(version, gacOffCore2007, assemblyString) : existsAppDelegate(version, gacOffCore2013, assemblyString);
                 case EOfficeApp.Word:
-                    return version == "2010" ? existsAppDelegate(version, gacWord2010, assemblyString) : existsAppDelegate(version, gacWord2013, assemblyString);
+                    return version == "2010" ? existsAppDelegate(version, gacWord2010, assemblyString) : version == "2007" ? existsAppDelegate(version, gacWord2007, assemblyString) : existsAppDelegate(version, gacWord2013, assemblyString);
                 case EOfficeApp.Excel:
-                    return version == "2010" ? existsAppDelegate(version, gacExcel2010, assemblyString) : existsAppDelegate(version, gacExcel2013, assemblyString);
+                    return version == "2010" ? existsAppDelegate(version, gacExcel2010, assemblyString) : version == "2007" ? existsAppDelegate(version, gacExcel2007, assemblyString) : existsAppDelegate(version, gacExcel2013, assemblyString);
                 case EOfficeApp.Power:
-                    return version == "2010" ? existsAppDelegate(version, gacPower2010, assemblyString) : existsAppDelegate(version, gacPower2013, assemblyString);
+                    return version == "2010" ? existsAppDelegate(version, gacPower2010, assemblyString) : version == "2007" ? existsAppDelegate(version, gacPower2007, assemblyString) : existsAppDelegate(version, gacPower2013, assemblyString);
                 case EOfficeApp.Access:
-                    return version == "2010" ? existsAppDelegate(version, gacAccess2010, assemblyString) : existsAppDelegate(version, gacAccess2013, assemblyString);
+                    return version == "2010" ? existsAppDelegate(version, gacAccess2010, assemblyString) : version == "2007" ? existsAppDelegate(version, gacAccess2007, assemblyString) : existsAppDelegate(version, gacAccess2013, assemblyString);
                 case EOfficeApp.Outlook:
-                    return version == "2010" ? existsAppDelegate(version, gacOutlook2010, assemblyString) : existsAppDelegate(version, gacOutlook2013, assemblyString);
+                    return version == "2010" ? existsAppDelegate(version, gacOutlook2010, assemblyString) : version == "2007" ? existsAppDelegate(version, gacOutlook2007, assemblyString) : existsAppDelegate(version, gacOutlook2013, assemblyString);
                 case EOfficeApp.AdoDb:
                     return version == "2010" ? existsAppDelegate(version, gacAdodb2010, assemblyString) : existsAppDelegate(version, gacAdodb2013, assemblyString);
                 case EOfficeApp.Dao:
@@ -216,6 +217,9 @@ namespace RALBETO.Client.Common
                             break;
                         case EOfficeApp.Access:
                             r = PiasAssemblies[4];
+                            break;
+                        case EOfficeApp.Outlook:
+                            r = PiasAssemblies[17];
                             break;
                     }
 

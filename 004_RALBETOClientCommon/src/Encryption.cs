@@ -57,7 +57,7 @@ namespace RALBETO.Client.Common
                     {
                         using (var cryptoStream = new CryptoStream(stream, decryptor, CryptoStreamMode.Read))
                         {
-                            using (var streamReader = new StreamReader(cryptoStream))
+                            using (var streamReader = new StreamReader(cryptoStream, Encoding.Default))
                                 results = streamReader.ReadToEnd();
                         }
                     }
@@ -116,7 +116,7 @@ namespace RALBETO.Client.Common
                     {
                         using (var cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Write))
                         {
-                            byte[] bytes = Encoding.UTF8.GetBytes(stringToEncrypt);
+                            byte[] bytes = Encoding.Default.GetBytes(stringToEncrypt);
                             cryptoStream.Write(bytes, 0, bytes.Length);
                             cryptoStream.FlushFinalBlock();
                             results = System.Convert.ToBase64String(stream.ToArray());

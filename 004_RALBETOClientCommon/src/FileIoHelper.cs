@@ -76,7 +76,7 @@ namespace RALBETO.Client.Common
                     var fileName = Path.GetFileName(file);
                     if (!File.Exists(Path.Combine(destinationDirectory, fileName)))
                     {
-                        using (FileStream sourceStream = File.Open(file, FileMode.Open))
+                        using (FileStream sourceStream = File.OpenRead(file))
                         {
                             using (var destinationStream = File.Create(Path.Combine(destinationDirectory, fileName)))
                             {
@@ -324,7 +324,7 @@ namespace RALBETO.Client.Common
 
             try
             {
-                if (File.Exists(destination))
+                if (File.Exists(destination) && File.Exists(source))
                 {
                     File.Delete(destination);
                 }
@@ -380,7 +380,7 @@ namespace RALBETO.Client.Common
                              return;
                          }
 
-                         using (FileStream sourceStream = File.Open(filePath, FileMode.Open))
+                         using (FileStream sourceStream = File.OpenRead(filePath))
                          {
                              using (var destinationStream = File.Create(copyPath))
                              {
@@ -500,7 +500,17 @@ namespace RALBETO.Client.Common
             if (File.Exists(ClientPaths.Instance.UserConfigurationFilePath))
             {
                 logger.LogI("Loading Configuration from file");
-                var userConfig = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
+                XElement userConfig;
+                try
+                {
+                    userConfig = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
+                }
+                catch (Exception)
+                {
+                    // A file that is locked or not well-formed XML is reported like an empty one.
+                    userConfig = new XElement("ObviVanUserConfigurationExtension");
+                }
+
                 if (!userConfig.HasElements)
                 {
                     logger.LogE($"FIH:0007-0 => Message=Could not load the application settings file at path: {ClientPaths.Instance.UserConfigurationFilePath}");
@@ -630,18 +640,31 @@ namespace RALBETO.Client.Common
             File.WriteAllText(testFile, encryptedContent);
         }
 
+        // The Persist* methods load, change and save the one user configuration file in turn, so that none loses another's change.
+        private static readonly object UserConfigLock = new object();
+
         public static async void PersistUserAccentColorAsync(string accent)
         {
             var logger = LoggingService.Instance.GetLogger(typeof(FileIoHelper));
             if (File.Exists(ClientPaths.Instance.UserConfigurationFilePath))
             {
                 logger.LogI("Persisting User Theme to user configuration xml file.");
-                await Task.Run(() =>
+                try
                 {
-                    var config = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
-                    config.SetElementValue("DefaultAccentColor", accent);
-                    config.Save(ClientPaths.Instance.UserConfigurationFilePath);
-                });
+                    await Task.Run(() =>
+                    {
+                        lock (UserConfigLock)
+                        {
+                            var config = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
+                            config.SetElementValue("DefaultAccentColor", accent);
+                            config.Save(ClientPaths.Instance.UserConfigurationFilePath);
+                        }
+                    });
+                }
+                catch (Exception e)
+                {
+                    logger.LogE("Error while trying to persist the user configuration.", e);
+                }
             }
         }
 
@@ -651,12 +674,22 @@ namespace RALBETO.Client.Common
             if (File.Exists(ClientPaths.Instance.UserConfigurationFilePath))
             {
                 logger.LogI("Persisting User Theme to user configuration xml file.");
-                await Task.Run(() =>
+                try
                 {
-                    var config = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
-                    config.SetElementValue("DefaultAppTheme", theme);
-                    config.Save(ClientPaths.Instance.UserConfigurationFilePath);
-                });
+                    await Task.Run(() =>
+                    {
+                        lock (UserConfigLock)
+                        {
+                            var config = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
+                            config.SetElementValue("DefaultAppTheme", theme);
+                            config.Save(ClientPaths.Instance.UserConfigurationFilePath);
+                        }
+                    });
+                }
+                catch (Exception e)
+                {
+                    logger.LogE("Error while trying to persist the user configuration.", e);
+                }
             }
         }
 
@@ -676,61 +709,71 @@ namespace RALBETO.Client.Common
                 return;
             }
 
-            await Task.Run(() =>
+            try
             {
-                if (!File.Exists(ClientPaths.Instance.UserConfigurationFilePath))
+                await Task.Run(() =>
                 {
-                    return;
-                }
-
-                var userConfig = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
-                var directories = userConfig.Element("Directories");
-                if (directories == null)
-                {
-                    userConfig.Add(new XElement("Directories"));
-                    directories = userConfig.Element("Directories");
-                }
-
-                if (directories != null)
-                {
-                    var subPathUpdated = false;
-                    var mydocsUpdated = false;
-                    foreach (var directory in directories.Elements("Directory"))
+                    lock (UserConfigLock)
                     {
-                        if (!obvivanSavedProjectsDirectory.IsBlank() && directory.Attribute("name").GetValue() == "GSavedProjects")
+                        if (!File.Exists(ClientPaths.Instance.UserConfigurationFilePath))
                         {
-                            directory.SetAttributeValue("path", obvivanSavedProjectsDirectory);
-                            subPathUpdated = true;
-                            ClientPaths.Instance.SetUserSelectedSavedProjectsPath(obvivanSavedProjectsDirectory);
+                            return;
                         }
 
-                        if (!obvivanTemplatesDirectory.IsBlank() && directory.Attribute("name").GetValue() == "MyDocuments")
+                        var userConfig = XElement.Load(ClientPaths.Instance.UserConfigurationFilePath);
+                        var directories = userConfig.Element("Directories");
+                        if (directories == null)
                         {
-                            directory.SetAttributeValue("path", obvivanTemplatesDirectory);
-                            mydocsUpdated = true;
-                            ClientPaths.Instance.SetUserSelectedDocumentsPath(obvivanTemplatesDirectory);
+                            userConfig.Add(new XElement("Directories"));
+                            directories = userConfig.Element("Directories");
+                        }
+
+                        if (directories != null)
+                        {
+                            var subPathUpdated = false;
+                            var mydocsUpdated = false;
+                            foreach (var directory in directories.Elements("Directory"))
+                            {
+                                if (!obvivanSavedProjectsDirectory.IsBlank() && directory.Attribute("name").GetValue() == "GSavedProjects")
+                                {
+                                    directory.SetAttributeValue("path", obvivanSavedProjectsDirectory);
+                                    subPathUpdated = true;
+                                    ClientPaths.Instance.SetUserSelectedSavedProjectsPath(obvivanSavedProjectsDirectory);
+                                }
+
+                                if (!obvivanTemplatesDirectory.IsBlank() && directory.Attribute("name").GetValue() == "MyDocuments")
+                                {
+                                    directory.SetAttributeValue("path", obvivanTemplatesDirectory);
+                                    mydocsUpdated = true;
+                                    ClientPaths.Instance.SetUserSelectedDocumentsPath(obvivanTemplatesDirectory);
+                                }
+                            }
+
+                            if (!obvivanSavedProjectsDirectory.IsBlank() && !subPathUpdated)
+                            {
+                                directories.Add(new XElement("Directory",
+                                    new XAttribute("name", "GSavedProjects"),
+                                    new XAttribute("path", obvivanSavedProjectsDirectory)));
+                                ClientPaths.Instance.SetUserSelectedSavedProjectsPath(obvivanSavedProjectsDirectory);
+                            }
+
+                            if (!obvivanTemplatesDirectory.IsBlank() && !mydocsUpdated)
+                            {
+                                directories.Add(new XElement("Directory",
+                                    new XAttribute("name", "MyDocuments"),
+                                    new XAttribute("path", obvivanTemplatesDirectory)));
+                                ClientPaths.Instance.SetUserSelectedDocumentsPath(obvivanTemplatesDirectory);
+                            }
+
+                            userConfig.Save(ClientPaths.Instance.UserConfigurationFilePath);
                         }
                     }
-
-                    if (!obvivanSavedProjectsDirectory.IsBlank() && !subPathUpdated)
-                    {
-                        directories.Add(new XElement("Directory",
-                            new XAttribute("name", "GSavedProjects"),
-                            new XAttribute("path", obvivanSavedProjectsDirectory)));
-                        ClientPaths.Instance.SetUserSelectedSavedProjectsPath(obvivanSavedProjectsDirectory);
-                    }
-
-                    if (!obvivanTemplatesDirectory.IsBlank() && !mydocsUpdated)
-                    {
-                        directories.Add(new XElement("Directory",
-                            new XAttribute("name", "MyDocuments"),
-                            new XAttribute("path", obvivanTemplatesDirectory)));
-                        ClientPaths.Instance.SetUserSelectedDocumentsPath(obvivanTemplatesDirectory);
-                    }
-
-                    userConfig.Save(ClientPaths.Instance.UserConfigurationFilePath);
-                }
-            });
+                });
+            }
+            catch (Exception e)
+            {
+                LoggingService.Instance.GetLogger(typeof(FileIoHelper)).LogE("Error while trying to persist the user configuration.", e);
+            }
         }
 
         public static void TryDeleteFile(string file)

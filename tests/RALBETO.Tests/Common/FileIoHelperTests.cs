@@ -80,7 +80,10 @@ namespace RALBETO.Tests.Common
                 files.Add($"Letters/doc{i}.docx");
             }
 
-            var copied = await FileIoHelper.CopyFilesAsync(archive, files, ClientPaths.Instance.MySampleDocumentsRoot);
+            bool copied;
+            // One document is open in another reader meanwhile.
+            using (new FileStream(Path.Combine(archive, "Letters", "doc0.docx"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                copied = await FileIoHelper.CopyFilesAsync(archive, files, ClientPaths.Instance.MySampleDocumentsRoot);
 
             Assert.True(copied);
             foreach (var file in files)
@@ -92,6 +95,20 @@ namespace RALBETO.Tests.Common
 
             Assert.True(await FileIoHelper.DeleteSampleDocsUserDirectoryContentsAsync());
             Assert.Empty(Directory.GetFiles(ClientPaths.Instance.MySampleDocumentsRoot));
+        }
+
+        [Fact]
+        public async Task CopyDirectoryAsync_CopiesAFileThatAnotherReaderHasOpen()
+        {
+            var source = Path.Combine(_env.Root, "folder-source");
+            var destination = Path.Combine(_env.Root, "folder-copy");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "letter.docx"), "letter");
+
+            using (new FileStream(Path.Combine(source, "letter.docx"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(await FileIoHelper.CopyDirectoryAsync(source, destination));
+
+            Assert.Equal("letter", File.ReadAllText(Path.Combine(destination, "letter.docx")));
         }
     }
 }

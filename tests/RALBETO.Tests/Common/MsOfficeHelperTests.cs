@@ -121,14 +121,36 @@ namespace RALBETO.Tests.Common
             }
         }
 
+        [Theory]
+        [InlineData(EOfficeApp.Word, "2007", "GAC", @"Microsoft.Office.Interop.Word\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Word.dll")]
+        [InlineData(EOfficeApp.Outlook, "2007", "GAC", @"Microsoft.Office.Interop.Outlook\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Outlook.dll")]
+        [InlineData(EOfficeApp.Dao, "2010", "GAC_MSIL", @"dao\10.0.4504.0__31bf3856ad364e35\dao.dll")]
+        public void CheckInstalledPIA_FindsThePiaOfTheYearInItsGacFolder(EOfficeApp app, string version, string gacFolder, string relative)
+        {
+            var name = relative.Substring(0, relative.IndexOf('\\'));
+            PutInGac(relative, gacFolder);
+            ResolveEventHandler gac = (sender, args) => new AssemblyName(args.Name).Name == name
+                ? AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(args.Name), AssemblyBuilderAccess.Run)
+                : null;
+            AppDomain.CurrentDomain.AssemblyResolve += gac;
+            try
+            {
+                Assert.True(CheckOfficeGAC.CheckInstalledPIA(app, version));
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.AssemblyResolve -= gac;
+            }
+        }
+
         /// <summary>
-        /// Creates %windir%\assembly\GAC_MSIL\&lt;relative&gt;. The code joins the path with
+        /// Creates %windir%\assembly\&lt;gacFolder&gt;\&lt;relative&gt;. The code joins the path with
         /// backslashes: Mono maps them to folders only with MONO_IOMAP=all, and otherwise takes them
         /// as part of one file name, so the file is laid out both ways.
         /// </summary>
-        private static void PutInGac(string relative)
+        private static void PutInGac(string relative, string gacFolder = "GAC_MSIL")
         {
-            var windowsPath = Environment.GetEnvironmentVariable("windir") + @"\assembly\GAC_MSIL\" + relative;
+            var windowsPath = Environment.GetEnvironmentVariable("windir") + @"\assembly\" + gacFolder + @"\" + relative;
             var treePath = windowsPath.Replace('\\', Path.DirectorySeparatorChar);
             Directory.CreateDirectory(Path.GetDirectoryName(treePath));
             File.WriteAllBytes(treePath, new byte[] { 0x4D, 0x5A });

@@ -79,6 +79,51 @@ namespace RALBETO.Tests.Common
             Assert.Equal(ClientSettings.Instance.CurrentAppThemeName, (string)config.Element("DefaultAppTheme"));
         }
 
+        [Fact]
+        public void PersistCalls_MadeTogetherKeepEveryChange()
+        {
+            var chosenDocs = Path.Combine(_env.Root, "together-docs");
+            Directory.CreateDirectory(ClientPaths.Instance.UserSettingsDirectory);
+            new XElement("ObviVanUserConfigurationExtension", new XElement("Directories"),
+                new XElement("DefaultAppTheme", "BaseLight"), new XElement("DefaultAccentColor", "Blue")).Save(ClientPaths.Instance.UserConfigurationFilePath);
+
+            try
+            {
+                // As when the options are accepted: the folders, then the theme and the accent; a few times over,
+                // since the three run side by side.
+                for (var i = 0; i < 5; i++)
+                {
+                    FileIoHelper.PersistUserSelectedDirectoryAsync(obvivanTemplatesDirectory: chosenDocs + i);
+                    FileIoHelper.PersistUserAppThemeAsync("BaseDark" + i);
+                    FileIoHelper.PersistUserAccentColorAsync("Red" + i);
+
+                    WaitFor(c => (string)c.Element("DefaultAppTheme") == "BaseDark" + i && (string)c.Element("DefaultAccentColor") == "Red" + i &&
+                                 c.Element("Directories").Elements("Directory").Any(d => (string)d.Attribute("path") == chosenDocs + i));
+                }
+            }
+            finally
+            {
+                _env.UseUserFolders();
+            }
+        }
+
+        [Fact]
+        public void LoadUserConfigSettings_ReportsACutOffFileAsNotLoaded()
+        {
+            Directory.CreateDirectory(ClientPaths.Instance.UserSettingsDirectory);
+            File.WriteAllText(ClientPaths.Instance.UserConfigurationFilePath, "<ObviVanUserConfigurationExtension><UICulture>es-");
+
+            try
+            {
+                Assert.False(FileIoHelper.LoadUserConfigSettings());
+            }
+            finally
+            {
+                // The tests that follow find a well-formed file again.
+                new XElement("ObviVanUserConfigurationExtension", new XElement("Directories")).Save(ClientPaths.Instance.UserConfigurationFilePath);
+            }
+        }
+
         private static XElement WaitFor(Func<XElement, bool> condition)
         {
             for (var i = 0; i < 100; i++)
