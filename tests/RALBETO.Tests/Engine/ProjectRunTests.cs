@@ -70,5 +70,23 @@ namespace RALBETO.Tests.Engine
             Assert.True(await compiler.CallDynamicCloseAppMethodAsync());
             Assert.True(word.HasQuit);
         }
+
+        [Fact]
+        public async Task SaveAfterTheScriptWasClosedReportsAnErrorAndWritesNothing()
+        {
+            var assembly = Factory.Instance.CreateProjectAssembly(
+                "en", EOfficeApp.Word, 2013, new List<string>(), "ObviVanTemplates",
+                new List<CodeTuple> { new CodeTuple(11, CheckHeading) }, null, null, null, null, null);
+            var compiler = new Compiler(assembly, ClientPaths.Instance.EnvDeployBase, "ObviVanTemplates", "en",
+                                        "ObviVanTemplates", ClientPaths.Instance.SampleDocumentsUpdatable);
+            var errors = new StringBuilder();
+            Assert.True(compiler.ProjectPreCodeCompiler(ref errors, "Validate11", ""), errors.ToString());
+
+            compiler.CallDynamicCloseAppMethod();
+            var target = Path.Combine(ClientPaths.Instance.MySavedProjectsRoot, "0_43");
+
+            Assert.Contains("#009", (await compiler.SaveAsCodeCompiler(target)).ToString());
+            Assert.False(File.Exists(target + ".docx"));
+        }
     }
 }

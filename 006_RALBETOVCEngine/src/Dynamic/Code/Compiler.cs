@@ -804,8 +804,9 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                     parameters[0] = filePath;
                 }
                 // Failures thrown from the script during SaveAs are turned into message #009 by
-                // the catch below.
-                await InvokeDynamicMethodAsync("SaveAs", parameters);
+                // the catch below; a script object already dropped gives #009 as well.
+                if (!await InvokeDynamicMethodAsync("SaveAs", parameters))
+                    return CreateExceptionMessage("Exception SVE-PR #009:", "Couldn't load the Script");
             }
             catch (Exception ex)
             {

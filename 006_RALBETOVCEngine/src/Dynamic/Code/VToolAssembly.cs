@@ -698,7 +698,12 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
                     sb.AppendLine("    If MyOfficeApp IsNot Nothing Then");
                     sb.AppendLine("        Dim ofInbox As Microsoft.Office.Interop.Outlook.Folder = Me.MyOfficeApp.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox)");
                     sb.AppendLine("        If ofInbox IsNot Nothing Then");
+                    // The items are listed first: deleting while enumerating the inbox skips items.
+                    sb.AppendLine("            Dim inboxItems As New List(Of Object)");
                     sb.AppendLine("            For Each item As Object In ofInbox.Items");
+                    sb.AppendLine("                inboxItems.Add(item)");
+                    sb.AppendLine("            Next");
+                    sb.AppendLine("            For Each item As Object In inboxItems");
                     sb.AppendLine("                item.Delete()");
                     sb.AppendLine("            Next");
                     sb.AppendLine("            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ofInbox)");
@@ -1275,14 +1280,15 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             string value = string.Empty;
             index = 1;
             // This is the same 1-based walk as in ExistsOutlookProfile, with the counter held in a
-            // short. The key is reopened writable only for the delete. The loop stops after the
-            // first match because deleting changes `SubKeyCount` and the name order.
+            // short. The key is reopened writable only for the delete and closed after it. The loop
+            // stops after the first match because deleting changes `SubKeyCount` and the name order.
             for (; index <= Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\WINDOWS NT\CurrentVersion\Windows Messaging Subsystem\Profiles\", false).SubKeyCount; index++) {
                 value = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\WINDOWS NT\CurrentVersion\Windows Messaging Subsystem\Profiles\", false).GetSubKeyNames()[index - 1];
                 if (value == "ObviVan") {
-                    // `DeleteSubKey` throws if the profile key still has child keys, and the
-                    // caller's catch absorbs that.
-                    Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\WINDOWS NT\CurrentVersion\Windows Messaging Subsystem\Profiles\", true).DeleteSubKey(value);
+                    // A mail profile keeps its settings in child keys, so the whole tree is deleted.
+                    RegistryKey profiles = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\WINDOWS NT\CurrentVersion\Windows Messaging Subsystem\Profiles\", true);
+                    profiles.DeleteSubKeyTree(value);
+                    profiles.Close();
                     break;
                 }
             }
