@@ -19,9 +19,12 @@ namespace PrepOutlook3264Restore
 
                 for (var i = 1; i <= iSubKeyCount; i++)
                 {
-                    // Reopens the Addins key with write access on every pass, and matching is
-                    // ordinal, so a name differing only in case is not matched.
-                    if (string.CompareOrdinal(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", true).GetSubKeyNames()[i - 1], @"MSNCON.Addin.1") == 0)
+                    // Reopens the Addins key with write access on every pass and closes it once the
+                    // name is read; matching is ordinal, so a name differing only in case is not matched.
+                    var regkeyaddins = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", true);
+                    var name = regkeyaddins.GetSubKeyNames()[i - 1];
+                    regkeyaddins.Close();
+                    if (string.CompareOrdinal(name, @"MSNCON.Addin.1") == 0)
                     {
                         regkeyoutlook = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\MSNCON.Addin.1\", true);
                         // The string "3" is stored as a DWORD; SetValue converts it to the number

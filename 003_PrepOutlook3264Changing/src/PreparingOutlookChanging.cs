@@ -19,8 +19,12 @@ namespace PrepOutlook3264Changing
 
                 for (int i = 1; i <= Num; i++)
                 {
-                    // The loop runs 1 to Num, so i - 1 indexes names 0 to Num - 1.
-                    if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", true).GetSubKeyNames()[i - 1].ToString() == "MSNCON.Addin.1")
+                    // The loop runs 1 to Num, so i - 1 indexes names 0 to Num - 1. The Addins key
+                    // opened on each pass is closed once the name is read.
+                    RegistryKey regkeyaddins = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", true);
+                    string name = regkeyaddins.GetSubKeyNames()[i - 1].ToString();
+                    regkeyaddins.Close();
+                    if (name == "MSNCON.Addin.1")
                     {
                         regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\MSNCON.Addin.1\", true);
                         // LoadBehavior 0 keeps the add-in from loading at startup; the string "0"

@@ -6,9 +6,9 @@ namespace RALBETO.Client.Data
     {
         public static WebProxy GetWebProxy(bool useProxy, string ip, int port, bool useAuth, string username, string password, string domain)
         {
-            var proxy = new WebProxy(ip, port);
+            var proxy = useProxy ? new WebProxy(ip, port) : null;
 
-            // A proxy object is returned even when useProxy is false. Credentials are attached
+            // Without useProxy there is no proxy (null: connect directly). Credentials are attached
             // only when both flags are set, and the domain only when it is non-empty.
             if (!useProxy || !useAuth) return proxy;
             var credentials = (!string.IsNullOrEmpty(domain))

@@ -28,11 +28,12 @@ namespace RALBETO.Client.Data.Repository
         {
             LogEntering("GetGeoIp");
             var requestUri = ClientUri.Instance.ApiGeoIpRoute;
+            HttpClient client = null;
             try
             {
                 // Uses its own client rather than the shared ones because the base address differs
-                // from the configured web API.
-                var client = (Proxy == null)
+                // from the configured web API; it is disposed on every path.
+                client = (Proxy == null)
                     ? new HttpClient()
                     : new HttpClient(new HttpClientHandler { Proxy = Proxy, UseProxy = true });
                 // Fixed host; ApiGeoIpRoute is resolved relative to it.
@@ -43,7 +44,6 @@ namespace RALBETO.Client.Data.Repository
                 if (response.IsSuccessStatusCode)
                 {
                     var result = await response.Content.ReadAsStringAsync();
-                    client.Dispose();
                     return result;
                 }
             }
@@ -51,6 +51,10 @@ namespace RALBETO.Client.Data.Repository
             {
                 LogException("GetGeoIp", ex, "GetGeoIp");
                 return "";
+            }
+            finally
+            {
+                if (client != null) client.Dispose();
             }
             LogHttpRequestError("GetGeoIp", "GetGeoIp");
             return "";

@@ -37,6 +37,17 @@ namespace RALBETO.Tests.Data
         }
 
         [Fact]
+        public async Task SignIn_WithTheProxySwitchedOffAndNoAddressGoesDirect()
+        {
+            var proxy = ProxyFactory.GetWebProxy(false, "", 0, false, "", "", "");
+            var repository = RepositoryFactory.Instance.CreateAuthenticationRepository(proxy);
+
+            var signedIn = await repository.AuthenticateStudent("alice", "Alice#2024", "127.0.0.1", "4.0.0.0", "en-US");
+
+            Assert.Equal(1001, signedIn.Data.Id);
+        }
+
+        [Fact]
         public async Task AccessCodes_ListValidateAndPracticeTests()
         {
             var repository = RepositoryFactory.Instance.CreateAccessCodeRepository(null);
