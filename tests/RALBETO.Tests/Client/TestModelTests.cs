@@ -8,7 +8,7 @@ namespace RALBETO.Tests.Client
 {
     /// <summary>
     /// The server's test type text (ConfirmTest.GetTestType and Loader.DetermineTestType share one
-    /// mapping) and the random guide of a new practice test.
+    /// mapping), the random guide of a new practice test and a test in process.
     /// </summary>
     public class TestModelTests
     {
@@ -62,6 +62,15 @@ namespace RALBETO.Tests.Client
             var random = XTest.CreateRandomXmlTest(Guide(5), true);
 
             Assert.Equal(new[] { "1", "0", "0", "0", "0" }, random.Elements("question").Select(q => (string)q.Attribute("current")));
+        }
+
+        [Fact]
+        public void ATestInProcessIsTheTestItWasMadeFor()
+        {
+            var test = new TestInProcess(7, 42, "Word basics", "", "Word");
+
+            Assert.Equal(42, test.Id);
+            Assert.Equal("(7-42). Word basics", test.ToString());
         }
     }
 }

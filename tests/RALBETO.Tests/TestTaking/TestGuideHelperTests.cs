@@ -145,6 +145,16 @@ namespace RALBETO.Tests.TestTaking
         }
 
         [Fact]
+        public void BackWithoutACurrentQuestionChangesNothing()
+        {
+            var guide = new XElement("test", Question(10, 1, 1, looked: "1"), Question(11, 2, 1));
+
+            new TestGuideHelper(guide).SetNavigation(ENavigationAction.Backward, true);
+
+            Assert.All(guide.Elements("question"), q => Assert.Equal("0", (string)q.Attribute("answered")));
+        }
+
+        [Fact]
         public void ForwardScoresTheCurrentQuestionAndLeavesIt()
         {
             var guide = new XElement("test", Question(10, 1, 2, current: "1"), Question(11, 2, 1));

@@ -72,17 +72,16 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 
 		    foreach (var proccess1 in proccess)
 		    {
-		        // Processes that are not responding are skipped, and the first failed Kill ends
-		        // the whole loop, so later matches stay running.
-		        if (proccess1.Responding)
-		            try
-		            {
-		                proccess1.Kill();
-		            }
-		            catch (Exception)
-		            {
-		                break;
-		            }
+		        // A hung process is killed too, and a failed Kill (the process already exited, or
+		        // access is denied) goes on to the next match.
+		        try
+		        {
+		            proccess1.Kill();
+		        }
+		        catch (Exception)
+		        {
+		            continue;
+		        }
 		    }
 
 		    KillTrash();
@@ -243,6 +242,10 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 			string sRegPath_Options = string.Format("Software\\Policies\\Microsoft\\Office\\{0}.0\\Outlook\\Options", version);
 			string sRegPath_Security = string.Format("Software\\Policies\\Microsoft\\Office\\{0}.0\\Outlook\\Security", version);
 
+			// Outlook is killed first so that it neither holds the profile folder and mailbox file
+			// open during the delete nor keeps or rewrites the old profile state.
+			KillOutlookProcess();
+
 			try
 			{
 
@@ -346,9 +349,6 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 			}
 
 			KillTrash();
-			// Outlook is killed after the registry is reset so that a running instance cannot keep
-			// or rewrite the old profile state.
-			KillOutlookProcess();
 
 			PrepareOutlookRestore();
 		}
@@ -446,7 +446,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 
 			try
 			{
-				regKey = Registry.CurrentUser.OpenSubKey(sRegPath_Setup, true);
+				regKey = Registry.CurrentUser.CreateSubKey(sRegPath_Setup, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
 				if (version == "15")
 				{

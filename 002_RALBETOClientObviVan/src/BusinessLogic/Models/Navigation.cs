@@ -41,11 +41,14 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
       var xItem = default(XElement);
       xItem = OnGetCurrentItem(ref xTest);
       OnGrading(ref xItem);
-      // This result goes into a local and is then discarded, so the current item does not move.
-      xItem = xTest.Elements()
-                   .Where(it => it.Attribute("current").Value == "1")
-                   .Descendants()
-                   .FirstOrDefault();
+      // The graded item is left answered and no longer current; the search for the current item
+      // then makes the next unseen, unanswered item current.
+      if (xItem != null)
+      {
+        xItem.SetAttributeValue("answered", "1");
+        xItem.SetAttributeValue("current", "0");
+      }
+      OnGetCurrentItem(ref xTest);
     }
 
     private static void OnAttempts(ref XElement xItem)

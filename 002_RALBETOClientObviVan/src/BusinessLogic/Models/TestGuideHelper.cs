@@ -367,6 +367,9 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
 
         private void OnBackward(ref XElement xQuestion, bool value)
         {
+            if (xQuestion == null)
+                return;
+
             xQuestion.SetAttributeValue("answered", Convert.ToInt32(value));
         }
 

@@ -10,17 +10,15 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
 {
   public class TestInProcess : Test
   {
-    /// <summary>
-    /// Only the user test id and saved value are kept; testId, testName and strProduct are not
-    /// stored, so Id and Name stay at the base class defaults.
-    /// </summary>
     public TestInProcess(long userTestId, long testId, string testName, string saved, string strProduct) 
+      : base(testId, testName)
     {
       CurrentQuestionId = 0;
       CurrentQuestion = null;
 
       UserTestId = userTestId;
       Saved = saved;
+      StrProducts = strProduct;
     }
 
     #region Public Properties

@@ -18,9 +18,9 @@ namespace RALBETO.Client.ObviVan.Presentation.Converters {
             #region Methods
 
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
-                // Matching ignores case. Only "yes" and "oui" give true; "no", "non" and any other
-                // text give false.
-                switch (value.ToString().ToLower()) {
+                // Matching ignores case. Only "yes" and "oui" give true; "no", "non", any other
+                // text and null give false.
+                switch (value?.ToString().ToLower()) {
                     case "yes":
                     case "oui":
                         return true;
