@@ -264,6 +264,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 			catch (Exception ex)
 			{
 				LoggingService.Instance.GetLogger(typeof(UserProxyDataHandler)).LogE("Error while attempting to persist new user proxy data to proxy file at path: " + ClientPaths.Instance.ProxySetupFile, ex);
+				throw;
 			}
 
 		}

@@ -91,11 +91,13 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
       xItem = OnGetCurrentItem(ref xTest);
       if (xItem == null)
       {
-        // Every child element must carry a current attribute, or .Value throws. With no match,
-        // xItem stays null and HasAttributes throws.
+        // Every child element must carry a current attribute, or .Value throws. With no match
+        // there is no item to start.
         xItem = xTest.Elements()
                      .Where(it => it.Attribute("current").Value == "0")
                      .FirstOrDefault();
+        if (xItem == null)
+          return;
         if (xItem.HasAttributes)
         {
           // Parses the id only for its side effect: a missing or non-numeric id throws here.

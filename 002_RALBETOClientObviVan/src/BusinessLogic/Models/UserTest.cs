@@ -214,13 +214,13 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
           // The element is reset in place before being moved into the new guide, so its earlier
           // answer state is lost.
           XresetQuestion(ref xQue, count);
-          newGuide.Add(xQue);
         }
 
         var q = Questions.Where(que => que.Id == id).SingleOrDefault();
 
         if (q != null && xQue != null)
         {
+          newGuide.Add(xQue);
           q.Update(xQue);
           // The question is appended at the end, which keeps the selection order.
           newQuestions.Insert(newQuestions.Count, q);
