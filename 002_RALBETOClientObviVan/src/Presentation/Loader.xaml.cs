@@ -597,11 +597,9 @@ namespace RALBETO.Client.ObviVan.Presentation
                     return new Tuple<bool, string>(false, "ERROR LDR:0023-0");
                 }
 
-                // The result of the guide initialization is ignored. That method already shows its
-                // own error dialog.
-                InitPracticeTestGuide(vToolXmlResponse);
-
-                return new Tuple<bool, string>(true, _strDone);
+                // The result of the guide initialization is returned, so a failure stops the run.
+                // That method already shows its own error dialog.
+                return InitPracticeTestGuide(vToolXmlResponse);
             }
             catch (Exception ex)
             {
@@ -818,8 +816,8 @@ namespace RALBETO.Client.ObviVan.Presentation
             LoaderSubTitleLabel.Content = $"{_strCreatingProject}\r\n";
             try
             {
-                // The validation tool never builds new project tests. The return still reaches
-                // GoBack.
+                // The validation tool never builds new project tests. The return skips GoBack
+                // too.
                 if (ClientSettings.Instance.IsValidationTool)
                 {
                     return;

@@ -180,8 +180,8 @@ namespace RALBETO.Client.ObviVan.Presentation
                         VersionText.Text = GlobalRsrc.SwitchServer_Ralbeto_FooterString
                                            + ClientSettings.Instance.Version + " INVALID";
 
-                    // if we have stored credentials
-                    if (!CommObject.Username.IsBlank() && !CommObject.Password.IsBlank())
+                    // if we have stored credentials and no required update blocks sign-in
+                    if (!IsUpdateRequired && !CommObject.Username.IsBlank() && !CommObject.Password.IsBlank())
                         VToolValidateDb(CommObject.Username.Trim(), CommObject.Password.Trim());
 
                     MessageGrid.Visibility = Visibility.Visible;
@@ -201,9 +201,9 @@ namespace RALBETO.Client.ObviVan.Presentation
                                            + ClientSettings.Instance.Version + " INVALID " +
                                            ClientSettings.Instance.Culture.Parent.NativeName.ToUpper();
 
-                    // Auto sign-in runs only when both a username and a password were stored;
-                    // otherwise the window waits for typed input.
-                    if (!CommObject.Username.IsBlank() && !CommObject.Password.IsBlank())
+                    // Auto sign-in runs only when both a username and a password were stored and
+                    // no required update blocks sign-in; otherwise the window waits for typed input.
+                    if (!IsUpdateRequired && !CommObject.Username.IsBlank() && !CommObject.Password.IsBlank())
                     {
                         string userName;
                         string password;
@@ -506,8 +506,9 @@ namespace RALBETO.Client.ObviVan.Presentation
                             signedResponse.Data.FirstName,
                             signedResponse.Data.LastName, username, password);
 
-                    // Message.Success below 1 with an exception attached shows a non-modal error
-                    // dialog; the method still returns null.
+                    // Message.Success below 1 (a failed request, without Data) shows a non-modal
+                    // error dialog, with the exception when one is attached; the method still
+                    // returns null.
                     if ((signedResponse.Message != null) && (signedResponse.Message.Success < 1))
                     {
                         if (signedResponse.Message.Exception != null)
@@ -516,12 +517,18 @@ namespace RALBETO.Client.ObviVan.Presentation
                                 signedResponse.Message.MessageSuccess, signedResponse.Message.Exception, "0000", true);
                             dialog.Show();
                         }
+                        else
+                        {
+                            DialogFactory.CreateErrorDialog(signedResponse.Message.MessageSuccess, "0000", false).Show();
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
+                // Rethrown so ClientValidateDb shows its sign-in error dialog.
                 _logger.Error("OnSignIn", ex);
+                throw;
             }
 
             return null;
@@ -736,8 +743,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             UsernameInput.Focus();
 
             // The update check is awaited before SwitchServer so a required update can disable
-            // SignInCmd before auto sign-in; SwitchServer itself does not check IsUpdateRequired,
-            // so stored credentials still sign in.
+            // SignInCmd and, through IsUpdateRequired, the auto sign-in with stored credentials.
             await SearchUpdateAsync();
             // SwitchServer is async void, so exceptions it raises are not observed here and Loaded
             // returns before any auto sign-in finishes.

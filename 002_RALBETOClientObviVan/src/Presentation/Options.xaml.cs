@@ -323,11 +323,11 @@ namespace RALBETO.Client.ObviVan.Presentation
 
             if (ValidateFields())
             {
-                // Port stays 0 when the box is blank. When the proxy is on, ValidateFields has
-                // already rejected a blank or non-numeric port.
+                // Port stays 0 when the box is blank, or not numeric with the proxy off. When the
+                // proxy is on, ValidateFields has already rejected a blank or non-numeric port.
                 long port = 0;
                 if (!TxtPort.Text.Trim().IsBlank())
-                    port = long.Parse(TxtPort.Text);
+                    long.TryParse(TxtPort.Text, out port);
 
                 bool useAuth = ChkAuthProxy.IsChecked != null && ChkAuthProxy.IsChecked.Value;
                 bool useProxy = ChkUseProxy.IsChecked != null && ChkUseProxy.IsChecked.Value;
@@ -388,7 +388,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         private bool ValidateFields()
         {
-            const string validIpAddress = @"\b(?:(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b";
+            const string validIpAddress = @"^(?:(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)$";
             var validator = new Regex(validIpAddress);
 
             // Checks run in order. The first failure sets the message, focuses its field and

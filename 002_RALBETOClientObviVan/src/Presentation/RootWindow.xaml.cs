@@ -41,8 +41,8 @@ namespace RALBETO.Client.ObviVan.Presentation
         public RootWindow()
         {
             FullClientVersion = ClientSettings.Instance.ClientId;
-            // The subscription is removed again in OnGotoLogout; closing by any other route leaves
-            // this handler attached to the ClientSettings singleton.
+            // The subscription is removed again in OnGotoLogout and, for any other route, when the
+            // window has closed.
             InitializeComponent(); ClientSettings.Instance.PropertyChanged += ClientSettings_OnPropertyChanged;
             // DataContext is set after InitializeComponent, so bindings in the XAML resolve
             // against this window's own properties.
@@ -105,7 +105,7 @@ namespace RALBETO.Client.ObviVan.Presentation
         }
         private void MainPanelWindow_OnClosed(object sender, System.EventArgs e)
         {
-
+            ClientSettings.Instance.PropertyChanged -= ClientSettings_OnPropertyChanged;
         }
 
         private void MainPanelWindow_OnClosing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -85,9 +85,9 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader {
         }
 
         private void ResourceDownloader_OnLoaded(object sender, RoutedEventArgs e) {
-            // With the parameterless constructor, a default view model is created here before
-            // downloads start.
-            if (_viewModel == null) { _viewModel = new ResourceDownloaderViewModel(); }
+            // With the parameterless constructor, a default view model is created here and bound
+            // before downloads start.
+            if (_viewModel == null) { _viewModel = new ResourceDownloaderViewModel(); DataContext = _viewModel; }
             _viewModel.StartDownloads();
         }
 

@@ -205,15 +205,21 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
         #region Private Methods
 
         /// <summary>
-        /// Runs when each file finishes. It acts only once every item added so far is marked
-        /// Complete, which the progress handler does when a file reports 100 percent; until then it
-        /// resets the stopwatch.
+        /// Runs when each file finishes. A file that ended without error or cancel is marked
+        /// Complete here too, as the progress handler does when a file reports 100 percent (a file
+        /// of unknown size never does). It acts only once every item added so far is Complete.
         /// </summary>
         private void DownloadItemCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            var client = sender as System.Net.WebClient;
+            var finished = client == null ? null : _downloads.FirstOrDefault(d => d.FullResourceUri == client.BaseAddress);
+            if (finished != null && e.Error == null && !e.Cancelled)
+            {
+                finished.Complete = true;
+            }
+
             if (!_downloads.All(d => d.Complete))
             {
-                _stopWatch.Reset();
                 return;
             }
 
@@ -276,9 +282,9 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
         }
 
         /// <summary>
-        /// Downloads one file to archivePath and, unless CopyToArchiveAndTemplatesDirectories is
-        /// set, copies it to templatesPath. Errors are logged and swallowed, so the caller moves on
-        /// to the next resource.
+        /// Downloads one file to archivePath and, when CopyToArchiveAndTemplatesDirectories is
+        /// set, copies it to templatesPath. Errors are logged and clear the completion flags, so the
+        /// caller moves on to the next resource without reporting success.
         /// </summary>
         private async Task DownloadFile(string urlAddress, string archivePath, string templatesPath)
         {
@@ -300,9 +306,9 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
                     // The empty address resolves to BaseAddress, the full resource URI.
                     await client.DownloadFileTaskAsync("", archivePath);
                     var download = _downloads.FirstOrDefault(d => d.FullResourceUri == fullUriPath);
-                    // With the flag set, the templates copy is skipped, yet the item still counts
-                    // as copied.
-                    if (CopyToArchiveAndTemplatesDirectories)
+                    // Without the flag, the templates copy is skipped and the item counts as
+                    // copied.
+                    if (!CopyToArchiveAndTemplatesDirectories)
                     {
                         if (download != null)
                         {
@@ -311,8 +317,8 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
                         CopyResourcesCompleted = _downloads.All(c => c.CopyCompleted);
                         return;
                     }
-                    // CopyCompleted is set only when the downloaded file exists; File.Create
-                    // overwrites any existing templates file.
+                    // CopyCompleted and the templates path to delete on cancel are set only when
+                    // the downloaded file exists; File.Create overwrites any existing templates file.
                     if (File.Exists(archivePath))
                     {
                         using (FileStream inputStream = new FileStream(archivePath, FileMode.Open, FileAccess.Read))
@@ -324,6 +330,7 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
                                 if (download != null)
                                 {
                                     download.CopyCompleted = true;
+                                    download.TemplatesPath = templatesPath;
                                 }
                             }
                             inputStream.Flush();
@@ -335,6 +342,8 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
                 {
                     _logger.LogE(string.Format("Problem downloading and copying resource from {0} to {1}", urlAddress,
                         archivePath), ex);
+                    DownloadResourcesCompleted = _downloads.All(d => d.Complete);
+                    CopyResourcesCompleted = _downloads.All(c => c.CopyCompleted);
                 }
             }
         }
@@ -384,14 +393,14 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
         }
 
         /// <summary>
-        /// Requires the list constructor; the parameterless one leaves the path list null and Count
-        /// would throw. Files are fetched one after another because each download is awaited.
+        /// With the parameterless constructor the path list is null and nothing is fetched. Files
+        /// are fetched one after another because each download is awaited.
         /// </summary>
         public async void StartDownloads()
         {
             _stopWatch = Stopwatch.StartNew();
             Downloading = true;
-            if (_relativeResourcePaths.Count > 0)
+            if (_relativeResourcePaths != null && _relativeResourcePaths.Count > 0)
             {
                 foreach (string resource in _relativeResourcePaths)
                 {

@@ -106,7 +106,8 @@ namespace RALBETO.Client.ObviVan.Presentation.Messages {
             message.AppendLine("Excepion: " + ex.GetType().FullName);
             message.AppendLine("Message: " + ex.Message);
             message.AppendLine("Source: " + ex.Source);
-            message.AppendLine("Target: " + ex.TargetSite.Name);
+            // An exception that was never thrown, such as the one Flatten returns, has no TargetSite.
+            message.AppendLine("Target: " + ex.TargetSite?.Name);
             message.AppendLine("Stack: " + ex.StackTrace);
             message.AppendLine("");
             // The output is a header block and a blank line, then one tab-indented block per inner

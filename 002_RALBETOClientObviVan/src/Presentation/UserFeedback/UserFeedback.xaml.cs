@@ -27,9 +27,10 @@ namespace RALBETO.Client.ObviVan.Presentation.UserFeedback
         {
 
             // IsChecked is a nullable bool, so null counts as unchecked. The capture covers the
-            // primary screen from its top-left corner, with sizes cut to whole pixels, and is
-            // taken before Close so the window is still open when it runs.
-            if (IncludeScreenCheckB.IsChecked != null && IncludeScreenCheckB.IsChecked.Value) _model.TakeScreenCapture(new System.Drawing.Size((int)SystemParameters.PrimaryScreenWidth, (int)SystemParameters.PrimaryScreenHeight), new System.Drawing.Point(0, 0));
+            // primary screen from its top-left corner, sized in device pixels (not the scaled
+            // units of SystemParameters), and is taken before Close so the window is still open
+            // when it runs.
+            if (IncludeScreenCheckB.IsChecked != null && IncludeScreenCheckB.IsChecked.Value) _model.TakeScreenCapture(System.Windows.Forms.Screen.PrimaryScreen.Bounds.Size, new System.Drawing.Point(0, 0));
                 Close();
         }
 

@@ -128,8 +128,9 @@ namespace RALBETO.Client.ObviVan.Presentation.UserFeedback
             captureBitmap.Save(ms, encoder, myEncoderParameters);
             var rand = new Random();
 
-            // rand.Next(0, 100000) yields 0 to 99999 for the file name.
-            using (System.IO.FileStream file = new FileStream(@"C:\temp\TheBmp" + rand.Next(0, 100000) + ".Bmp", FileMode.OpenOrCreate))
+            // rand.Next(0, 100000) yields 0 to 99999 for the file name, in the user's temp folder;
+            // Create empties a file left by an earlier capture with the same name.
+            using (System.IO.FileStream file = new FileStream(Path.Combine(Path.GetTempPath(), "TheBmp" + rand.Next(0, 100000) + ".Bmp"), FileMode.Create))
             {
                 // Save leaves the stream at its end, and CopyTo reads from the current position.
                 // Without this rewind, nothing would be written.
