@@ -115,8 +115,9 @@ namespace RALBETO.Client.ObviVan.Controls
             }
             catch (Exception e)
             {
-                // On any failure the error is logged and shown in a modal dialog, and GoForward is
-                // not raised.
+                // On any failure the progress is hidden, the error is logged and shown in a modal
+                // dialog, and GoForward is not raised.
+                AcProgress.Visibility = Visibility.Hidden;
                 LoggingService.Instance.GetLogger(typeof(AccessCodeControl)).LogE("AccessCodeControl.OnValidateDb() service", e);
                 ((Window)DialogFactory.CreateErrorDialog("An error occured while attempting to validate your access code. Please try again or contact ObviVan Support if persists.", e, "2658", true)).ShowDialog();
             }

@@ -318,11 +318,12 @@ namespace RALBETO.Client.ObviVan.Presentation
             catch (Exception ex)
             {
                 _logger.LogE(string.Format("{0} - {1}: '{2}'", "CFT:0005", _strClientError, "SavedTest-Service"), ex);
+                // Like a missing response, a failed load keeps the page here.
+                return;
             }
 
-            // Runs after both success and a logged failure, so unless StopAtConfirm is set the
-            // page moves straight on to the instructions even when the saved test could not be
-            // loaded.
+            // Runs only after a successful load; unless StopAtConfirm is set the page moves
+            // straight on to the instructions.
             SwitchServer();
         }
         private void GetDataTest()

@@ -87,7 +87,7 @@ namespace RALBETO.Client.ObviVan.Presentation {
             try {
 
                 //Goto selected questions, make sure there are Ids added
-                if (_selectedQuestionIds == null || UserTest == null || UserTest.PracticeTestTestGuide == null)
+                if (_selectedQuestionIds == null || _selectedQuestionIds.Count == 0 || UserTest == null || UserTest.PracticeTestTestGuide == null)
                     return;
 
                 XElement guide = UserTest.PracticeTestTestGuide;

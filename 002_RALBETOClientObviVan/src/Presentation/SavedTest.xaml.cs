@@ -258,6 +258,8 @@ namespace RALBETO.Client.ObviVan.Presentation
                 _logger.LogE(
                     string.Format("{0} - {1}: '{2}'", "CE:0002", GlobalRsrc.txtClientError, "Statistics-Service"), 
                     ex);
+                // Unknown counts are not zero counts, so the page stays on the saved tests.
+                return true;
             }
 
             // check if there are any tests

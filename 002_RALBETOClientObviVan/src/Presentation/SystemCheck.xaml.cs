@@ -678,14 +678,15 @@ namespace RALBETO.Client.ObviVan.Presentation
             TxtUpdateUser.Text = WorkingString;
             try
             {
-                await FileIoHelper.DeleteSampleDocsUserDirectoryAsync();
+                // The helper returns false when the directory is still there after the delete.
+                var deleted = await FileIoHelper.DeleteSampleDocsUserDirectoryAsync();
+                TxtUpdateUser.Text = deleted ? FinishedString : GlobalRsrc.SystemCheck_CmdTaskDeleteDir_OnClick_DeleteSampleDocsErrorString;
             }
             catch (Exception)
             {
                 TxtUpdateUser.Text = GlobalRsrc.SystemCheck_CmdTaskDeleteDir_OnClick_DeleteSampleDocsErrorString;
             }
             CmdTaskDeleteDir.IsEnabled = true;
-            TxtUpdateUser.Text = FinishedString;
         }
 
         private void btnBack_Click(object sender, RoutedEventArgs e)

@@ -314,7 +314,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                         case ETestMode.Testing:
                             TestingRadio.IsEnabled = true;
                             TestingRadio.IsChecked = true;
-                            TrainingRadio.IsEnabled = true;
+                            TrainingRadio.IsEnabled = false;
                             FilterByMode(ETestMode.Testing);
                             break;
                         // For products offering both modes, the current radio choice is kept.

@@ -362,8 +362,9 @@ namespace RALBETO.Client.ObviVan.PresentationVt
 
         private void CodeEditor_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Any close not started by navigating to questions or a test run counts as a logout.
-            if (!_goNext) GoToLogout();
+            // Any close not started by navigating to questions or a test run counts as a logout,
+            // unless the user has already been logged out.
+            if (!_goNext && CommObject != null) GoToLogout();
         }
 
         private void CodeEditor_Loaded(object sender, RoutedEventArgs e)
@@ -381,6 +382,8 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             BindUser();
             SwitchServer();
             DisplayHelp = 0;
+            // Without a signed-in user BindUser has logged out, so no questions are loaded.
+            if (UserSigned == null) return;
             BindQuestions();
 
             // When not stopping at the editor, the trial test starts as soon as the window loads.

@@ -313,7 +313,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             // after a failed service call, having shown an error dialog.
             if (await Bindlanguages() && await BindCategory())
             {
-                TrySelectItems();
+                await TrySelectItems();
             }
 
             BindUser();
@@ -559,6 +559,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             window.Show();
             // Closing the window after _goNext has been set skips the logout in the Closing
             // handler.
+            _goNext = true;
             Close();
         }
 
@@ -872,7 +873,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
         /// for that category, then product, mode, tests, test, questions. Each step returns early
         /// when its item cannot be found, so the remaining combos stay on their placeholders.
         /// </summary>
-        private async void TrySelectItems()
+        private async Task TrySelectItems()
         {
             if (!TrySelectCommObjectLanguage()
                 || !TrySelectCommObjectCategory())
@@ -887,10 +888,10 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 return;
             }
 
-            // Only modes 1 (training) and 2 (testing) are accepted; any other value falls back to
-            // training. Setting a radio here does not trigger a rebind, because the event flags
-            // are still false during load.
-            SelectedData.Mode = CommObject.Mode == 1 || CommObject.Mode == 2 ? (short)CommObject.Mode : (short)1;
+            // On return the mode chosen before is kept. Otherwise only modes 1 (training) and 2
+            // (testing) are accepted; any other value falls back to training. Setting a radio here
+            // does not trigger a rebind, because the event flags are still false during load.
+            SelectedData.Mode = CommObject.CanGoBackward ? SelectedData.Mode : CommObject.Mode == 1 || CommObject.Mode == 2 ? (short)CommObject.Mode : (short)1;
             if (SelectedData.Mode == 1)
                 TrainingRadio.IsChecked = true;
             else
@@ -905,11 +906,13 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 return;
             }
 
+            // The test's change handler is still off, so the run type is resolved here.
+            _selectedTestRunType = await GetTestType(SelectedData.TestValue.Id);
             await BindQuestions();
 
-            // Questions are preselected only when the incoming state carries question ids and the
-            // grid is not empty.
-            if (CommObject.QuestionIds != null && ((ObservableCollection<QuestionItem>)QuestionsDataGrid.ItemsSource).Count > 0)
+            // Questions are preselected only when the incoming state carries question ids, or on
+            // return from the editor, and the grid is not empty.
+            if ((CommObject.QuestionIds != null || CommObject.CanGoBackward) && ((ObservableCollection<QuestionItem>)QuestionsDataGrid.ItemsSource).Count > 0)
             {
                 TrySelectCommObjectQuestions();
             }

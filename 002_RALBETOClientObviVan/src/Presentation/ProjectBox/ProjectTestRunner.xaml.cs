@@ -317,12 +317,14 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
                 var tempFileName = string.Format("{0}_{1}.csv", UserSigned.Id, UserTest.UserTestId);
                 var savedCheckBoxes = Path.Combine(ClientPaths.Instance.MySavedProjectsRoot, tempFileName);
                 SaveCheckboxes(savedCheckBoxes);
-                NavigateToSaveCompleteOrResults(ESyncAction.SaveLocal);
             }
             catch (Exception ex)
             {
                 _logger.LogE("PTR:0091-1 ->Persist checkbox's state failure", ex);
             }
+            // The graded work goes on to the save page even when the checkbox state could not be
+            // kept.
+            NavigateToSaveCompleteOrResults(ESyncAction.SaveLocal);
         }
 
         private void UnDock_OnClick(object sender, RoutedEventArgs e)
