@@ -1,5 +1,4 @@
 using System;
-using Microsoft.VisualBasic;
 using Microsoft.Win32;
 
 namespace PrepOutlook3264Restore
@@ -9,7 +8,7 @@ namespace PrepOutlook3264Restore
         [STAThread]
         public static void Main()
         {
-            var regkeyoutlook = default(RegistryKey);
+            RegistryKey regkeyoutlook = null;
             var iSubKeyCount = 0;
 
             // A missing Addins key, denied access or any other exception ends the run silently.
@@ -17,19 +16,18 @@ namespace PrepOutlook3264Restore
             {
                 iSubKeyCount = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", false).SubKeyCount;
 
-                for (var i = 1; i <= iSubKeyCount; i++)
+                for (var i = 0; i < iSubKeyCount; i++)
                 {
                     // Reopens the Addins key with write access on every pass and closes it once the
                     // name is read; matching is ordinal, so a name differing only in case is not matched.
                     var regkeyaddins = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", true);
-                    var name = regkeyaddins.GetSubKeyNames()[i - 1];
+                    var name = regkeyaddins.GetSubKeyNames()[i];
                     regkeyaddins.Close();
-                    if (string.CompareOrdinal(name, @"MSNCON.Addin.1") == 0)
+                    if (name == "MSNCON.Addin.1")
                     {
                         regkeyoutlook = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\MSNCON.Addin.1\", true);
-                        // The string "3" is stored as a DWORD; SetValue converts it to the number
-                        // 3, which Office reads as load at startup and load now.
-                        regkeyoutlook.SetValue("LoadBehavior", @"3", RegistryValueKind.DWord);
+                        // 3 is what Office reads as load at startup and load now.
+                        regkeyoutlook.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
                     }
                 }
 
@@ -45,7 +43,6 @@ namespace PrepOutlook3264Restore
                 {
                     regkeyoutlook.Close();
                 }
-                iSubKeyCount = 0;
             }
         }
     }
