@@ -9,27 +9,25 @@ namespace PrepOutlook3264Changing
         static void Main()
         {
             RegistryKey regkey = null;
-            int Num = 0;
+            int subKeyCount = 0;
 
             try
             {
                 // If the Addins key is absent, OpenSubKey returns null and the exception is
                 // swallowed below, so nothing changes.
-                Num = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", false).SubKeyCount;
+                subKeyCount = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", false).SubKeyCount;
 
-                for (int i = 1; i <= Num; i++)
+                for (int i = 0; i < subKeyCount; i++)
                 {
-                    // The loop runs 1 to Num, so i - 1 indexes names 0 to Num - 1. The Addins key
-                    // opened on each pass is closed once the name is read.
+                    // The Addins key opened on each pass is closed once the name is read.
                     RegistryKey regkeyaddins = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\", true);
-                    string name = regkeyaddins.GetSubKeyNames()[i - 1].ToString();
+                    string name = regkeyaddins.GetSubKeyNames()[i];
                     regkeyaddins.Close();
                     if (name == "MSNCON.Addin.1")
                     {
                         regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\Outlook\Addins\MSNCON.Addin.1\", true);
-                        // LoadBehavior 0 keeps the add-in from loading at startup; the string "0"
-                        // is converted to a DWORD when written.
-                        regkey.SetValue("LoadBehavior", "0", RegistryValueKind.DWord);
+                        // LoadBehavior 0 keeps the add-in from loading at startup.
+                        regkey.SetValue("LoadBehavior", 0, RegistryValueKind.DWord);
                     }
                 }
             }
@@ -41,7 +39,6 @@ namespace PrepOutlook3264Changing
                 // regkey stays null unless the connector entry was found.
                 if (regkey != null)
                     regkey.Close();
-                Num = 0;
             }
         }
     }
