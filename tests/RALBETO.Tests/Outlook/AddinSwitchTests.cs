@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RALBETO.Tests.Outlook
 {
-    // Runs 001/003 as their users do (a process under Mono) against a registry folder made here.
+    // Runs PrepOutlook3264Changing and PrepOutlook3264Restore as their users do (a process under Mono) against a registry folder made here.
     public class AddinSwitchTests
     {
         private static string AddinsDir(string registry) =>
