@@ -11,8 +11,8 @@ using ClientUserTest = RALBETO.Client.ObviVan.BusinessLogic.Models.UserTest;
 namespace RALBETO.Tests.Data
 {
     /// <summary>
-    /// The student jobs of 005 through RepositoryFactory (proxy null, as 002 passes it without a
-    /// proxy) against TestPortal. 002 passes ClientSettings.CurrentLanguagePrefix / Language as
+    /// The student jobs of the data library through RepositoryFactory (proxy null, as the client passes it without a
+    /// proxy) against TestPortal. The client passes ClientSettings.CurrentLanguagePrefix / Language as
     /// the language; that getter needs WPF, which Mono lacks, so its default "en-US" is passed here.
     /// </summary>
     [Collection("Portal")]

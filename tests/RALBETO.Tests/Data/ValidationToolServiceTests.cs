@@ -6,7 +6,7 @@ using Xunit;
 namespace RALBETO.Tests.Data
 {
     /// <summary>
-    /// The validation tool's service calls (IValidationToolRespository) as 002's Login,
+    /// The validation tool's service calls (IValidationToolRespository) as the client's Login,
     /// VToolQuestionsSelection, CodeEditor and Loader make them, against TestPortal.
     /// </summary>
     [Collection("Portal")]

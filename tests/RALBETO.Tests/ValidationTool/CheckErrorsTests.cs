@@ -14,7 +14,7 @@ namespace RALBETO.Tests.ValidationTool
     /// Check Errors of the code editor (CodeEditor.CmdCheckErrors_OnClick): the editor text is
     /// pasted as the body of ErrorCheckClass.ErrorCheck, compiled with VBCodeProvider against the
     /// Office assemblies at the %windir% paths, and each error is listed at Line - 29. The window
-    /// itself is WPF, so the same CodeDOM steps run here through 004's MsOfficeHelper, with the
+    /// itself is WPF, so the same CodeDOM steps run here through the common library's MsOfficeHelper, with the
     /// vbnc and Office stand-ins that EngineSetup puts on PATH and windir.
     /// </summary>
     [Collection("Engine")]

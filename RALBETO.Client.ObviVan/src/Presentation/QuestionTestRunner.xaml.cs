@@ -25,7 +25,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 {
     /// <summary>
     /// Runs a question test one question at a time: the question counterpart of ProjectTestRunner.
-    /// For the current question of the guide it compiles the question's script (006 engine), whose
+    /// For the current question of the guide it compiles the question's script (the VC engine), whose
     /// pre-pass opens the Office application with the sample documents; Submit runs the validation
     /// pass and scores the points into the guide. Training shows the feedback page after each
     /// question; the other modes go on to the next question, and at the end to the final list (trial
