@@ -2,8 +2,8 @@ namespace RALBETO.Client.Models.Enum
 {
     /// <summary>
     /// Office application of a question or a PIA. The callers name one application in several
-    /// ways (base name, 2007/2003 name, VTool assembly name, GAC name); those names share a value
-    /// (06-decisions.md A1). Names that one switch lists side by side keep distinct values.
+    /// ways (base name, 2007/2003 name, VTool assembly name, GAC name); those names share a value.
+    /// Names that one switch lists side by side keep distinct values.
     /// </summary>
     public enum EOfficeApp
     {

@@ -2,7 +2,7 @@ namespace RALBETO.Client.Models.Enum
 {
     /// <summary>
     /// Test mode; the server `mode` code 1 is the untimed mode and 2 the timed one, any other code
-    /// is mixed (06-decisions.md A3).
+    /// is mixed.
     /// </summary>
     public enum ETestMode
     {

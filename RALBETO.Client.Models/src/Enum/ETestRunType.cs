@@ -3,7 +3,7 @@ namespace RALBETO.Client.Models.Enum
     /// <summary>
     /// Kind of test. The server sends it as a name or a number (typeTest / type: 1 live,
     /// 2 simulation, 3 mixed, 4 project, 6 project V2). The names the screens use for one kind
-    /// share a value (06-decisions.md A2).
+    /// share a value.
     /// </summary>
     public enum ETestRunType
     {
