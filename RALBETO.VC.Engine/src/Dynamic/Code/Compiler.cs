@@ -89,14 +89,13 @@ namespace RALBETO.VC.Engine.Dynamic.Code
         /// <param name="comParams">Parámetros para el compilador.</param>
         private void AddOfficeAssemblies(ref CompilerParameters comParams)
         {
-            var vers = StructVToolAssembly.Version;
             // The paths are built from the windir environment variable. If windir is unset, the
             // paths become relative and will not resolve.
             var windir = Environment.GetEnvironmentVariable("windir");
             // Only the versions 2007, 2010 and 2013 add references. Any other value leaves only
             // the common assemblies, so compilation would then fail on interop types. 2007 uses
             // the GAC folder, and the later versions use GAC_MSIL with major versions 14 and 15.
-            switch (vers)
+            switch (StructVToolAssembly.Version)
             {
                 case 2007:
                     comParams.ReferencedAssemblies.Add(windir +
@@ -350,12 +349,11 @@ namespace RALBETO.VC.Engine.Dynamic.Code
             if (DynamicObject == null) return null;
             // This variant does not catch errors and does not force collection. Exceptions from
             // the script reach the caller.
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return DynamicObject.GetType()
                     .InvokeMember("GetUserDbSavePath", BindingFlags.InvokeMethod, null, DynamicObject, null);
             });
-            return result;
         }
 
         public void CallDynamicMinimizeAppMethod()
@@ -394,8 +392,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
         {
             var aux = string.Empty;
             var windir = Environment.GetEnvironmentVariable("windir");
-            var vers = StructVToolAssembly.Version;
-            switch (vers)
+            switch (StructVToolAssembly.Version)
             {
                 case 2007:
                     switch (_officeAppValue)
@@ -631,9 +628,8 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                     break;
             }
             // TestVersion is the Office version of the assembly, set in the constructors.
-            var msg = TestVersion;
             return string.Format("Failed to load {0} PIA file for Office {1} because it doesn't exist or it wasn't found",
-                ee, msg);
+                ee, TestVersion);
         }
 
         public async Task<bool> InvokeDynamicMethodAsync(string methodName, object[] arguments = null)
@@ -641,13 +637,12 @@ namespace RALBETO.VC.Engine.Dynamic.Code
             // The member is invoked on a thread-pool thread. Exceptions thrown by the script are
             // not caught here and reach the awaiting caller.
             if (DynamicObject == null) return false;
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 DynamicObject.GetType()
                     .InvokeMember(methodName, BindingFlags.InvokeMethod, null, DynamicObject, arguments);
                 return true;
             });
-            return result;
         }
 
         /// <summary>
@@ -684,11 +679,10 @@ namespace RALBETO.VC.Engine.Dynamic.Code
             var compilerRes = vbProvider.CompileAssemblyFromSource(comParams, _sourceCode);
             if (CompileErrors(ref exceptions, compilerRes))
                 return false;
-            var asm = compilerRes.CompiledAssembly;
             // The compiled script must declare this exact namespace and class name. CreateInstance
             // returns null when the type is missing rather than throwing, which is why null is
             // checked next.
-            DynamicObject = asm.CreateInstance("ObviVan.Dynamic.Validations.DynamicQuestion");
+            DynamicObject = compilerRes.CompiledAssembly.CreateInstance("ObviVan.Dynamic.Validations.DynamicQuestion");
             if (DynamicObject == null)
             {
                 var line1 = string.Format("Exception PRECDE-PR #006 on {0}:", methodName);
@@ -713,8 +707,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
             parameters[8] = StructVToolAssembly.YellowWords;
             if (StructVToolAssembly.Resources != null && StructVToolAssembly.Resources.Count > 0)
             {
-                var templates = AssemblyTemplates();
-                parameters[1] = templates;
+                parameters[1] = AssemblyTemplates();
             }
             var result = false;
             try
@@ -755,8 +748,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                 parameters[8] = StructVToolAssembly.YellowWords;
                 if (StructVToolAssembly.Resources != null && StructVToolAssembly.Resources.Count > 0)
                 {
-                    var templates = AssemblyTemplates();
-                    parameters[1] = templates;
+                    parameters[1] = AssemblyTemplates();
                 }
                 // For Access, the script records where the user's database was saved before
                 // validating. The save path must exist before the validation method reads it,
@@ -766,9 +758,8 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                         .InvokeMember("SetUserDbSavePath", BindingFlags.InvokeMethod, null, DynamicObject, null);
                 // This returns whatever the script method returns, unconverted, or null on failure
                 // with message #008.
-                var result = DynamicObject.GetType()
+                return DynamicObject.GetType()
                     .InvokeMember(methodName, BindingFlags.InvokeMethod, null, DynamicObject, parameters);
-                return result;
             }
             catch (Exception ex)
             {
@@ -835,7 +826,6 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                 var comParams = new CompilerParameters();
                 CompilerResults compilerRes = null;
                 object[] parameters = null;
-                Assembly asm = null;
                 _sourceCode = StructVToolAssembly.CodeAssembly;
                 AddCommonAssemblies(ref comParams);
                 if (!CheckOfficeAssemblies())
@@ -848,8 +838,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                 compilerRes = vbProvider.CompileAssemblyFromSource(comParams, _sourceCode);
                 if (CompileErrors(ref exceptions, compilerRes))
                     return false;
-                asm = compilerRes.CompiledAssembly;
-                DynamicObject = asm.CreateInstance("ObviVan.Dynamic.Validations.DynamicQuestion");
+                DynamicObject = compilerRes.CompiledAssembly.CreateInstance("ObviVan.Dynamic.Validations.DynamicQuestion");
                 if (DynamicObject == null)
                 {
                     exceptions = CreateExceptionMessage("Exception PRECDE-PT #002", "Couldn't load the Script");
@@ -868,8 +857,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                 parameters[7] = StructVToolAssembly.YellowWords;
                 if (StructVToolAssembly.Resources != null && StructVToolAssembly.Resources.Count > 0)
                 {
-                    var templates = AssemblyTemplates();
-                    parameters[1] = templates;
+                    parameters[1] = AssemblyTemplates();
                 }
                 try
                 {
@@ -927,12 +915,10 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                 parameters[7] = StructVToolAssembly.YellowWords;
                 if (StructVToolAssembly.Resources != null && StructVToolAssembly.Resources.Count > 0)
                 {
-                    var templates = AssemblyTemplates();
-                    parameters[1] = templates;
+                    parameters[1] = AssemblyTemplates();
                 }
-                var result = DynamicObject.GetType()
+                return DynamicObject.GetType()
                     .InvokeMember("ValidateQuestion", BindingFlags.InvokeMethod, null, DynamicObject, parameters);
-                return result;
             }
             catch (Exception ex)
             {
