@@ -27,7 +27,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
         private string _sourceCode;
 
         public Compiler(VToolAssembly sVToolAssembly, string startupPath, string docsFolder, string lang,
-            string appFolder, string destinyDirectory)
+            string appFolder, string destinationDirectory)
         {
             StructVToolAssembly = sVToolAssembly;
             _officeAppValue = sVToolAssembly.Application;
@@ -390,7 +390,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
         /// <returns></returns>
         public bool CheckOfficeAssemblies()
         {
-            var aux = string.Empty;
+            var piaPath = string.Empty;
             var windir = Environment.GetEnvironmentVariable("windir");
             switch (StructVToolAssembly.Version)
             {
@@ -398,31 +398,31 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                     switch (_officeAppValue)
                     {
                         case EOfficeApp.Word:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC\Microsoft.Office.Interop.Word\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Word.dll";
                             break;
                         case EOfficeApp.Workbook:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC\Microsoft.Office.Interop.Word\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Word.dll";
                             break;
                         case EOfficeApp.Excel:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC\Microsoft.Office.Interop.Excel\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Excel.dll";
                             break;
                         case EOfficeApp.Spreadsheet:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC\Microsoft.Office.Interop.Excel\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Excel.dll";
                             break;
                         case EOfficeApp.PowerPoint:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC\Microsoft.Office.Interop.PowerPoint\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.PowerPoint.dll";
                             break;
                         case EOfficeApp.Access:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC\Microsoft.Office.Interop.Access\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Access.dll";
                             break;
                         case EOfficeApp.Outlook:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC\Microsoft.Office.Interop.Outlook\12.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Outlook.dll";
                             break;
                     }
@@ -431,31 +431,31 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                     switch (_officeAppValue)
                     {
                         case EOfficeApp.Word:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Word\14.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Word.dll";
                             break;
                         case EOfficeApp.Workbook:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Word\14.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Word.dll";
                             break;
                         case EOfficeApp.Excel:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Excel\14.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Excel.dll";
                             break;
                         case EOfficeApp.Spreadsheet:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Excel\14.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Excel.dll";
                             break;
                         case EOfficeApp.PowerPoint:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.PowerPoint\14.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.PowerPoint.dll";
                             break;
                         case EOfficeApp.Access:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Access\14.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Access.dll";
                             break;
                         case EOfficeApp.Outlook:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Outlook\14.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Outlook.dll";
                             break;
                     }
@@ -464,31 +464,31 @@ namespace RALBETO.VC.Engine.Dynamic.Code
                     switch (_officeAppValue)
                     {
                         case EOfficeApp.Word:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Word\15.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Word.dll";
                             break;
                         case EOfficeApp.Workbook:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Word\15.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Word.dll";
                             break;
                         case EOfficeApp.Excel:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Excel\15.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Excel.dll";
                             break;
                         case EOfficeApp.Spreadsheet:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Excel\15.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Excel.dll";
                             break;
                         case EOfficeApp.PowerPoint:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.PowerPoint\15.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.PowerPoint.dll";
                             break;
                         case EOfficeApp.Access:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Access\15.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Access.dll";
                             break;
                         case EOfficeApp.Outlook:
-                            aux = windir +
+                            piaPath = windir +
                                   @"\assembly\GAC_MSIL\Microsoft.Office.Interop.Outlook\15.0.0.0__71e9bce111e9429c\Microsoft.Office.Interop.Outlook.dll";
                             break;
                     }
@@ -496,8 +496,8 @@ namespace RALBETO.VC.Engine.Dynamic.Code
             }
             // Only the single application interop file is checked, not Office.dll or the Access
             // data-access files that AddOfficeAssemblies also references. When the version is not
-            // 2007, 2010 or 2013, aux stays empty and File.Exists returns false.
-            return File.Exists(aux);
+            // 2007, 2010 or 2013, piaPath stays empty and File.Exists returns false.
+            return File.Exists(piaPath);
         }
 
         /// <summary>
@@ -600,36 +600,36 @@ namespace RALBETO.VC.Engine.Dynamic.Code
         /// <returns>Cadena con el mensaje.</returns>
         private string GetUnLoadMessage()
         {
-            var ee = string.Empty;
+            var piaFile = string.Empty;
             switch (_officeAppValue)
             {
                 // Workbook shares the Word interop and Spreadsheet shares the Excel interop,
                 // matching AddOfficeAssemblies.
                 case EOfficeApp.Word:
-                    ee = "Microsoft.Office.Interop.Word.dll";
+                    piaFile = "Microsoft.Office.Interop.Word.dll";
                     break;
                 case EOfficeApp.Workbook:
-                    ee = "Microsoft.Office.Interop.Word.dll";
+                    piaFile = "Microsoft.Office.Interop.Word.dll";
                     break;
                 case EOfficeApp.Excel:
-                    ee = "Microsoft.Office.Interop.Excel.dll";
+                    piaFile = "Microsoft.Office.Interop.Excel.dll";
                     break;
                 case EOfficeApp.Spreadsheet:
-                    ee = "Microsoft.Office.Interop.Excel.dll";
+                    piaFile = "Microsoft.Office.Interop.Excel.dll";
                     break;
                 case EOfficeApp.PowerPoint:
-                    ee = "Microsoft.Office.Interop.PowerPoint.dll";
+                    piaFile = "Microsoft.Office.Interop.PowerPoint.dll";
                     break;
                 case EOfficeApp.Access:
-                    ee = "Microsoft.Office.Interop.Access.dll";
+                    piaFile = "Microsoft.Office.Interop.Access.dll";
                     break;
                 case EOfficeApp.Outlook:
-                    ee = "Microsoft.Office.Interop.Outlook.dll";
+                    piaFile = "Microsoft.Office.Interop.Outlook.dll";
                     break;
             }
             // TestVersion is the Office version of the assembly, set in the constructors.
             return string.Format("Failed to load {0} PIA file for Office {1} because it doesn't exist or it wasn't found",
-                ee, TestVersion);
+                piaFile, TestVersion);
         }
 
         public async Task<bool> InvokeDynamicMethodAsync(string methodName, object[] arguments = null)
