@@ -58,7 +58,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code
         /// <summary>
         ///     Lista de tuplas con los scripts de los scripts para los clientes que ya tienen la aplicación instalada.
         /// </summary>
-        public List<CodeTuple> ScriptTuples => StructVToolAssembly.ScriptTuplesCollectionTuples;
+        public List<CodeTuple> ScriptTuples => StructVToolAssembly.ScriptTuples;
 
         /// <summary>
         ///     Estructura VToolAssembly con la información para llenar las tuplas de código.

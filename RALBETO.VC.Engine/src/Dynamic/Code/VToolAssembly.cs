@@ -54,7 +54,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             FolderTemplate = templatesDirectoryName;
 
             SetStatementApplication();
-            _scriptTuplesCollectionTuples = scriptTuplesCollection;
+            _scriptTuples = scriptTuplesCollection;
             CreateAssembly(scriptTuplesCollection);
             CodeAssembly = GetCode();
         }
@@ -63,9 +63,9 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
 
         #region Propiedades
 
-        public List<CodeTuple> ScriptTuplesCollectionTuples {
+        public List<CodeTuple> ScriptTuples {
             get {
-                return _scriptTuplesCollectionTuples;
+                return _scriptTuples;
             }
         }
 
@@ -128,7 +128,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
         internal string _officeApp;
         internal string _officeAppNs;
         internal string _officeAppType;
-        internal List<CodeTuple> _scriptTuplesCollectionTuples;
+        internal List<CodeTuple> _scriptTuples;
         internal string _validationcode;
 
         #endregion Variables
@@ -179,9 +179,9 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
                 IndentString = new string(' ', 3)
             };
             var sb = new StringBuilder();
-            var writter = new StringWriter(sb);
+            var writer = new StringWriter(sb);
 
-            provider.GenerateCodeFromNamespace(this._aNamespace, writter, options);
+            provider.GenerateCodeFromNamespace(this._aNamespace, writer, options);
             return sb.ToString();
         }
 
@@ -239,7 +239,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
         /// `WindowState`, so it uses a `RunCommand` instead. Errors in the generated body are
         /// swallowed.
         /// </summary>
-        protected void CreateMaximizeAppMethod(string var) {
+        protected void CreateMaximizeAppMethod(string appProperty) {
             var sb = new StringBuilder();
             var method = new CodeMemberMethod {
                 Name = "MaximizeApp",
@@ -249,29 +249,29 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             sb.AppendLine("Try");
             // The application is made visible before maximizing, because the generated constructor
             // creates it hidden by default.
-            sb.AppendLine(string.Format("    Me.{0}.Visible = True", var));
+            sb.AppendLine(string.Format("    Me.{0}.Visible = True", appProperty));
 
             switch (Application) {
                 case EOfficeApp.WordPpr:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = WdWindowState.wdWindowStateMaximize", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = WdWindowState.wdWindowStateMaximize", appProperty));
                     break;
                 case EOfficeApp.WordWkb:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = WdWindowState.wdWindowStateMaximize", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = WdWindowState.wdWindowStateMaximize", appProperty));
                     break;
                 case EOfficeApp.ExcelSht:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = XlWindowState.xlMaximized", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = XlWindowState.xlMaximized", appProperty));
                     break;
                 case EOfficeApp.ExcelBk:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = XlWindowState.xlMaximized", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = XlWindowState.xlMaximized", appProperty));
                     break;
                 case EOfficeApp.PowerPointPr:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = PpWindowState.ppWindowMaximized", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = PpWindowState.ppWindowMaximized", appProperty));
                     break;
                 case EOfficeApp.AccessDb:
-                    sb.AppendLine(string.Format("    Me.{0}.RunCommand(AcCommand.acCmdAppMaximize)", var));
+                    sb.AppendLine(string.Format("    Me.{0}.RunCommand(AcCommand.acCmdAppMaximize)", appProperty));
                     break;
                 case EOfficeApp.OutlookMsg:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = OlWindowState.olMaximized", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = OlWindowState.olMaximized", appProperty));
                     break;
             }
 
@@ -287,7 +287,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
         /// own Try. That way a missing presentation does not stop the minimize step, whose error is
         /// shown in a message box.
         /// </summary>
-        protected void CreateMinimizeAppMethod(string var) {
+        protected void CreateMinimizeAppMethod(string appProperty) {
             var sb = new StringBuilder();
             var method = new CodeMemberMethod {
                 Name = "MinimizeApp",
@@ -297,16 +297,16 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
 
             switch (Application) {
                 case EOfficeApp.WordPpr:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = WdWindowState.wdWindowStateMinimize", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = WdWindowState.wdWindowStateMinimize", appProperty));
                     break;
                 case EOfficeApp.WordWkb:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = WdWindowState.wdWindowStateMinimize", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = WdWindowState.wdWindowStateMinimize", appProperty));
                     break;
                 case EOfficeApp.ExcelSht:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = XlWindowState.xlMinimized", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = XlWindowState.xlMinimized", appProperty));
                     break;
                 case EOfficeApp.ExcelBk:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = XlWindowState.xlMinimized", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = XlWindowState.xlMinimized", appProperty));
                     break;
                 case EOfficeApp.PowerPointPr:
                     sb.AppendLine("   Try");
@@ -314,16 +314,16 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
                     sb.AppendLine("   Catch ex As System.Exception");
                     sb.AppendLine("   End Try");
                     sb.AppendLine("   Try");
-                    sb.AppendLine(string.Format("        Me.{0}.WindowState = PpWindowState.ppWindowMinimized", var));
+                    sb.AppendLine(string.Format("        Me.{0}.WindowState = PpWindowState.ppWindowMinimized", appProperty));
                     sb.AppendLine("   Catch ex As System.Exception");
                     sb.AppendLine("       msgbox(ex.Message)");
                     sb.AppendLine("   End Try");
                     break;
                 case EOfficeApp.AccessDb:
-                    sb.AppendLine(string.Format("    Me.{0}.RunCommand(AcCommand.acCmdAppMinimize)", var));
+                    sb.AppendLine(string.Format("    Me.{0}.RunCommand(AcCommand.acCmdAppMinimize)", appProperty));
                     break;
                 case EOfficeApp.OutlookMsg:
-                    sb.AppendLine(string.Format("    Me.{0}.WindowState = OlWindowState.olMinimized", var));
+                    sb.AppendLine(string.Format("    Me.{0}.WindowState = OlWindowState.olMinimized", appProperty));
                     break;
             }
 
@@ -1184,7 +1184,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
         }
 
         private bool ExistsOutlookProfile() {
-            bool pf = false;
+            bool found = false;
 
             int index = 0;
             string value = string.Empty;
@@ -1196,11 +1196,11 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             for (; index <= Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\WINDOWS NT\CurrentVersion\Windows Messaging Subsystem\Profiles\", false).SubKeyCount; index++) {
                 value = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\WINDOWS NT\CurrentVersion\Windows Messaging Subsystem\Profiles\", false).GetSubKeyNames()[index - 1];
                 if (value == "ObviVan") {
-                    pf = true;
+                    found = true;
                     break;
                 }
             }
-            return pf;
+            return found;
         }
 
         private void MakeOutlookRegistryChanges(string prfFnlPath) {
