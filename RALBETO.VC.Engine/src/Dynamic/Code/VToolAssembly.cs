@@ -797,8 +797,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             sb.AppendLine("Return False");
             sb.AppendLine("End Try");
 
-            CodeSnippetExpression cse = new CodeSnippetExpression(sb.ToString());
-            method.Statements.Add(cse);
+            method.Statements.Add(new CodeSnippetExpression(sb.ToString()));
 
             this._aClass.Members.Add(method);
         }
@@ -822,8 +821,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             sb.AppendLine("    Return False");
             sb.AppendLine("End Try");
 
-            CodeSnippetExpression cse = new CodeSnippetExpression(sb.ToString());
-            method.Statements.Add(cse);
+            method.Statements.Add(new CodeSnippetExpression(sb.ToString()));
 
             this._aClass.Members.Add(method);
         }
@@ -1017,8 +1015,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             sb.AppendLine("GC.Collect()");
             sb.AppendLine("GC.WaitForPendingFinalizers()");
 
-            CodeSnippetExpression cse = new CodeSnippetExpression(sb.ToString());
-            method.Statements.Add(cse);
+            method.Statements.Add(new CodeSnippetExpression(sb.ToString()));
 
             this._aClass.Members.Add(method);
         }
@@ -1042,8 +1039,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
                 ReturnType = new CodeTypeReference(returnType)
             };
             method.Parameters.Add(new CodeParameterDeclarationExpression("Object()", "ParamArray Parameters"));
-            CodeSnippetExpression cse = new CodeSnippetExpression(statements);
-            method.Statements.Add(cse);
+            method.Statements.Add(new CodeSnippetExpression(statements));
             this._aClass.Members.Add(method);
         }
 
