@@ -27,7 +27,7 @@ namespace RALBETO.Client.Common
         {
             get
             {
-                return Singlton.Value;
+                return Singleton.Value;
             }
 
         }
@@ -238,7 +238,7 @@ namespace RALBETO.Client.Common
         /// Exact, case-sensitive match on the name. An unknown name gives Word, whereas
         /// GetOfficeAppEnumValue gives None.
         /// </summary>
-        public EOfficeApp DeterminEapp(string officeapp)
+        public EOfficeApp DetermineEapp(string officeapp)
         {
             switch (officeapp)
             {
@@ -784,7 +784,7 @@ namespace RALBETO.Client.Common
         /// Lazy&lt;T&gt; uses its default thread-safe mode here, so the helper is built once, on
         /// the first read of Instance, even if several threads read it at the same time.
         /// </summary>
-        private static readonly Lazy<MsOfficeHelper> Singlton = new Lazy<MsOfficeHelper>(() => {
+        private static readonly Lazy<MsOfficeHelper> Singleton = new Lazy<MsOfficeHelper>(() => {
 
             return new MsOfficeHelper();
 

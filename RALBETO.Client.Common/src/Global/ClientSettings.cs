@@ -34,7 +34,7 @@ namespace RALBETO.Client.Common.Global
                     return;
                 }
                 _currentAccentColorName = value;
-                RasisePropertyChanged();
+                RaisePropertyChanged();
             }
         }
 
@@ -52,7 +52,7 @@ namespace RALBETO.Client.Common.Global
                 // IsDarkTheme is updated before the theme change is raised, so handlers see both
                 // values agree. A null theme name would throw here.
                 IsDarkTheme = _currentAppThemeName.ToLower().Contains("dark");
-                RasisePropertyChanged();
+                RaisePropertyChanged();
             }
         }
 
@@ -115,7 +115,7 @@ namespace RALBETO.Client.Common.Global
                     return;
                 }
                 _isDarkTheme = value;
-                RasisePropertyChanged();
+                RaisePropertyChanged();
             }
         }
 
@@ -211,7 +211,7 @@ namespace RALBETO.Client.Common.Global
         }
 
         [NotifyPropertyChangedInvocator]
-        private void RasisePropertyChanged([CallerMemberName] string propertyName = null)
+        private void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             // Copying the handler first avoids a null call if the last subscriber leaves between
             // check and invoke.

@@ -254,7 +254,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             try
             {
                 var version = SelectedData.CategoryValue.Version;
-                var eapp = MsOfficeHelper.Instance.DeterminEapp(SelectedData.ProductValue.Name);
+                var eapp = MsOfficeHelper.Instance.DetermineEapp(SelectedData.ProductValue.Name);
 
                 var objCodeProvider = new Microsoft.VisualBasic.VBCodeProvider();
 

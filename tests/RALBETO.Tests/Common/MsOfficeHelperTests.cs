@@ -23,9 +23,9 @@ namespace RALBETO.Tests.Common
         [InlineData("PowerPoint", EOfficeApp.PowerPoint)]
         [InlineData("Outlook", EOfficeApp.Outlook)]
         [InlineData("Visio", EOfficeApp.Word)]
-        public void DeterminEapp_MapsTheExactProductName(string product, EOfficeApp expected)
+        public void DetermineEapp_MapsTheExactProductName(string product, EOfficeApp expected)
         {
-            Assert.Equal(expected, MsOfficeHelper.Instance.DeterminEapp(product));
+            Assert.Equal(expected, MsOfficeHelper.Instance.DetermineEapp(product));
         }
 
         [Theory]

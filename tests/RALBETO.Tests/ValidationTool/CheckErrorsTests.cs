@@ -22,7 +22,7 @@ namespace RALBETO.Tests.ValidationTool
     {
         private static CompilerErrorCollection CheckErrors(string productName, int categoryVersion, string editorText)
         {
-            var eapp = MsOfficeHelper.Instance.DeterminEapp(productName);
+            var eapp = MsOfficeHelper.Instance.DetermineEapp(productName);
             var refParameters = new CompilerParameters { GenerateInMemory = true };
             refParameters.ReferencedAssemblies.Add("System.dll");
             refParameters.ReferencedAssemblies.Add("System.Xml.dll");
