@@ -141,37 +141,37 @@ namespace RALBETO.Client.Common
             return false;
         }
 
-        private static bool CheckApplication(string ver, string app)
+        private static bool CheckApplication(string ver, string gacFile)
         {
             string path = null;
             switch (ver)
             {
                 case "2007":
-                    path = winDir + gacPath07 + app;
+                    path = winDir + gacPath07 + gacFile;
                     break;
                 case "2010":
-                    path = winDir + gacPath10 + app;
+                    path = winDir + gacPath10 + gacFile;
                     break;
                 case "2013":
-                    path = winDir + gacPath13 + app;
+                    path = winDir + gacPath13 + gacFile;
                     break;
             }
             return File.Exists(path);
         }
 
-        private static bool CheckOfficePIA(string ver, string app, string assemblyString)
+        private static bool CheckOfficePIA(string ver, string gacFile, string assemblyString)
         {
             string path = null;
             switch (ver)
             {
                 case "2007":
-                    path = winDir + gacPath07 + app;
+                    path = winDir + gacPath07 + gacFile;
                     break;
                 case "2010":
-                    path = winDir + gacPath10 + app;
+                    path = winDir + gacPath10 + gacFile;
                     break;
                 case "2013":
-                    path = winDir + gacPath13 + app;
+                    path = winDir + gacPath13 + gacFile;
                     break;
             }
             bool gac = File.Exists(path);

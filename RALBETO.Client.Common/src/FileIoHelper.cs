@@ -630,14 +630,14 @@ namespace RALBETO.Client.Common
 
         public static void PersistProxyFile(string encryptedContent)
         {
-            var testFile = ClientPaths.Instance.ProxySetupFile;
+            var proxyFile = ClientPaths.Instance.ProxySetupFile;
             var proxyDir = Path.GetDirectoryName(ClientPaths.Instance.ProxySetupFile);
             if (proxyDir != null && !proxyDir.IsBlank() && !Directory.Exists(proxyDir))
             {
                 EnsureDirectoryWithElevatedSecured(proxyDir);
             }
 
-            File.WriteAllText(testFile, encryptedContent);
+            File.WriteAllText(proxyFile, encryptedContent);
         }
 
         // The Persist* methods load, change and save the one user configuration file in turn, so that none loses another's change.

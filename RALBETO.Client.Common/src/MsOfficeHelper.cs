@@ -629,68 +629,68 @@ namespace RALBETO.Client.Common
 
 
 
-            string ver1 = "";
+            string version = "";
             try
             {
 
 
                 // This starts a real Office process through COM. If the ProgID is not registered
-                // or COM fails, the exception is swallowed and ver1 keeps whatever it had, usually
+                // or COM fails, the exception is swallowed and version keeps whatever it had, usually
                 // empty.
-                dynamic oApp1 = Activator.CreateInstance(Type.GetTypeFromProgID((officeAppFullName.IsBlank() ? "Word" : officeAppFullName) + ".Application"));
-                if (oApp1.Version == null)
+                dynamic officeApp = Activator.CreateInstance(Type.GetTypeFromProgID((officeAppFullName.IsBlank() ? "Word" : officeAppFullName) + ".Application"));
+                if (officeApp.Version == null)
                 {
                     return string.Empty;
                 }
                 // Version is bound at run time through the dynamic binder and compared as text,
-                // for example "14.0". An unmapped value such as "16.0" leaves ver1 empty, but the
+                // for example "14.0". An unmapped value such as "16.0" leaves version empty, but the
                 // app is still quit.
-                var machineVersion = oApp1.Version; //14.0
+                var machineVersion = officeApp.Version; //14.0
                 if (machineVersion == "7.0")
                 {
-                    ver1 = "95";
+                    version = "95";
                 }
 
                 if (machineVersion == "8.0")
                 {
-                    ver1 = "97";
+                    version = "97";
                 }
 
                 if (machineVersion == "9.0")
                 {
-                    ver1 = "2000";
+                    version = "2000";
                 }
 
                 if (machineVersion == "10.0")
                 {
-                    ver1 = "2002";
+                    version = "2002";
                 }
                 if (machineVersion == "11.0")
                 {
-                    ver1 = "2003";
+                    version = "2003";
                 }
 
                 if (machineVersion == "12.0")
                 {
-                    ver1 = "2007";
+                    version = "2007";
                 }
 
                 if (machineVersion == "14.0")
                 {
-                    ver1 = "2010";
+                    version = "2010";
                 }
 
 
                 if (machineVersion == "15.0")
                 {
-                    ver1 = "2013";
+                    version = "2013";
                 }
 
                 // Quit and FinalReleaseComObject end the instance started above, so the process
                 // does not stay open after the version is read.
-                oApp1.Quit();
-                Marshal.FinalReleaseComObject(oApp1);
-                oApp1 = null;
+                officeApp.Quit();
+                Marshal.FinalReleaseComObject(officeApp);
+                officeApp = null;
 
             }
 
@@ -698,7 +698,7 @@ namespace RALBETO.Client.Common
             {
 
             }
-            return ver1;
+            return version;
         }
 
 
@@ -736,20 +736,20 @@ namespace RALBETO.Client.Common
 
             string fullOfficeapp = (officeAppFullName.IsBlank() ? "Word" : officeAppFullName) + ".Application";
 
-            // CurVer names the versioned ProgID of the current install. When the key is absent, rk
+            // CurVer names the versioned ProgID of the current install. When the key is absent, curVerKey
             // is null and the method returns an empty string.
-            RegistryKey rk = Registry.ClassesRoot.OpenSubKey("\\" + fullOfficeapp + "\\CurVer", false);
-            if (rk != null)
+            RegistryKey curVerKey = Registry.ClassesRoot.OpenSubKey("\\" + fullOfficeapp + "\\CurVer", false);
+            if (curVerKey != null)
             {
-                string yav = (string)rk.GetValue("");
+                string curVer = (string)curVerKey.GetValue("");
                 // Keeps the text after the last dot of the versioned ProgID, for example
                 // "Word.Application.14" becomes "14". If there is no dot, LastIndexOf gives -1 and
                 // the whole string is kept.
-                yav = yav.Substring(yav.LastIndexOf(".",StringComparison.Ordinal) + 1);
+                curVer = curVer.Substring(curVer.LastIndexOf(".",StringComparison.Ordinal) + 1);
 
                 // Only these major numbers are mapped. Any other value, such as 13 or 16, falls
                 // through to the empty result.
-                switch (yav)
+                switch (curVer)
                 {
                     case "7":
                         return "95";

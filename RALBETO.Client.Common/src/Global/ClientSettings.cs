@@ -60,10 +60,10 @@ namespace RALBETO.Client.Common.Global
         {
             get
             {
-                bool yesno = false;
+                bool allowCultureChange = false;
                 // A missing or unparseable setting reads as false.
-                bool.TryParse(ConfigurationManager.AppSettings.Get("AllowCultureChange"), out yesno);
-                return yesno;
+                bool.TryParse(ConfigurationManager.AppSettings.Get("AllowCultureChange"), out allowCultureChange);
+                return allowCultureChange;
             }
         }
 
@@ -179,18 +179,18 @@ namespace RALBETO.Client.Common.Global
             }
         }
 
-        public void SetIsValidationTool(Boolean isit)
+        public void SetIsValidationTool(Boolean isValidationTool)
         {
-            IsValidationTool = isit;
+            IsValidationTool = isValidationTool;
         }
 
         /// <summary>
         /// No change notification is raised. Culture and ClientId pick up the value on their next
         /// read.
         /// </summary>
-        public void SetLanguage(string l)
+        public void SetLanguage(string language)
         {
-            _language = l;
+            _language = language;
         }
         public void SetRtl(bool isrtl)
         {
