@@ -24,7 +24,6 @@ namespace RALBETO.Client.Common
                 return false;
             }
 
-            var result = true;
             try
             {
                 if (!Directory.Exists(destinationDirectory))
@@ -53,7 +52,7 @@ namespace RALBETO.Client.Common
                 return false;
             }
 
-            return result;
+            return true;
         }
 
         public static async Task<bool> CopyDirectoryAsync(string sourceDirectory, string destinationDirectory)
@@ -63,7 +62,6 @@ namespace RALBETO.Client.Common
                 return false;
             }
 
-            var result = true;
             try
             {
                 if (!Directory.Exists(destinationDirectory))
@@ -101,7 +99,7 @@ namespace RALBETO.Client.Common
                 return false;
             }
 
-            return result;
+            return true;
         }
 
         [Obsolete("Dont want to hard code paths anywhere in project")]
@@ -369,7 +367,7 @@ namespace RALBETO.Client.Common
                     EnsureDirectoryWithElevatedSecured(destinationDirectory);
                 }
 
-                var result = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     Parallel.ForEach(files, (file) =>
                      {
@@ -394,8 +392,6 @@ namespace RALBETO.Client.Common
 
                     return true;
                 });
-
-                return result;
             }
             catch (Exception e)
             {
@@ -531,8 +527,7 @@ namespace RALBETO.Client.Common
                 var rtlElement = userConfig.Element("UIRTL");
                 if (rtlElement != null)
                 {
-                    var rtl = (bool)rtlElement;
-                    ClientSettings.Instance.SetRtl(rtl);
+                    ClientSettings.Instance.SetRtl((bool)rtlElement);
                 }
 
                 var appTheme = userConfig.Element("DefaultAppTheme");

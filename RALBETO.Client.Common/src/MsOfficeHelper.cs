@@ -350,8 +350,7 @@ namespace RALBETO.Client.Common
         public bool VerifyOfficeVersion(string product, long version)
         {
 
-            var prod = GetOfficeAppEnumValue(product);
-            return CheckPia(version, prod);
+            return CheckPia(version, GetOfficeAppEnumValue(product));
         }
 
         /// <summary>
