@@ -33,8 +33,7 @@ namespace RALBETO.Client.Data
             new Lazy<HttpClientWithProxyWrapper>(
                 () =>
                 {
-                    var instance = new HttpClientWithProxyWrapper();
-                    return instance;
+                    return new HttpClientWithProxyWrapper();
                 });
 
         public static HttpClientWithProxyWrapper Instance { get { return Lazy.Value; } }

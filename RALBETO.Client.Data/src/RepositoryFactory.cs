@@ -17,44 +17,32 @@ namespace RALBETO.Client.Data
 
         public IAccessCodeRepository CreateAccessCodeRepository(WebProxy proxy)
         {
-            var repository = new AccessCodeRepository(proxy);
-
-            return repository;
+            return new AccessCodeRepository(proxy);
         }        
 
         public IAuthenticationRepository CreateAuthenticationRepository(WebProxy proxy)
         {
-            var repository = new AuthenticationRepository(proxy);
-
-            return repository;
+            return new AuthenticationRepository(proxy);
         }
 
         public IGeoIpRepository CreateGeoIpRepository(WebProxy proxy)
         {
-            var repository = new GeoIpRepository(proxy);
-
-            return repository;
+            return new GeoIpRepository(proxy);
         }
 
         public IRalbetoRepository CreateRalbetoRepository(WebProxy proxy)
         {
-            var repository = new RalbetoRepository(proxy);
-
-            return repository;
+            return new RalbetoRepository(proxy);
         }
 
         public IValidationToolRespository CreateValidationToolRespository(WebProxy proxy)
         {
-            var repository = new ValidationToolRespository(proxy);
-
-            return repository;
+            return new ValidationToolRespository(proxy);
         }
 
         public IPracticeTestRepository CreatePracticeTestRepository(WebProxy proxy)
         {
-            var repository = new PracticeTestRepository(proxy);
-
-            return repository;
+            return new PracticeTestRepository(proxy);
         }
 
         /// <summary>
@@ -63,16 +51,12 @@ namespace RALBETO.Client.Data
         /// </summary>
         public IValidationToolRespository CreateValidationToolRepository(WebProxy proxy)
         {
-            var repository = new ValidationToolRespository(proxy);
-
-            return repository;
+            return new ValidationToolRespository(proxy);
         }
 
         public IGeoIpRepository CreateGeoIpRepositoryRepository(WebProxy proxy)
         {
-            var repository = new GeoIpRepository(proxy);
-
-            return repository;
+            return new GeoIpRepository(proxy);
         }
     }
 }

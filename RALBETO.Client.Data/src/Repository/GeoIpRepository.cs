@@ -43,8 +43,7 @@ namespace RALBETO.Client.Data.Repository
                 LogExiting("GetGeoIp");
                 if (response.IsSuccessStatusCode)
                 {
-                    var result = await response.Content.ReadAsStringAsync();
-                    return result;
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)
