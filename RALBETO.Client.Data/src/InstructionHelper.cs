@@ -35,14 +35,14 @@ namespace RALBETO.Client.Data
         public static string GetInstructionsString(XElement xInstructions)
         {
             if ( xInstructions == null ) return null;
-            var xInstructionsList = new StringBuilder();
+            var instructionsText = new StringBuilder();
             foreach ( var element in xInstructions.Elements().Where(e => e.HasAttributes) )
             {
-                xInstructionsList.AppendLine(element.Attribute("InstructionText").GetValue());
+                instructionsText.AppendLine(element.Attribute("InstructionText").GetValue());
             }
             // Returns null rather than blank text, so callers can test for the absence of
             // instructions.
-            return !xInstructionsList.ToString().IsBlank() ? xInstructionsList.ToString() : null;
+            return !instructionsText.ToString().IsBlank() ? instructionsText.ToString() : null;
         }
 
         /// <summary>
@@ -62,20 +62,20 @@ namespace RALBETO.Client.Data
         /// Collects the text between each start tag of the given colour and the next closing FONT
         /// tag, after plain tags are removed. Returns an empty list when the colour never appears.
         /// </summary>
-        public static List<string> GetFontColorTagContent(string instructionsList, EKeywordColor color)
+        public static List<string> GetFontColorTagContent(string instructions, EKeywordColor color)
         {
             var list = new List<string>();
             var startTag = GetStartTag(color);
-            instructionsList = StripTags(instructionsList);
-            var i = instructionsList.IndexOf(startTag, StringComparison.Ordinal) + startTag.Length;
+            instructions = StripTags(instructions);
+            var i = instructions.IndexOf(startTag, StringComparison.Ordinal) + startTag.Length;
 
             // IndexOf returns -1 when no further tag exists, which makes i equal startTag.Length -
             // 1; that is the stop condition. For the 20-character "<FONT color=#ff0000>", i
             // becomes 19.
             while (i != (startTag.Length - 1))
             {
-                list.Add(instructionsList.Substring(i, instructionsList.IndexOf("</FONT>", i, StringComparison.Ordinal) - i));
-                i = (instructionsList.IndexOf(startTag, i, StringComparison.Ordinal) + startTag.Length);
+                list.Add(instructions.Substring(i, instructions.IndexOf("</FONT>", i, StringComparison.Ordinal) - i));
+                i = (instructions.IndexOf(startTag, i, StringComparison.Ordinal) + startTag.Length);
             }
             return list;
         }
@@ -90,32 +90,32 @@ namespace RALBETO.Client.Data
         /// </summary>
         private static string GetStartTag(EKeywordColor color)
         {
-            var c = string.Empty;
+            var colorCode = string.Empty;
             switch (color)
             {
                 case EKeywordColor.Red:
-                    c = "#ff0000";
+                    colorCode = "#ff0000";
                     break;
                 case EKeywordColor.Green:
-                    c = "#008000";
+                    colorCode = "#008000";
                     break;
                 case EKeywordColor.Orange:
-                    c = "#ffa500";
+                    colorCode = "#ffa500";
                     break;
                 case EKeywordColor.Purple:
-                    c ="#800080";
+                    colorCode ="#800080";
                     break;
                 case EKeywordColor.Blue:
-                    c = "#0000ff";
+                    colorCode = "#0000ff";
                     break;
                 case EKeywordColor.Yellow:
-                    c = "#ffff00";
+                    colorCode = "#ffff00";
                     break;
                 case EKeywordColor.Black:
-                    c = "#000000";
+                    colorCode = "#000000";
                     break;
             }
-            return $"<FONT color={c}>";
+            return $"<FONT color={colorCode}>";
         }
 
         private static string StripColorTags(string text)

@@ -11,8 +11,8 @@ namespace RALBETO.Client.Data
         {
             get
             {
-                var setting = bool.TryParse(ConfigurationManager.AppSettings.Get("UseAuthentication"), out var b);
-                return setting && b;
+                var parsed = bool.TryParse(ConfigurationManager.AppSettings.Get("UseAuthentication"), out var value);
+                return parsed && value;
             }
         }
 
@@ -35,8 +35,8 @@ namespace RALBETO.Client.Data
         {
             get
             {
-                if (!int.TryParse(ConfigurationManager.AppSettings.Get("WebApiRequestTimeout"), out var b)) return 30;
-                return b;
+                if (!int.TryParse(ConfigurationManager.AppSettings.Get("WebApiRequestTimeout"), out var seconds)) return 30;
+                return seconds;
             }
         }
     }
