@@ -227,7 +227,7 @@ namespace RALBETO.Client.Data.Repository
                     var result = await getQuestionsFromTestTakenMessage.Content.ReadAsAsync<IEnumerable<Entities.ComplexTypeAdapters.QuestionsByTestTakenResult>>();
 
                     // JSON to List<Question> mapping
-                    var placeholder = result.Select(qbttr => new
+                    var questionData = result.Select(qbttr => new
                     {
                         Id = (int)(qbttr.Id.HasValue ? qbttr.Id.Value : 0L),
                         App = qbttr.App,
@@ -241,7 +241,7 @@ namespace RALBETO.Client.Data.Repository
 
                     var questions = new List<IQuestion>();
 
-                    foreach (var q in placeholder)
+                    foreach (var q in questionData)
                     {
                         // XPoints gets the cleaned form of the instructions. Keywords are taken
                         // from the raw instruction string below, so the colour tags must still be
@@ -258,9 +258,9 @@ namespace RALBETO.Client.Data.Repository
                             // Every value of EKeywordColor is queried. Adding a colour to the enum
                             // adds it here with no change to this code, as long as
                             // GetFontColorTagContent can handle it.
-                            Enum.GetValues(typeof(EKeywordColor)).Cast<EKeywordColor>().ToList().ForEach(val =>
+                            Enum.GetValues(typeof(EKeywordColor)).Cast<EKeywordColor>().ToList().ForEach(color =>
                             {
-                                question.AddKeyWords(InstructionHelper.GetFontColorTagContent(instructions, val), val);
+                                question.AddKeyWords(InstructionHelper.GetFontColorTagContent(instructions, color), color);
                             });
                         }
                         questions.Add(question);
@@ -306,7 +306,7 @@ namespace RALBETO.Client.Data.Repository
                     var result = await getQuestionsFromTrialTestMessage.Content.ReadAsAsync<IEnumerable<Entities.ComplexTypeAdapters.QuestionsByTrialTestResult>>();
 
                     // JSON to List<Question> mapping
-                    var placeholder = result.ToList().Select(qbttr => new
+                    var questionData = result.ToList().Select(qbttr => new
                     {
                         Id = (int)(qbttr.Id.HasValue ? qbttr.Id.Value : 0L),
                         App = qbttr.App,
@@ -320,7 +320,7 @@ namespace RALBETO.Client.Data.Repository
 
                     var questions = new List<IQuestion>();
 
-                    foreach (var q in placeholder)
+                    foreach (var q in questionData)
                     {
                         var question = new Question(q.Id, q.App, q.Ver, q.Name, q.sampleDocsFolder, q.sampleDocs, q.Script)
                         {
@@ -331,9 +331,9 @@ namespace RALBETO.Client.Data.Repository
                         // is not empty.
                         if (!string.IsNullOrEmpty(instructions))
                         {
-                            Enum.GetValues(typeof(EKeywordColor)).Cast<EKeywordColor>().ToList().ForEach(val =>
+                            Enum.GetValues(typeof(EKeywordColor)).Cast<EKeywordColor>().ToList().ForEach(color =>
                             {
-                                question.AddKeyWords(InstructionHelper.GetFontColorTagContent(instructions, val), val);
+                                question.AddKeyWords(InstructionHelper.GetFontColorTagContent(instructions, color), color);
                             });
                         }
                         questions.Add(question);
