@@ -48,7 +48,7 @@ namespace RALBETO.Client.Data.Repository
             // Reached both after a non-success status and after a caught exception, so an
             // exception produces two log entries.
             LogHttpRequestError(studentId, "GetActivatedCodes");
-            return XmlResponseFactory(null, -1);
+            return XmlResponseFactory(null, (short)ServiceRequestStatusEnum.Error);
         }
 
         public async Task<XmlDataResponse> GetPracticeTests(long userId, long codeId, string lang)
@@ -74,7 +74,7 @@ namespace RALBETO.Client.Data.Repository
                 LogException($"{userId}, {codeId}, {lang}", ex, "GetPracticeTests");
             }
             LogHttpRequestError($"{userId}, {codeId}, {lang}", "GetPracticeTests");
-            return XmlResponseFactory(null, -1);
+            return XmlResponseFactory(null, (short)ServiceRequestStatusEnum.Error);
         }
 
         public async Task<XmlDataResponse> ValidateAccessCode(long studentId, string accesscode, string lang)
@@ -97,7 +97,7 @@ namespace RALBETO.Client.Data.Repository
                 LogException($"{studentId}, {accesscode}, {lang}", ex, "ValidateAccessCode");
             }
             LogHttpRequestError($"{studentId}, {accesscode}, {lang}", "ValidateAccessCode");
-            return XmlResponseFactory(null, -1);
+            return XmlResponseFactory(null, (short)ServiceRequestStatusEnum.Error);
         }
 
         #endregion

@@ -75,7 +75,7 @@ namespace RALBETO.Client.Data.Repository
                 {
                     Message = new ResponseMessage
                     {
-                        Success = -1,
+                        Success = (short)ServiceRequestStatusEnum.Error,
                         MessageSuccess = "A connectivity error occurred. Please ensure that access to the Internet can be established.",
                         Exception = httpEx
                     },
@@ -90,7 +90,7 @@ namespace RALBETO.Client.Data.Repository
                 {
                     Message = new ResponseMessage
                     {
-                        Success = -1,
+                        Success = (short)ServiceRequestStatusEnum.Error,
                         MessageSuccess = "A connectivity error occurred.Please ensure that access to the Internet can be established.",
                         Exception = ex
                     },
@@ -104,7 +104,7 @@ namespace RALBETO.Client.Data.Repository
             {
                 Message = new ResponseMessage
                 {
-                    Success = -1,
+                    Success = (short)ServiceRequestStatusEnum.Error,
                     MessageSuccess = "A connectivity error occurred. Please ensure that access to the Internet can be established."
                 },
                 Data = null

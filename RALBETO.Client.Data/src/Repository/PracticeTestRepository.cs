@@ -276,7 +276,7 @@ namespace RALBETO.Client.Data.Repository
                 // An exception returns code -1 with the exception message appended. A non-success
                 // HTTP status falls through to the false response below. Callers can tell a
                 // service fault from a refused request by this code.
-                return new GetQuestionsFromTestTakenResponse(messageResponse: this.MessageResponseFactory(-1, "Service Error: An error was ocurred in GetQuestionsFromTestTakenAsync!" + ex.Message));
+                return new GetQuestionsFromTestTakenResponse(messageResponse: this.MessageResponseFactory((short)ServiceRequestStatusEnum.Error, "Service Error: An error was ocurred in GetQuestionsFromTestTakenAsync!" + ex.Message));
             }
 
             this.LogHttpRequestError(testResultId + ", " + lang, "GetQuestionsFromTestTakenAsync");
@@ -348,7 +348,7 @@ namespace RALBETO.Client.Data.Repository
                 this.LogException(testId + ", " + lang, ex, "GetQuestionsFromTrialTestAsync");
                 // Exceptions give code -1 plus the exception message. This differs from the
                 // non-success path below.
-                return new GetQuestionsFromTrialTestResponse(messageResponse: this.MessageResponseFactory(-1, "Service Error: An error was ocurred in GetQuestionsFromTrialTestAsync!" + ex.Message));
+                return new GetQuestionsFromTrialTestResponse(messageResponse: this.MessageResponseFactory((short)ServiceRequestStatusEnum.Error, "Service Error: An error was ocurred in GetQuestionsFromTrialTestAsync!" + ex.Message));
             }
 
             this.LogHttpRequestError(testId + ", " + lang, "GetQuestionsFromTrialTestAsync");
@@ -480,7 +480,7 @@ namespace RALBETO.Client.Data.Repository
                 this.LogException(testId, ex, "GetXmlGuideFromTrialTestAsync");
                 // Exceptions return code -1 with the exception message. A non-success status
                 // returns the false response below.
-                return this.XmlResponseFactory(null, this.MessageResponseFactory(-1, "Service Error: An error was ocurred in GetXmlGuideFromTrialTestAsync!"+ex.Message));
+                return this.XmlResponseFactory(null, this.MessageResponseFactory((short)ServiceRequestStatusEnum.Error, "Service Error: An error was ocurred in GetXmlGuideFromTrialTestAsync!"+ex.Message));
             }
 
             this.LogHttpRequestError(testId, "GetXmlGuideFromTrialTestAsync");
@@ -559,7 +559,7 @@ namespace RALBETO.Client.Data.Repository
                     userId, testId, codeId, lang), ex, "RunNewTestAsync");
                 // Exceptions return code -1 with the exception message. A non-success status falls
                 // through to the false response below.
-                return XmlResponseFactory(null, -1, "Service Error: An error was ocurred in RunNewTestAsync!"+ex.Message);
+                return XmlResponseFactory(null, (short)ServiceRequestStatusEnum.Error, "Service Error: An error was ocurred in RunNewTestAsync!"+ex.Message);
             }
 
             this.LogHttpRequestError(string.Format(
@@ -600,7 +600,7 @@ namespace RALBETO.Client.Data.Repository
                 this.LogException(testId, ex, "RunTrialTestAsync");
                 // Exceptions return code -1 with the exception message. A non-success status
                 // returns the false response below.
-                return this.XmlResponseFactory(null, -1, "Service Error: An error was ocurred in RunTrialTestAsync!" + ex.Message);
+                return this.XmlResponseFactory(null, (short)ServiceRequestStatusEnum.Error, "Service Error: An error was ocurred in RunTrialTestAsync!" + ex.Message);
             }
 
             this.LogHttpRequestError(testId, "RunTrialTestAsync");
