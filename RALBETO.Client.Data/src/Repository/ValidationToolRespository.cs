@@ -37,13 +37,13 @@ namespace RALBETO.Client.Data.Repository
         public async Task<IEnumerable<CategoryItem>> GetCategories()
         {
             return await Call("", () => HttpRequestFactory(ClientUri.Instance.ApiVToolCategoriesRoute),
-                async r => (IEnumerable<CategoryItem>)await r.Content.ReadAsAsync<List<CategoryItem>>(), null);
+                r => r.Content.ReadAsAsync<List<CategoryItem>>(), null);
         }
 
         public async Task<IEnumerable<LanguageItem>> GetCultures()
         {
             return await Call("", () => HttpRequestFactory(ClientUri.Instance.ApiVToolCulturesRoute),
-                async r => (IEnumerable<LanguageItem>)await r.Content.ReadAsAsync<List<LanguageItem>>(), null);
+                r => r.Content.ReadAsAsync<List<LanguageItem>>(), null);
         }
 
         public async Task<XElement> GetGuideFromUserTest(int testId, string guide)
@@ -55,7 +55,7 @@ namespace RALBETO.Client.Data.Repository
         public async Task<IEnumerable<ProductItem>> GetProducts(int categoryId)
         {
             return await Call(categoryId, () => HttpRequestFactory(string.Format(ClientUri.Instance.ApiVToolProductsRoute, categoryId)),
-                async r => (IEnumerable<ProductItem>)await r.Content.ReadAsAsync<List<ProductItem>>(), null);
+                r => r.Content.ReadAsAsync<List<ProductItem>>(), null);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace RALBETO.Client.Data.Repository
         public async Task<IEnumerable<QuestionItem>> GetQuestionNamesForTestAsync(int practiceTestId, string language)
         {
             return await Call($"{practiceTestId}, {language}", () => HttpRequestFactory(string.Format(ClientUri.Instance.ApiVToolQuestionNamesRoute, practiceTestId, language)),
-                async r => (IEnumerable<QuestionItem>)(await r.Content.ReadAsAsync<List<QuestionItem>>()), null);
+                r => r.Content.ReadAsAsync<List<QuestionItem>>(), null);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace RALBETO.Client.Data.Repository
                 async r =>
                 {
                     var rows = await r.Content.ReadAsAsync<List<QuestionsByNewTestResult>>();
-                    return (IEnumerable<QuestionEntity>)rows.Select(q =>
+                    return rows.Select(q =>
                     {
                         var xInstructions = ParseOrEmpty(q.Instructions, "Instructions");
                         var instructions = InstructionHelper.GetInstructionsString(xInstructions);
@@ -121,7 +121,7 @@ namespace RALBETO.Client.Data.Repository
         public async Task<IEnumerable<TestItem>> GetTests(int productId, int modeId)
         {
             return await Call($"{productId}, {modeId}", () => HttpRequestFactory(string.Format(ClientUri.Instance.ApiVToolTestsRoute, productId, modeId)),
-                async r => (IEnumerable<TestItem>)await r.Content.ReadAsAsync<List<TestItem>>(), null);
+                r => r.Content.ReadAsAsync<List<TestItem>>(), null);
         }
 
         public async Task<int> GetTestTypeAsync(int practiceTestId)
