@@ -1,9 +1,3 @@
-using RALBETO.Client.Common;
-
-namespace RALBETO.Client.ObviVan.Resources.Events {
-    public delegate void LocaleChangedEventHander(object sender, LocaleChangedEventArgs e);
-}
-
 namespace RALBETO.Client.ObviVan.BusinessLogic.Core {
     /// <summary>
     /// Values match the special hWndInsertAfter handles of SetWindowPos; -1 and -2 must stay
