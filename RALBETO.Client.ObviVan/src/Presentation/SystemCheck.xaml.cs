@@ -356,7 +356,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             OfficeAccessDao13Uc.LinkButtonIsEnabled = false;
             try
             {
-                var res = await Task.Run(() => SysCheckHelper.CheckPiaAccessDoa("2013"));
+                var res = await Task.Run(() => SysCheckHelper.CheckPiaAccessDao("2013"));
                 ViewModel.OfficeAccessDao13.State = res ? ESysCheckItemState.Success : ESysCheckItemState.Failed;
             }
             catch (Exception ex)
@@ -539,7 +539,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             OfficeAccessDao10Uc.LinkButtonIsEnabled = false;
             try
             {
-                var res = await Task.Run(() => SysCheckHelper.CheckPiaAccessDoa("2010"));
+                var res = await Task.Run(() => SysCheckHelper.CheckPiaAccessDao("2010"));
                 ViewModel.OfficeAccessDao10.State = res ? ESysCheckItemState.Success : ESysCheckItemState.Failed;
             }
             catch (Exception ex)

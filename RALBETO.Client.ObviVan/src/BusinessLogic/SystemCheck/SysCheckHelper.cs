@@ -335,7 +335,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.SystemCheck
             return CheckOfficeGAC.CheckInstalledPIA(EOfficeApp.Access, version.Trim());
         }
 
-        public static bool CheckPiaAccessDoa(string version)
+        public static bool CheckPiaAccessDao(string version)
         {
             return CheckOfficeGAC.CheckInstalledPIA(EOfficeApp.AccessDao, version.Trim());
         }
@@ -358,7 +358,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.SystemCheck
             sb.AppendLine($"{"Office 13 Outlook",20}:  {CheckPiaOutlook("2013"),-7}");
             sb.AppendLine($"{"Office 13 PowerPoint",20}:  {CheckPiaPowerPoint("2013"),-7}");
             sb.AppendLine($"{"Office 13 Access",20}:  {CheckPiaAccess("2013"),-7}");
-            sb.AppendLine($"{"Office 13 Access DAO",20}:  {CheckPiaAccessDoa("2013"),-7}");
+            sb.AppendLine($"{"Office 13 Access DAO",20}:  {CheckPiaAccessDao("2013"),-7}");
 
             sb.AppendLine();
             return sb.ToString();
@@ -374,7 +374,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.SystemCheck
             sb.AppendLine($"{"Office 10 Outlook",20}:  {CheckPiaOutlook("2010"),-7}");
             sb.AppendLine($"{"Office 10 PowerPoint",20}:  {CheckPiaPowerPoint("2010"),-7}");
             sb.AppendLine($"{"Office 10 Access",20}:  {CheckPiaAccess("2010"),-7}");
-            sb.AppendLine($"{"Office 10 Access DAO",20}:  {CheckPiaAccessDoa("2010"),-7}");
+            sb.AppendLine($"{"Office 10 Access DAO",20}:  {CheckPiaAccessDao("2010"),-7}");
 
             sb.AppendLine();
             return sb.ToString();

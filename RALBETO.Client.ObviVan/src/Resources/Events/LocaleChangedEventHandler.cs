@@ -1,5 +1,5 @@
 using RALBETO.Client.Common;
 
 namespace RALBETO.Client.ObviVan.Resources.Events {
-    public delegate void LocaleChangedEventHander(object sender, LocaleChangedEventArgs e);
+    public delegate void LocaleChangedEventHandler(object sender, LocaleChangedEventArgs e);
 }

@@ -16,7 +16,7 @@ namespace RALBETO.Client.ObviVan.Resources.Service
     {
         private static readonly Dictionary<string, ResourceManager> Managers = new Dictionary<string, ResourceManager>();
 
-        public static event LocaleChangedEventHander LocaleChanged;
+        public static event LocaleChangedEventHandler LocaleChanged;
 
         public static CultureInfo CurrentCulture { get; private set; } = CultureInfo.CurrentUICulture;
 
