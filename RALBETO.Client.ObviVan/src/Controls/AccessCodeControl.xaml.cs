@@ -82,8 +82,7 @@ namespace RALBETO.Client.ObviVan.Controls
                 string language = Global.ClientSettings.Instance.CurrentLanguagePrefix;
                 long systemUserId = BoundCode.UserId;
                 string accessCode = BoundCode.AccessCode;
-                Task<XmlDataResponse> task = RepositoryFactory.Instance.CreateAccessCodeRepository(proxy).ValidateAccessCode(systemUserId, accessCode, language);
-                XmlDataResponse response = await task;
+                XmlDataResponse response = await RepositoryFactory.Instance.CreateAccessCodeRepository(proxy).ValidateAccessCode(systemUserId, accessCode, language);
                 // Progress is hidden before the reply is read, so the early return on a missing
                 // "data" element still leaves it hidden.
                 AcProgress.Visibility = Visibility.Hidden;
@@ -119,7 +118,7 @@ namespace RALBETO.Client.ObviVan.Controls
                 // dialog, and GoForward is not raised.
                 AcProgress.Visibility = Visibility.Hidden;
                 LoggingService.Instance.GetLogger(typeof(AccessCodeControl)).LogE("AccessCodeControl.OnValidateDb() service", e);
-                ((Window)DialogFactory.CreateErrorDialog("An error occured while attempting to validate your access code. Please try again or contact ObviVan Support if persists.", e, "2658", true)).ShowDialog();
+                DialogFactory.CreateErrorDialog("An error occured while attempting to validate your access code. Please try again or contact ObviVan Support if persists.", e, "2658", true).ShowDialog();
             }
         }
 

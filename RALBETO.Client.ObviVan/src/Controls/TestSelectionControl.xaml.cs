@@ -143,8 +143,7 @@ namespace RALBETO.Client.ObviVan.Controls
             {
                 // Any failure shows a modal error dialog and then returns an empty Tests element,
                 // so the caller always gets a non-null element.
-                var error = DialogFactory.CreateErrorDialog("Get access code practice test error", ex, "65646", true);
-                error.ShowDialog();
+                DialogFactory.CreateErrorDialog("Get access code practice test error", ex, "65646", true).ShowDialog();
                 xGetTests = new XElement("Tests");
             }
 

@@ -66,7 +66,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 		        "SearchProtocolHost"
 		    };
 
-		    var proccess = from proc in Process.GetProcesses().Cast<Process>()
+		    var proccess = from proc in Process.GetProcesses()
 		                    where officeProcess.Contains(proc.ProcessName)
 		                    select proc;
 
@@ -107,7 +107,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 				{
 				    if (
 				        Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System\\",
-				            false).GetValueNames()[suffix - 1].ToString() != "EnableLUA") continue;
+				            false).GetValueNames()[suffix - 1] != "EnableLUA") continue;
 				    if (Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System\\", false).GetValue("EnableLUA").ToString() != "1")
 				        break;
 				    returnValue = true;
@@ -125,10 +125,9 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 		{
 			try
 			{
-				RegistryKey officeKey = null;
 				// Policy keys are per version, e.g. version "15" maps to
 				// "...\Office\15.0\Outlook\Setup".
-				officeKey = Registry.CurrentUser.CreateSubKey("Software\\Policies\\Microsoft\\Office\\" + version + ".0\\Outlook\\Setup", RegistryKeyPermissionCheck.ReadWriteSubTree);
+				RegistryKey officeKey = Registry.CurrentUser.CreateSubKey("Software\\Policies\\Microsoft\\Office\\" + version + ".0\\Outlook\\Setup", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
 				if (officeKey != null)
 				{
@@ -212,7 +211,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 				for (suffix = 1; suffix <= Registry.CurrentUser.OpenSubKey(sRegPath, false).SubKeyCount; suffix++)
 				{
 
-					if (Registry.CurrentUser.OpenSubKey(sRegPath, false).GetSubKeyNames()[suffix - 1].ToString() == "ObviVan")
+					if (Registry.CurrentUser.OpenSubKey(sRegPath, false).GetSubKeyNames()[suffix - 1] == "ObviVan")
 					{
 						exists = true;
 						break;
@@ -287,7 +286,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 
 					regKeyValue = Registry.CurrentUser.OpenSubKey(sRegPath, true).GetSubKeyNames()[suffix - 1];
 
-					if (regKeyValue.ToString() == "ObviVan")
+					if (regKeyValue == "ObviVan")
 					{
 						Registry.CurrentUser.DeleteSubKeyTree(string.Format("{0}\\{1}", sRegPath, regKeyValue), false);
 						break;
@@ -571,9 +570,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 
 		private void PrepareOutlookRestore()
 		{
-			string orgFile = string.Empty;
-
-			orgFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PrepOutlook3264Restore.exe");
+			string orgFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PrepOutlook3264Restore.exe");
 
 			if (File.Exists(orgFile))
 			{

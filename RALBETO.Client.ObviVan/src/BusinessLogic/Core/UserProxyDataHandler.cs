@@ -119,11 +119,11 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 			}
 			catch (Exception ex)
 			{
-				((Window)DialogFactory.CreateErrorDialog(
+				DialogFactory.CreateErrorDialog(
 					messagetext: GlobalRsrc.ProxyHandler_CheckSetupProxyDirErrorMessage,
 					exception: ex,
 					exLabel: "PXH:0001",
-					enableShowException: true)).Show();
+					enableShowException: true).Show();
 
 				LoggingService.Instance.GetLogger(typeof(UserProxyDataHandler)).LogE(GlobalRsrc.ProxyHandler_CheckSetupProxyDirErrorMessage, ex);
 			}

@@ -38,8 +38,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
 
     private static void OnNext(ref XElement xTest)
     {
-      var xItem = default(XElement);
-      xItem = OnGetCurrentItem(ref xTest);
+      var xItem = OnGetCurrentItem(ref xTest);
       OnGrading(ref xItem);
       // The graded item is left answered and no longer current; the search for the current item
       // then makes the next unseen, unanswered item current.
@@ -87,8 +86,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
 
     private static void OnStart(ref XElement xTest)
     {
-      var xItem = default(XElement);
-      xItem = OnGetCurrentItem(ref xTest);
+      var xItem = OnGetCurrentItem(ref xTest);
       if (xItem == null)
       {
         // Every child element must carry a current attribute, or .Value throws. With no match
@@ -118,9 +116,8 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
 
     private static Int32 OnGetCurrentId(ref XElement xTest)
     {
-      var xItem = default(XElement);
+      var xItem = OnGetCurrentItem(ref xTest);
       var id = 0;
-      xItem = OnGetCurrentItem(ref xTest);
       // Throws if no item is current or unseen, because xItem is null.
       if (xItem.HasAttributes)
       {
@@ -136,8 +133,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
     /// <returns>The XElement marked for display</returns>
     private static XElement OnGetCurrentItem(ref XElement xTest)
     {
-      var xItem = default(XElement);
-      xItem = xTest.Elements()
+      var xItem = xTest.Elements()
                    .Where(it => it.Attribute("current").Value == "1")
                    .FirstOrDefault();
       if (xItem == null)

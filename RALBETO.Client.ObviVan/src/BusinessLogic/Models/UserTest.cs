@@ -205,7 +205,6 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
       {
         // SingleOrDefault throws when two guide questions share an id.
         XElement xQue = PracticeTestTestGuide.Elements("question")
-                                .Cast<XElement>()
                                 .Where(e => e.Attribute("id").Value == Convert.ToString(id))
                                 .SingleOrDefault();
 

@@ -136,7 +136,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Notifications
             e.Attribute("visible").GetValue<bool>());
 
           result = msg != null
-                     ? msg.Value.ToString(CultureInfo.CurrentCulture)
+                     ? msg.Value
                      : "visible=false";
         }
       }
