@@ -66,17 +66,17 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 		        "SearchProtocolHost"
 		    };
 
-		    var proccess = from proc in Process.GetProcesses()
+		    var processes = from proc in Process.GetProcesses()
 		                    where officeProcess.Contains(proc.ProcessName)
 		                    select proc;
 
-		    foreach (var proccess1 in proccess)
+		    foreach (var process in processes)
 		    {
 		        // A hung process is killed too, and a failed Kill (the process already exited, or
 		        // access is denied) goes on to the next match.
 		        try
 		        {
-		            proccess1.Kill();
+		            process.Kill();
 		        }
 		        catch (Exception)
 		        {
@@ -97,17 +97,17 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 		public bool IsLuaActivate()
 		{
 			bool returnValue = false;
-			short suffix = 0;
+			short position = 0;
 
 			try
 			{
 				// The key is reopened on every pass; a null key throws and is caught, giving
 				// false.
-				for (suffix = 1; suffix <= Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System\\", false).ValueCount; suffix++)
+				for (position = 1; position <= Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System\\", false).ValueCount; position++)
 				{
 				    if (
 				        Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System\\",
-				            false).GetValueNames()[suffix - 1] != "EnableLUA") continue;
+				            false).GetValueNames()[position - 1] != "EnableLUA") continue;
 				    if (Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System\\", false).GetValue("EnableLUA").ToString() != "1")
 				        break;
 				    returnValue = true;
@@ -192,7 +192,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 		private bool ExistsOutlookProfile(string version)
 		{
 			bool exists = false;
-			short suffix = 0;
+			short position = 0;
 			string sRegPath = string.Empty;
 
 			// Only versions "14" and "15" have a profile path; any other version leaves the path
@@ -208,10 +208,10 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 
 			try
 			{
-				for (suffix = 1; suffix <= Registry.CurrentUser.OpenSubKey(sRegPath, false).SubKeyCount; suffix++)
+				for (position = 1; position <= Registry.CurrentUser.OpenSubKey(sRegPath, false).SubKeyCount; position++)
 				{
 
-					if (Registry.CurrentUser.OpenSubKey(sRegPath, false).GetSubKeyNames()[suffix - 1] == "ObviVan")
+					if (Registry.CurrentUser.OpenSubKey(sRegPath, false).GetSubKeyNames()[position - 1] == "ObviVan")
 					{
 						exists = true;
 						break;
@@ -233,8 +233,8 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 		private void RemoveOutlookProfile(string AppDataOutlookPath, string version)
 		{
 
-			short suffix = 0;
-			string regKeyValue = string.Empty;
+			short position = 0;
+			string subKeyName = string.Empty;
 			RegistryKey regKey = null;
 			string sRegPath = string.Empty;
 			string sRegPath_Setup = string.Format("Software\\Policies\\Microsoft\\Office\\{0}.0\\Outlook\\Setup", version);
@@ -281,14 +281,14 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Core
 
 			try
 			{
-				for (suffix = 1; suffix <= Registry.CurrentUser.OpenSubKey(sRegPath, true).SubKeyCount; suffix++)
+				for (position = 1; position <= Registry.CurrentUser.OpenSubKey(sRegPath, true).SubKeyCount; position++)
 				{
 
-					regKeyValue = Registry.CurrentUser.OpenSubKey(sRegPath, true).GetSubKeyNames()[suffix - 1];
+					subKeyName = Registry.CurrentUser.OpenSubKey(sRegPath, true).GetSubKeyNames()[position - 1];
 
-					if (regKeyValue == "ObviVan")
+					if (subKeyName == "ObviVan")
 					{
-						Registry.CurrentUser.DeleteSubKeyTree(string.Format("{0}\\{1}", sRegPath, regKeyValue), false);
+						Registry.CurrentUser.DeleteSubKeyTree(string.Format("{0}\\{1}", sRegPath, subKeyName), false);
 						break;
 					}
 				}

@@ -4,7 +4,7 @@ using System.Windows.Documents;
 using RALBETO.Client.Models.Enum;
 using Errmsg = RALBETO.Client.ObviVan.Presentation.Messages.ErrorDialog;
 using Infomsg = RALBETO.Client.ObviVan.Presentation.Messages.MessageDialog;
-using InfoMsg = RALBETO.Client.ObviVan.Resources.GlobalRsrc;
+using GlobalRsrc = RALBETO.Client.ObviVan.Resources.GlobalRsrc;
 using ResMgr = RALBETO.Client.ObviVan.Resources.Service.ResourceManagerService;
 
 namespace RALBETO.Client.ObviVan.BusinessLogic.Factory
@@ -47,7 +47,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Factory
 
             // The resource manager is registered and switched to the client culture on each call,
             // so the text follows a culture changed after startup.
-            ResMgr.RegisterManager("GlobalRsrc", InfoMsg.ResourceManager, false);
+            ResMgr.RegisterManager("GlobalRsrc", GlobalRsrc.ResourceManager, false);
             ResMgr.ChangeLocale(Common.Global.ClientSettings.Instance.Culture);
 
             switch (errortype)

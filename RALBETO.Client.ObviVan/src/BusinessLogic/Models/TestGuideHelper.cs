@@ -44,16 +44,16 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
         /// <param name="id">QuestionId to find and select.</param>
         public void CheckCurrentById(int id)
         {
-            var current = Guide.Elements("question")
+            var currentCount = Guide.Elements("question")
                 .Count(cur => cur.Attribute("current").GetValue<int>() == 1);
             // Has no current question
-            if (current == 0)
+            if (currentCount == 0)
             {
-                var api = Guide.Elements("question").FirstOrDefault(q => q.Attribute("id").GetValue<int>() == id);
-                if (api != null)
+                var question = Guide.Elements("question").FirstOrDefault(q => q.Attribute("id").GetValue<int>() == id);
+                if (question != null)
                 {
-                    SetAction(EQuestionAction.Revived, ref api, true);
-                    SetAction(EQuestionAction.MakeCurrent, ref api, true);
+                    SetAction(EQuestionAction.Revived, ref question, true);
+                    SetAction(EQuestionAction.MakeCurrent, ref question, true);
                 }
             }
         }
@@ -115,13 +115,13 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
         /// <summary>
         ///     Returns required question / items count from the GuideTest..
         /// </summary>
-        /// <param name="countMde"> Defines what type of questions needs to be returned as count..</param>
+        /// <param name="countMode"> Defines what type of questions needs to be returned as count..</param>
         /// <returns> count of question.</returns>
-        public int CountItems(ENavigationCount countMde)
+        public int CountItems(ENavigationCount countMode)
         {
             try
             {
-                switch (countMde)
+                switch (countMode)
                 {
                     case ENavigationCount.NotToSee:
                         return Guide.Elements("question")
@@ -173,34 +173,34 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
             if (pointsScored == null)
                 return;
 
-            Object[] point = (Object[]) pointsScored;
+            Object[] scores = (Object[]) pointsScored;
 
-            // Count how many points has earned.
-            int corrects = xQuestion.Elements().Count();
+            // Count the points of the question.
+            int pointCount = xQuestion.Elements().Count();
 
-            if (corrects != point.Length)
+            if (pointCount != scores.Length)
             {
                 if (ClientSettings.Instance.IsValidationTool)
                     throw new Exception("The Question will not be scored because the Points don't match with the Instructions");
-                var m = new GMessageBoxPoints { BoundCode = xQuestion.Attribute("id").Value };
-                m.ShowDialog();
-                m.Topmost = true;
-                m.Activate();
+                var messageBox = new GMessageBoxPoints { BoundCode = xQuestion.Attribute("id").Value };
+                messageBox.ShowDialog();
+                messageBox.Topmost = true;
+                messageBox.Activate();
                 System.Threading.Thread.Sleep(1000);
-                m.Topmost = false;
+                messageBox.Topmost = false;
             }
 
             int pCount = 0;
 
             // Update points boolean only
-            foreach (XElement point1 in xQuestion.Elements())
+            foreach (XElement point in xQuestion.Elements())
             {
-                if (!CheckLocked(point1))
+                if (!CheckLocked(point))
                 {
                     bool isCorrect;
                     try
                     {
-                        switch (point[pCount].ToString())
+                        switch (scores[pCount].ToString())
                         {
                             case "1":
                                 {
@@ -214,7 +214,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
                                 }
                             default:
                                 {
-                                    isCorrect = bool.Parse(point[pCount].ToString());
+                                    isCorrect = bool.Parse(scores[pCount].ToString());
                                     break;
                                 }
                         }
@@ -226,7 +226,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
 
                     try
                     {
-                        point1.Attribute("isCorrect").SetValue(isCorrect ? "1" : "0");
+                        point.Attribute("isCorrect").SetValue(isCorrect ? "1" : "0");
                     }
                     catch (Exception)
                     {
@@ -236,8 +236,8 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
             }
 
             // check if earn all points
-            int pointsEarned = xQuestion.Elements().Count(ques => ques.Attribute("isCorrect").GetValue<int>() == 1);
-            bool isQuestionCorrect = pointsEarned == corrects;
+            int pointsEarned = xQuestion.Elements().Count(p => p.Attribute("isCorrect").GetValue<int>() == 1);
+            bool isQuestionCorrect = pointsEarned == pointCount;
 
             // Update points earned and correct elements
             xQuestion.Attribute("obtained").SetValue(Convert.ToString(pointsEarned));
@@ -455,29 +455,29 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
 
             if (points != null)
             {
-                Object[] point = (Object[])points;
-                possibleScored = point.Length;
+                Object[] scores = (Object[])points;
+                possibleScored = scores.Length;
                 if (ClientSettings.Instance.IsValidationTool)
                 {
-                    corrects = point.Cast<bool>().Count(p => p);
+                    corrects = scores.Cast<bool>().Count(p => p);
                 }
             }
 
 
-            XElement items = Guide.Elements("question").FirstOrDefault(q => q.Attribute("id").GetValue<int>() == id);
-            if (items == null)
+            XElement xQuestion = Guide.Elements("question").FirstOrDefault(q => q.Attribute("id").GetValue<int>() == id);
+            if (xQuestion == null)
                 return;
 
-            SetAction(EQuestionAction.Solved, ref items, true);
-            SetAction(EQuestionAction.MakeCurrent, ref items, false);
-            SetAction(EQuestionAction.Evaluated, ref items, false, points);
-            corrects = items.Elements().Count(cor => cor.Attribute("isCorrect").GetValue<int>() == 1);
+            SetAction(EQuestionAction.Solved, ref xQuestion, true);
+            SetAction(EQuestionAction.MakeCurrent, ref xQuestion, false);
+            SetAction(EQuestionAction.Evaluated, ref xQuestion, false, points);
+            corrects = xQuestion.Elements().Count(cor => cor.Attribute("isCorrect").GetValue<int>() == 1);
 
-            EnsureAttribute(ref items, "possiblePnts", Convert.ToString(possibleScored));
-            EnsureAttribute(ref items, "earnedPnts", Convert.ToString(corrects));
+            EnsureAttribute(ref xQuestion, "possiblePnts", Convert.ToString(possibleScored));
+            EnsureAttribute(ref xQuestion, "earnedPnts", Convert.ToString(corrects));
             // Every point of the question must have a result and be correct.
-            bool isQuestionCorrect = possibleScored == corrects && corrects == items.Elements().Count();
-            items.SetAttributeValue("correct", Convert.ToInt32(isQuestionCorrect));
+            bool isQuestionCorrect = possibleScored == corrects && corrects == xQuestion.Elements().Count();
+            xQuestion.SetAttributeValue("correct", Convert.ToInt32(isQuestionCorrect));
         }
 
         /// <summary>

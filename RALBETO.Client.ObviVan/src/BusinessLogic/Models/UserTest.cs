@@ -275,9 +275,9 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.Models
       xQues.Attribute("answered").SetValue("0");
 
       // Assumes every child of the question element has an isCorrect attribute.
-      foreach (XElement xAns in xQues.Elements())
+      foreach (XElement xPoint in xQues.Elements())
       {
-        xAns.Attribute("isCorrect").SetValue("0");
+        xPoint.Attribute("isCorrect").SetValue("0");
       }
     }
   }

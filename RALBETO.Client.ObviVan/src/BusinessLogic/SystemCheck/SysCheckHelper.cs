@@ -183,13 +183,13 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.SystemCheck
         {
             get
             {
-                var test = new SecurityPermission(PermissionState.Unrestricted);
+                var permission = new SecurityPermission(PermissionState.Unrestricted);
 
                 var state = false;
 
                 try
                 {
-                    test.Demand();
+                    permission.Demand();
                     state = true;
                 }
                 catch (Exception)
@@ -412,25 +412,25 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.SystemCheck
                             {
                                 // Opened read-only; each subkey is disposed before the next one is
                                 // opened.
-                                using (var k = macromedia.OpenSubKey(key, false))
+                                using (var subKey = macromedia.OpenSubKey(key, false))
                                 {
                                     // Ensure the key we'r checking is open and has values
-                                    if ((k == null) || k.ValueCount <= 0) continue;
+                                    if ((subKey == null) || subKey.ValueCount <= 0) continue;
 
                                     // A subkey holding both values has its name written twice,
                                     // once above each value.
-                                    var foo = k.GetValue("CurrentVersion");
-                                    var bar = k.GetValue("Version");
+                                    var currentVersion = subKey.GetValue("CurrentVersion");
+                                    var version = subKey.GetValue("Version");
 
-                                    if (foo != null)
+                                    if (currentVersion != null)
                                     {
                                         sb.AppendLine(key);
-                                        sb.AppendLine($"{"Current Ver",12}:  {foo,-20}");
+                                        sb.AppendLine($"{"Current Ver",12}:  {currentVersion,-20}");
                                     }
-                                    if (bar != null)
+                                    if (version != null)
                                     {
                                         sb.AppendLine(key);
-                                        sb.AppendLine($"{"Version",12}:  {bar,-20}");
+                                        sb.AppendLine($"{"Version",12}:  {version,-20}");
                                     }
                                 }
                             }
@@ -945,7 +945,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.SystemCheck
             // faults instead of giving false.
             var tcs = new TaskCompletionSource<string>();
 
-            var connectionString = new Uri("http://www.portal.example/browsersms4.0/ConnectivityCheck.aspx");
+            var checkUri = new Uri("http://www.portal.example/browsersms4.0/ConnectivityCheck.aspx");
             var client = new WebClient();
 
             client.DownloadStringCompleted += (sender, e) =>
@@ -961,7 +961,7 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.SystemCheck
 
             var userToken = new AutoResetEvent(false);
             // Returns at once; the handler above completes the task later.
-            client.DownloadStringAsync(connectionString, userToken);
+            client.DownloadStringAsync(checkUri, userToken);
 
             // Wrap this in a Task for easy consumption
             return tcs.Task.ContinueWith(t => { return t.Result.Contains("ObviVanSuccessfulResponse"); });
@@ -992,14 +992,14 @@ namespace RALBETO.Client.ObviVan.BusinessLogic.SystemCheck
                 }
             };
 
-            var userToken5 = new AutoResetEvent(false);
+            var userToken = new AutoResetEvent(false);
 
             // Wait 5 seconds for a reply.
             var timeout = 5000;
 
 
             // The timeout is in milliseconds, so 5000 gives 5 seconds.
-            pingSender.SendAsync("www.portal.example", timeout, userToken5);
+            pingSender.SendAsync("www.portal.example", timeout, userToken);
 
             return tcsPing.Task;
         }
