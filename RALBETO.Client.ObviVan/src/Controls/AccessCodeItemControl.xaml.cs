@@ -61,9 +61,9 @@ namespace RALBETO.Client.ObviVan.Controls
         /// </summary>
         public static void OnBoundCodeItemChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            var item = sender as AccessCodeItemControl;
-            if (item != null)
-                item.DataContext = args.NewValue;
+            var control = sender as AccessCodeItemControl;
+            if (control != null)
+                control.DataContext = args.NewValue;
         }
     }
 }

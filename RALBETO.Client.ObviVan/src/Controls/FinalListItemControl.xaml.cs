@@ -50,9 +50,9 @@ namespace RALBETO.Client.ObviVan.Controls
         /// </summary>
         public static void OnBoundItemChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            var item = sender as FinalListItemControl;
-            if (item != null)
-                item.DataContext = args.NewValue;
+            var control = sender as FinalListItemControl;
+            if (control != null)
+                control.DataContext = args.NewValue;
         }
 
         /// <summary>

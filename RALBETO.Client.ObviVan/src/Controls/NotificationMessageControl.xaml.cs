@@ -36,11 +36,11 @@ namespace RALBETO.Client.ObviVan.Controls
 		/// </summary>
 		public static void OnBoundMessageChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
 		{
-			NotificationMessageControl _Control = sender as NotificationMessageControl;
-			if (_Control != null)
+			NotificationMessageControl control = sender as NotificationMessageControl;
+			if (control != null)
 			{
 				// Refresh the data context....
-				_Control.DataContext = args.NewValue;
+				control.DataContext = args.NewValue;
 			}
 		}
 		#endregion
@@ -54,10 +54,10 @@ namespace RALBETO.Client.ObviVan.Controls
 		/// </summary>
 		protected virtual void RaiseCloseClick(RoutedEventArgs e)
 		{
-			RoutedEventHandler _Handler = OnCloseClick;
-			if (_Handler != null)
+			RoutedEventHandler handler = OnCloseClick;
+			if (handler != null)
 			{
-				_Handler(this, e);
+				handler(this, e);
 			}
 			e.Handled = true;
 		}

@@ -60,14 +60,14 @@ namespace RALBETO.Client.ObviVan.Controls
         /// </summary>
         public static void OnBoundItemChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            var item = sender as SectionItemControl;
-            if (item != null)
-                item.DataContext = args.NewValue;
+            var control = sender as SectionItemControl;
+            if (control != null)
+                control.DataContext = args.NewValue;
             // Null, or a value that is not a SectionItem, gives null here and skips the label
             // update.
-            var i = args.NewValue as SectionItem;
-            if (item != null && i != null && !string.IsNullOrWhiteSpace(i.PointListBreakdown))
-            { item.PointsLabel.Visibility = Visibility.Visible; item.SetValue(PointBreakdownProperty, i.PointListBreakdown); }
+            var sectionItem = args.NewValue as SectionItem;
+            if (control != null && sectionItem != null && !string.IsNullOrWhiteSpace(sectionItem.PointListBreakdown))
+            { control.PointsLabel.Visibility = Visibility.Visible; control.SetValue(PointBreakdownProperty, sectionItem.PointListBreakdown); }
         }
     }
 }
