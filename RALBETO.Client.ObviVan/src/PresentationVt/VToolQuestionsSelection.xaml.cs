@@ -311,7 +311,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
 
             // Auto-selection runs only when both lists are ready. Both binders also return true
             // after a failed service call, having shown an error dialog.
-            if (await Bindlanguages() && await BindCategory())
+            if (await BindLanguages() && await BindCategory())
             {
                 await TrySelectItems();
             }
@@ -360,7 +360,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
         /// When the language list is already filled, only the questions are rebound. Languages keep
         /// the service order, while the other lists are sorted by name.
         /// </summary>
-        private async Task<bool> Bindlanguages()
+        private async Task<bool> BindLanguages()
         {
             try
             {

@@ -66,7 +66,7 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader {
 
         private void CancelCmd_OnClick(object sender, RoutedEventArgs e) {
             // Cleanup runs first, because setting DialogResult closes the window.
-            _viewModel.DeleteCopyiedResources();
+            _viewModel.DeleteCopiedResources();
             if (IsModal()) {
                 DialogResult = false;
             }

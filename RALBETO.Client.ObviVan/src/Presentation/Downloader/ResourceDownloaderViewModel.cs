@@ -356,7 +356,7 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
         ///     This method will asynchronously run in the back.  That way if the method is called multiple times,
         ///     if will not complain about not being able to access a file because it is being used in another process
         /// </summary>
-        public void DeleteCopyiedResources()
+        public void DeleteCopiedResources()
         {
             if (_downloads != null && _downloads.Count > 0)
             {

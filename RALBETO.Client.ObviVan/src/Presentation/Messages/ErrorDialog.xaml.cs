@@ -48,9 +48,9 @@ namespace RALBETO.Client.ObviVan.Presentation.Messages {
             ExceptionIconDisabled = !enableShowException;
         }
 
-        public ErrorDialog(string messageText, FlowDocument doucment, string exLabel = "0000", bool enableShowException = true)
+        public ErrorDialog(string messageText, FlowDocument document, string exLabel = "0000", bool enableShowException = true)
             : this(messageText, exLabel, enableShowException) {
-            ExceptionDocument = doucment;
+            ExceptionDocument = document;
             // The tooltip is set only by the overloads that supply details content.
             ExceptionLabelButton.ToolTip = "Click to toggle the stack trace details";
         }
