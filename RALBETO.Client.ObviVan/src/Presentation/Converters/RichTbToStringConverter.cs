@@ -44,14 +44,14 @@ namespace RALBETO.Client.ObviVan.Presentation.Converters {
         }
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
-            var richTb = value as FlowDocument;
+            var document = value as FlowDocument;
             // A value that is not a FlowDocument, null included, gives null, which never matches
             // the "" trigger.
-            if (richTb == null) {
+            if (document == null) {
                 
                 return null;
             }
-            var textRange = new TextRange(richTb.ContentStart, richTb.ContentEnd);
+            var textRange = new TextRange(document.ContentStart, document.ContentEnd);
             // Text that IsBlank reports as blank is normalised to "".
             return (!textRange.Text.IsBlank()) ? textRange.Text : "";
         }

@@ -73,9 +73,9 @@ namespace RALBETO.Client.ObviVan.Presentation.Messages
         /// </summary>
         public static void OnBoundCodeChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            GMessageBoxPoints thisUserControl = sender as GMessageBoxPoints;
+            GMessageBoxPoints box = sender as GMessageBoxPoints;
 
-            if (thisUserControl != null) thisUserControl.DataContext = args.NewValue;
+            if (box != null) box.DataContext = args.NewValue;
         }
     }
 }

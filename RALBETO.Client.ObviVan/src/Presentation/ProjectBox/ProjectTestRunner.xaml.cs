@@ -754,11 +754,11 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
                 if (script == null)
                     continue;
 
-                var isQuestionCorrect = GradeSingleQuestion(script.MethodName);
+                var points = GradeSingleQuestion(script.MethodName);
 
                 // The script result is read as an object array of booleans, one for each graded
                 // point, in order.
-                var results = (object[])isQuestionCorrect;
+                var results = (object[])points;
 
                 item.PointsList = new List<bool>();
 
@@ -770,7 +770,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
 
                 item.Correct = item.PointsList.Count > 0 && item.PointsList.All(p => p);
 
-                _guideHelper.ScoreQuestion(qid, isQuestionCorrect);
+                _guideHelper.ScoreQuestion(qid, points);
                 UserTest.UpdateQuestion(qid);
             }
 
