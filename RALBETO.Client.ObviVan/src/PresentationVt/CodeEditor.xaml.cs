@@ -314,12 +314,12 @@ namespace RALBETO.Client.ObviVan.PresentationVt
 
                 var provider = new VBCodeProvider();
                 var options = new CodeGeneratorOptions() { IndentString = "".PadLeft(3) };
-                var sw = new StringBuilder();
-                var tw = new StringWriter(sw);
-                provider.GenerateCodeFromNamespace(cc, tw, options);
+                var source = new StringBuilder();
+                var writer = new StringWriter(source);
+                provider.GenerateCodeFromNamespace(cc, writer, options);
 
 
-                var compilerResults = objCodeProvider.CompileAssemblyFromSource(refParameters, new[] { sw.ToString() });
+                var compilerResults = objCodeProvider.CompileAssemblyFromSource(refParameters, new[] { source.ToString() });
 
                 var sbResults = new StringBuilder();
 
@@ -802,19 +802,19 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             try
             {
 
-                var r = await VToolContext.RunTest(SelectedData.TestValue.Id, SelectedData.LanguageValue.Prefix);
+                var testXml = await VToolContext.RunTest(SelectedData.TestValue.Id, SelectedData.LanguageValue.Prefix);
 
-                if (r != null)
+                if (testXml != null)
                 {
-                    var ele = r.Element("test");
+                    var testElement = testXml.Element("test");
 
-                    if (ele != null)
+                    if (testElement != null)
                     {
                         // Only the first data element is used. A missing attribute throws
                         // NullReferenceException and a bad number throws FormatException, and both
                         // are rethrown from the catch below.
                         var data =
-                            ele.Elements("data")
+                            testElement.Elements("data")
                                 .Select(
                                     item =>
                                     new
@@ -913,8 +913,8 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                             {
                                 try
                                 {
-                                    var root = r.Element("test");
-                                    if (root != null && ele.HasElements)
+                                    var root = testXml.Element("test");
+                                    if (root != null && testElement.HasElements)
                                     {
                                         var rootData = root.Element("data");
                                         if (rootData != null && rootData.HasElements)
@@ -1019,19 +1019,19 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 {
                     await test.CodeCompiler.CallDynamicCloseDialogsMethodAsync();
                 }
-                catch (Exception exep0)
+                catch (Exception ex)
                 {
-                    _logger.LogE("QTR:0097-0  Failed attempt to close office dialogs. Office Interop failure.", exep0);
-                    DialogFactory.CreateErrorDialog("Failed attempt to close office dialogs. Office Interop failure.", exep0, "QTR:0097-0").Show();
+                    _logger.LogE("QTR:0097-0  Failed attempt to close office dialogs. Office Interop failure.", ex);
+                    DialogFactory.CreateErrorDialog("Failed attempt to close office dialogs. Office Interop failure.", ex, "QTR:0097-0").Show();
                 }
                 try
                 {
                     await test.CodeCompiler.CallDynamicCloseAppMethodAsync();
                 }
-                catch (Exception exep1)
+                catch (Exception ex)
                 {
-                    _logger.LogE("QTR:0097-1  Failed attempt to close office. Office Interop failure.", exep1);
-                    DialogFactory.CreateErrorDialog("Failed attempt to close office. Office Interop failure.", exep1, "QTR:0097-1").ShowDialog();
+                    _logger.LogE("QTR:0097-1  Failed attempt to close office. Office Interop failure.", ex);
+                    DialogFactory.CreateErrorDialog("Failed attempt to close office. Office Interop failure.", ex, "QTR:0097-1").ShowDialog();
                 }
 
             }
@@ -1188,12 +1188,12 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                     // The current editor text is copied into the question before the upload, so
                     // the script sent is the trimmed editor text.
                     SaveSourceCode();
-                    var u = $"{UserSigned.Firstname} {UserSigned.Lastname}";
+                    var userName = $"{UserSigned.Firstname} {UserSigned.Lastname}";
                     // ConfigureAwait(true) keeps the continuation on the UI thread, which the
                     // dialogs below need.
-                    ResultResponse rr = await VToolContext.UpdateScriptAsync(SelectedData.Questions.Current.Id, SelectedData.Questions.Current.Script, u, comment).ConfigureAwait(true);
+                    ResultResponse response = await VToolContext.UpdateScriptAsync(SelectedData.Questions.Current.Id, SelectedData.Questions.Current.Script, userName, comment).ConfigureAwait(true);
 
-                    if (rr.Success)
+                    if (response.Success)
                     {
                         DialogFactory.CreateErrorDialog("The source code of the question has been saved successfully in LIVE SITE", "6567").ShowDialog();
                     }
@@ -1230,10 +1230,10 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             try
             {
                 SaveSourceCode();
-                var u = $"{UserSigned.Firstname} {UserSigned.Lastname}";
-                ResultResponse rr = await VToolContext.UpdateScriptMirrorAsync(SelectedData.Questions.Current.Id, SelectedData.Questions.Current.Script, u, comment);
+                var userName = $"{UserSigned.Firstname} {UserSigned.Lastname}";
+                ResultResponse response = await VToolContext.UpdateScriptMirrorAsync(SelectedData.Questions.Current.Id, SelectedData.Questions.Current.Script, userName, comment);
 
-                if (rr.Success)
+                if (response.Success)
                 {
                     DialogFactory.CreateErrorDialog("The source code of the question has been saved successfully in MIRROR SITE", "6567").ShowDialog();
                 }

@@ -230,13 +230,13 @@ namespace RALBETO.Client.ObviVan.PresentationVt
         {
             // Going back builds a new editor window in editing mode, carrying the selected data,
             // the signed-in user and the communication object. The current window is then closed.
-            var ce = new CodeEditor(VtServiceRepository, true, ETestRunType.EditingTest)
+            var editor = new CodeEditor(VtServiceRepository, true, ETestRunType.EditingTest)
                 {
                     SelectedData = RootWnd.SelectedData,
                     UserSigned = RootWnd.UserSigned,
                     CommObject = RootWnd.CommObject
                 };
-            ce.Show();
+            editor.Show();
             RootWnd.Close();
         }
 

@@ -512,13 +512,13 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 return null;
             }
 
-            var xEssay = new XElement("t");
+            var guide = new XElement("t");
             foreach (var qId in ids)
             {
-                xEssay.Add(new XElement("q", new XAttribute("id", qId.ToString())));
+                guide.Add(new XElement("q", new XAttribute("id", qId.ToString())));
             }
 
-            return xEssay;
+            return guide;
         }
 
         /// <summary>
@@ -528,10 +528,10 @@ namespace RALBETO.Client.ObviVan.PresentationVt
         {
             try
             {
-                var rd = await VtServiceContext.GetTestTypeAsync(testId);
-                if (rd != -1)
+                var testType = await VtServiceContext.GetTestTypeAsync(testId);
+                if (testType != -1)
                 {
-                    return (ETestRunType)rd;
+                    return (ETestRunType)testType;
                 }
             }
             catch (Exception ex)
@@ -770,10 +770,10 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 var questions = (ObservableCollection<QuestionItem>)QuestionsDataGrid.ItemsSource;
                 foreach (var id in SelectedData.QuestionIds)
                 {
-                    var sqi = questions.FirstOrDefault(q => q.Id == id);
-                    if (sqi != null)
+                    var question = questions.FirstOrDefault(q => q.Id == id);
+                    if (question != null)
                     {
-                        QuestionsDataGrid.SelectedItems.Add(sqi);
+                        QuestionsDataGrid.SelectedItems.Add(question);
                     }
                 }
 
