@@ -113,16 +113,14 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 // shows.
                 if (!MsOfficeHelper.Instance.VerifyTest(_selectedTest.TestRunType, _selectedTest.StrProducts, _selectedTest.Version, _selectedTest.Folder, out err, RootWnd.SelectedData.LanguageValue.Prefix))
                 {
-                    var error = DialogFactory.CreateErrorDialog(err, "0000", true);
-                    error.ShowDialog();
+                    DialogFactory.CreateErrorDialog(err, "0000", true).ShowDialog();
                     return;
                 }
             }
             else if (null != Test &&
                      !MsOfficeHelper.Instance.VerifyTest(Test.TestRunType, Test.StrProducts, Test.Version, Test.Folder, out err, RootWnd.SelectedData.LanguageValue.Prefix))
             {
-                var error = DialogFactory.CreateErrorDialog(err, "0000", true);
-                error.ShowDialog();
+                DialogFactory.CreateErrorDialog(err, "0000", true).ShowDialog();
                 return;
             }
 

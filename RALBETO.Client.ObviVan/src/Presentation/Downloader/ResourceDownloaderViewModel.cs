@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using System.Windows;
 using log4net;
 using RALBETO.Client.Common;
 using RALBETO.Client.Common.Annotations;
@@ -226,8 +225,7 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
             // On cancel a dialog is shown and DownloadResourcesCompleted is not set by this call.
             if (e.Cancelled)
             {
-                var dialog = DialogFactory.CreateMessageDialogOk("Download has been canceled.");
-                ((Window) dialog).ShowDialog();
+                DialogFactory.CreateMessageDialogOk("Download has been canceled.").ShowDialog();
                 return;
             }
 

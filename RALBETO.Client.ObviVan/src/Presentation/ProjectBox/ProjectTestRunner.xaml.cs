@@ -782,8 +782,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
                 try
                 {
                     // Get the database save name.
-                    var id = await (Task<object>)UserTest.CodeCompiler.CallDynamicGetUserDbSavePathMethodAsync();
-                    dbPath = id as string;
+                    dbPath = await UserTest.CodeCompiler.CallDynamicGetUserDbSavePathMethodAsync() as string;
                 }
                 catch (Exception ex)
                 {
@@ -884,13 +883,11 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
                 // Updated to handle V2 projects
                 if(UserTest.TestRunType == ETestRunType.VToolProjectV2)
                 {
-                    var useUriProjectInstructionsV2VToolFormatString = new Uri(string.Format(ClientUri.Instance.UriProjectInstructionsV2VTool, testIdToQuery, selectedLanguage));
-                    Browser.Source = useUriProjectInstructionsV2VToolFormatString;
+                    Browser.Source = new Uri(string.Format(ClientUri.Instance.UriProjectInstructionsV2VTool, testIdToQuery, selectedLanguage));
                     return;
                 }
 
-                var useUriProjectInstructionsVTool = new Uri(string.Format(ClientUri.Instance.UriProjectInstructionsVTool, testIdToQuery, selectedLanguage));
-                Browser.Source = useUriProjectInstructionsVTool;
+                Browser.Source = new Uri(string.Format(ClientUri.Instance.UriProjectInstructionsVTool, testIdToQuery, selectedLanguage));
                 return;
             }
 
@@ -1349,8 +1346,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
                 return;
             }
 
-            var contents = File.ReadAllText(pathToExistingFile);
-            _checkboxesChecked = contents;
+            _checkboxesChecked = File.ReadAllText(pathToExistingFile);
         }
 
         /// <summary>

@@ -43,10 +43,9 @@ namespace RALBETO.Client.ObviVan.Presentation.UserFeedback
       
         public async void GetCategories()
         {
-            List<string> cats = await RalbetoContext.GetUserFeedbackCategoriesAsync();
             // Replacing the list rather than filling the old one is what raises PropertyChanged,
             // because Equals on lists compares references.
-            this.Categories = cats;
+            this.Categories = await RalbetoContext.GetUserFeedbackCategoriesAsync();
         }
         public IRalbetoRepository RalbetoContext
         {

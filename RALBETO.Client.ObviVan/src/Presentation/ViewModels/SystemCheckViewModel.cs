@@ -129,7 +129,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ViewModels
             {
                 // Compares references only, so assigning a different item that SysChkItem
                 // considers equal still replaces the field and raises the event.
-                if ((object)value == (object)_flashPlayerCheck) return;
+                if (value == _flashPlayerCheck) return;
                 _flashPlayerCheck = value;
                 RaisePropertyChanged();
             }
@@ -140,7 +140,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ViewModels
             get { return _internetConnectionCheck; }
             set
             {
-                if ((object)value == (object)_internetConnectionCheck) return;
+                if (value == _internetConnectionCheck) return;
                 _internetConnectionCheck = value;
                 RaisePropertyChanged();
             }
@@ -151,7 +151,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ViewModels
             get { return _netFxVersion; }
             set
             {
-                if ((object)value == (object)_netFxVersion) return;
+                if (value == _netFxVersion) return;
                 _netFxVersion = value;
                 RaisePropertyChanged();
             }
