@@ -45,7 +45,7 @@ namespace RALBETO.Client.ObviVan.Presentation.Messages
 
             // true gives a single "Ok" button, with Cancel disabled and collapsed so it takes no
             // layout space. false gives Yes plus Cancel.
-            if (isOkDialog == true)
+            if (isOkDialog)
             {
                 IsOkDialog = "Ok";
                 CancelCmd.IsEnabled = false;
