@@ -781,7 +781,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
             {
                 // An empty script shows a placeholder of asterisks, which GetRtbSourceCode reads
                 // as empty.
-                SourceCodeEditor.Text = "* * * * * * * * * * * *";
+                SourceCodeEditor.Text = ScriptPlaceholder;
             }
         }
 
