@@ -9,7 +9,7 @@ using System.Collections.Generic;
 
 namespace RALBETO.Client.ObviVan.Presentation.Messages {
     /// <summary>
-    ///     Interaction logic for MessageDialog.xaml
+    ///     Interaction logic for ErrorDialog.xaml
     /// </summary>
     public partial class ErrorDialog : MetroWindow {
         #region Constants

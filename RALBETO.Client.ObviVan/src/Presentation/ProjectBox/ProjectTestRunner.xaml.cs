@@ -512,7 +512,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
 
             if (UserTest.Questions != null)
             {
-                // Compile the scripts into a form useable by the pogtram
+                // Compile the scripts into a form useable by the program
                 if (UserTest.Questions != null || UserTest.Questions.Count > 0)
                     scripts = UserTest.Questions.Select(item => new CodeTuple(item.Id, item.Script)).ToList();
             }
