@@ -269,26 +269,26 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 // version, so the same script can compile for one version and fail for another.
                 MsOfficeHelper.Instance.AddOfficeAssemblies(ref refParameters, eapp, version);
 
-                var cc = new CodeNamespace("ErrorCheckNamespace");
+                var codeNamespace = new CodeNamespace("ErrorCheckNamespace");
 
                 string fieldname, fieldtype, assemblyNspace;
                 MsOfficeHelper.Instance.DetermineOfficeAppDynamicFieldAndNamespace(eapp, out fieldname, out assemblyNspace, out fieldtype);
 
-                cc.Imports.Add(new CodeNamespaceImport("Microsoft.VisualBasic"));
-                cc.Imports.Add(new CodeNamespaceImport("System"));
-                cc.Imports.Add(new CodeNamespaceImport("System.Diagnostics"));
-                cc.Imports.Add(new CodeNamespaceImport("System.Text"));
-                cc.Imports.Add(new CodeNamespaceImport("System.IO"));
-                cc.Imports.Add(new CodeNamespaceImport("System.Environment"));
-                cc.Imports.Add(new CodeNamespaceImport("System.Xml"));
-                cc.Imports.Add(new CodeNamespaceImport("System.Windows.Forms"));
-                cc.Imports.Add(new CodeNamespaceImport("Microsoft.Office.Core"));
-                cc.Imports.Add(new CodeNamespaceImport("System.Collections.Generic"));
-                cc.Imports.Add(new CodeNamespaceImport("Microsoft.Win32"));
-                cc.Imports.Add(new CodeNamespaceImport(assemblyNspace));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("Microsoft.VisualBasic"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("System"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("System.Diagnostics"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("System.Text"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("System.IO"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("System.Environment"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("System.Xml"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("System.Windows.Forms"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("Microsoft.Office.Core"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("System.Collections.Generic"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport("Microsoft.Win32"));
+                codeNamespace.Imports.Add(new CodeNamespaceImport(assemblyNspace));
 
                 var declaration = new CodeTypeDeclaration("ErrorCheckClass");
-                cc.Types.Add(declaration);
+                codeNamespace.Types.Add(declaration);
 
                 // The office application field is added before the method, so the script can refer
                 // to it by the name the helper picks for this product.
@@ -316,7 +316,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 var options = new CodeGeneratorOptions() { IndentString = "".PadLeft(3) };
                 var source = new StringBuilder();
                 var writer = new StringWriter(source);
-                provider.GenerateCodeFromNamespace(cc, writer, options);
+                provider.GenerateCodeFromNamespace(codeNamespace, writer, options);
 
 
                 var compilerResults = objCodeProvider.CompileAssemblyFromSource(refParameters, new[] { source.ToString() });
@@ -531,13 +531,13 @@ namespace RALBETO.Client.ObviVan.PresentationVt
                 if (SelectedData.Questions == null || SelectedData.Questions.Count == 0)
                 {
                     var questions = new NavigableList<IQuestion>();
-                    var lid = (short)SelectedData.LanguageValue.Id;
+                    var languageId = (short)SelectedData.LanguageValue.Id;
 
                     var tasks = new List<Task<QuestionItem>>();
                     // All question requests run at once. Task.WhenAll keeps the order of
                     // QuestionIds, and one failed request fails the whole batch into the catch
                     // below.
-                    SelectedData.QuestionIds.ForEach(t => tasks.Add(VToolContext.GetQuestionInfoAsync(t, lid)));
+                    SelectedData.QuestionIds.ForEach(t => tasks.Add(VToolContext.GetQuestionInfoAsync(t, languageId)));
 
                     var questionItems = await Task.WhenAll(tasks);
 

@@ -274,9 +274,9 @@ namespace RALBETO.Client.ObviVan.Presentation.Downloader
             }
             // Mean of per-item percentages, not bytes: one item at 100 and one at 50 give 75, and
             // the value drops when the next file is added at 0.
-            double p = _downloads.Average(avr => avr.Progress);
-            PercentText = p + "%";
-            Percent = p;
+            double averagePercent = _downloads.Average(d => d.Progress);
+            PercentText = averagePercent + "%";
+            Percent = averagePercent;
         }
 
         /// <summary>
