@@ -880,7 +880,7 @@ namespace RALBETO.Client.ObviVan.Presentation.ProjectBox
             if (ClientSettings.Instance.IsValidationTool)
             {
                 var selectedLanguage = ClientSettings.Instance.CurrentLanguagePrefix;
-                // Updated to handle V2 projects
+                // V2 projects have their own instructions page
                 if(UserTest.TestRunType == ETestRunType.VToolProjectV2)
                 {
                     Browser.Source = new Uri(string.Format(ClientUri.Instance.UriProjectInstructionsV2VTool, testIdToQuery, selectedLanguage));
