@@ -246,8 +246,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 
                 // This failure shows a modal dialog, unlike the activated-codes load, which only
                 // logs. The page stays blocked on ShowDialog until the user closes it.
-                Window message = DialogFactory.CreateErrorDialog(GlobalRsrc.AccessCodes_GetUserStatistics_Error5462, error, "5462", true);
-                message.ShowDialog();
+                DialogFactory.CreateErrorDialog(GlobalRsrc.AccessCodes_GetUserStatistics_Error5462, error, "5462", true).ShowDialog();
             }
 
             return true;

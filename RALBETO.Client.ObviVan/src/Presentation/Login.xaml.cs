@@ -139,8 +139,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             }
             else
             {
-                var screen = DialogFactory.CreateMessageDialogOk(GlobalRsrc.Login_LaunchUpdate_ForceUpdateString);
-                screen.ShowDialog();
+                DialogFactory.CreateMessageDialogOk(GlobalRsrc.Login_LaunchUpdate_ForceUpdateString).ShowDialog();
 
                 // Without the updater an optional update just shows the message and leaves the
                 // window open.
@@ -280,9 +279,8 @@ namespace RALBETO.Client.ObviVan.Presentation
             catch (Exception ex)
             {
                 _logger.Error(GlobalRsrc.Login_ClientValidateDb_SignInErrorString, ex);
-                var ralbetoErrorWindow = DialogFactory.CreateErrorDialog(
-                    GlobalRsrc.Login_ClientValidateDb_SignInErrorString, ex, "0099", true);
-                ralbetoErrorWindow.ShowDialog();
+                DialogFactory.CreateErrorDialog(
+                    GlobalRsrc.Login_ClientValidateDb_SignInErrorString, ex, "0099", true).ShowDialog();
             }
 
             return false;
@@ -311,8 +309,7 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             // The login window is hidden while the modal check runs and comes back when it closes.
             Visibility = Visibility.Hidden;
-            var screen = new SystemCheck();
-            screen.ShowDialog();
+            new SystemCheck().ShowDialog();
             Visibility = Visibility.Visible;
         }
 
@@ -513,9 +510,8 @@ namespace RALBETO.Client.ObviVan.Presentation
                     {
                         if (signedResponse.Message.Exception != null)
                         {
-                            var dialog = DialogFactory.CreateErrorDialog(
-                                signedResponse.Message.MessageSuccess, signedResponse.Message.Exception, "0000", true);
-                            dialog.Show();
+                            DialogFactory.CreateErrorDialog(
+                                signedResponse.Message.MessageSuccess, signedResponse.Message.Exception, "0000", true).Show();
                         }
                         else
                         {
@@ -555,14 +551,12 @@ namespace RALBETO.Client.ObviVan.Presentation
             catch (CommunicationException commEx)
             {
                 _logger.Error("OnSignInVt", commEx);
-                var screen = DialogFactory.CreateErrorDialog(GlobalRsrc.txtCommunicationError, commEx, "0100", true);
-                screen.ShowDialog();
+                DialogFactory.CreateErrorDialog(GlobalRsrc.txtCommunicationError, commEx, "0100", true).ShowDialog();
             }
             catch (Exception e)
             {
                 _logger.Error("OnSignInVt", e);
-                var screen = DialogFactory.CreateErrorDialog(GlobalRsrc.txtClientError, e, "SE:0001", true);
-                screen.ShowDialog();
+                DialogFactory.CreateErrorDialog(GlobalRsrc.txtClientError, e, "SE:0001", true).ShowDialog();
             }
 
             return null;
@@ -612,9 +606,8 @@ namespace RALBETO.Client.ObviVan.Presentation
                 catch (Exception e)
                 {
                     _logger.Error("OnValidateDbAsync() failed", e);
-                    var commErrorWindow = DialogFactory.CreateErrorDialog(
-                        GlobalRsrc.Login_OnValidate_CredentailsError, e, "65465", true);
-                    commErrorWindow.ShowDialog();
+                    DialogFactory.CreateErrorDialog(
+                        GlobalRsrc.Login_OnValidate_CredentailsError, e, "65465", true).ShowDialog();
 
                     ProgressViewB.Visibility = Visibility.Hidden;
                     InfoImg.Visibility = Visibility.Visible;

@@ -88,8 +88,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "ObviVan RALBETO", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                var ops = DialogFactory.CreateErrorDialog("An error occured while attempting to encrypt and persist network configuration.", ex, "OPT:0001-0", true);
-                ((Window) ops).Show();
+                DialogFactory.CreateErrorDialog("An error occured while attempting to encrypt and persist network configuration.", ex, "OPT:0001-0", true).Show();
                 return;
             }
             if(!saved)

@@ -213,8 +213,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             catch (Exception exp)
             {
                 _logger.LogE("QLS:0002-0 " + GlobalRsrc.QuestionList_OnGetQuestionList_ErrorString);
-                var errorMsg = DialogFactory.CreateErrorDialog(GlobalRsrc.QuestionList_OnGetQuestionList_ErrorString, exp, "QLS:0002-0", true);
-                errorMsg.ShowDialog();
+                DialogFactory.CreateErrorDialog(GlobalRsrc.QuestionList_OnGetQuestionList_ErrorString, exp, "QLS:0002-0", true).ShowDialog();
             }
         }
 

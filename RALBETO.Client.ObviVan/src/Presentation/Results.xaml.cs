@@ -128,8 +128,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             catch (Exception exception)
             {
                 _logger.LogE("RST:9995-0 " + GlobalRsrc.Results_ViewDetailsCmd_OnClick, exception);
-                var errorDialog = DialogFactory.CreateErrorDialog(GlobalRsrc.Results_ViewDetailsCmd_OnClick, exception, "RST:9995-0", true);
-                errorDialog.ShowDialog();
+                DialogFactory.CreateErrorDialog(GlobalRsrc.Results_ViewDetailsCmd_OnClick, exception, "RST:9995-0", true).ShowDialog();
             }
         }
         #endregion

@@ -243,13 +243,12 @@ namespace RALBETO.Client.ObviVan.Presentation
             }
             catch (Exception e)
             {
-                var dock = DialogFactory.CreateErrorDialog(
+                DialogFactory.CreateErrorDialog(
                             "An error occured while attempting to persist th user test.",
                             e,
                             "254546",
                             true
-                            );
-                dock.ShowDialog();
+                            ).ShowDialog();
             }
         }
 
@@ -300,12 +299,11 @@ namespace RALBETO.Client.ObviVan.Presentation
             {
                     if (_logger != null) { _logger.Error("SaveComplete.OnDoSaveTest() service", e); }
 
-                    var dock = DialogFactory.CreateErrorDialog(
+                    DialogFactory.CreateErrorDialog(
                         "Error",
                         e,
                         "4621",
-                        true);
-                    dock.ShowDialog();
+                        true).ShowDialog();
             }
             return false;
         }
@@ -375,13 +373,12 @@ namespace RALBETO.Client.ObviVan.Presentation
             }
             catch (Exception e)
             {
-                var dock = DialogFactory.CreateErrorDialog(
+                DialogFactory.CreateErrorDialog(
                         "Error",
                         e,
                         "953",
                         true
-                        );
-                dock.ShowDialog();
+                        ).ShowDialog();
                 MessageBox.Show(e.Message);
             }
 

@@ -83,8 +83,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 {
                     if (!MsOfficeHelper.Instance.VerifyOfficeVersion(selectedItem.ProductName, selectedItem.Version))
                     {
-                        var dlnError = (Window)DialogFactory.CreateErrorDialog(GlobalRsrc.OfficeVersionNotInstalledString, "TSL:0001-0", true);
-                        dlnError.ShowDialog();
+                        DialogFactory.CreateErrorDialog(GlobalRsrc.OfficeVersionNotInstalledString, "TSL:0001-0", true).ShowDialog();
                         return;
                     }
                 }
@@ -113,14 +112,12 @@ namespace RALBETO.Client.ObviVan.Presentation
                     });
                     if (notInstalledList.Count > 0)
                     {
-                        var dlnNotice = (Window)DialogFactory.CreateMessageDialog(GlobalRsrc.RequiredTestResourcesNotInstalledString);
-                        var dResult = dlnNotice.ShowDialog();
+                        var dResult = DialogFactory.CreateMessageDialog(GlobalRsrc.RequiredTestResourcesNotInstalledString).ShowDialog();
                         // ShowDialog returns bool?. Only an explicit true goes on to download;
                         // closing the dialog or answering No returns.
                         if (dResult != null && dResult.Value)
                         {
-                            var dlnResources = new ResourceDownloader(notInstalledList, false);
-                            var lResult = ((Window)dlnResources).ShowDialog();
+                            var lResult = new ResourceDownloader(notInstalledList, false).ShowDialog();
                             // Only an explicit false from the downloader cancels. A null result
                             // still goes on to the attempt check.
                             if (lResult != null && !lResult.Value) return;
@@ -135,8 +132,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 GoToConfirm(selectedItem);
             else
             {
-                var dlnMsg = (Window)DialogFactory.CreateMessageDialog(string.Format(GlobalRsrc.MaxTestAttemptsMessageStringFormat, selectedItem.MaxAttempt));
-                var bResult = dlnMsg.ShowDialog();
+                var bResult = DialogFactory.CreateMessageDialog(string.Format(GlobalRsrc.MaxTestAttemptsMessageStringFormat, selectedItem.MaxAttempt)).ShowDialog();
                 if (bResult != null && bResult.Value)
                 {
                     GoToConfirm(selectedItem);
