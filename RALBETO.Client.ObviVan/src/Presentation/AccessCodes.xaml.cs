@@ -255,14 +255,12 @@ namespace RALBETO.Client.ObviVan.Presentation
         private void InitializeActivateAccessCodeControl()
         {
             // The spinner starts hidden and the prompt message is shown until validation begins.
-            var createCode = new AccessCodeItem
+            ActivateAccessCodeCtrl.BoundCode = new AccessCodeItem
             {
                 UserId = UserId,
                 Message = GlobalRsrc.txtInsertCode,
                 VisibleSpin = Visibility.Hidden
             };
-
-            ActivateAccessCodeCtrl.BoundCode = createCode;
         }
 
         private void OnValidateCode()

@@ -90,13 +90,11 @@ namespace RALBETO.Client.ObviVan.Presentation
             // other value returns to SavedTest.
             if (!_whereComeFrom.IsBlank() && _whereComeFrom.Contains("code"))
             {
-                var testSelection = new TestSelection();
-                RootWnd.RootFrame.Navigate(testSelection);
+                RootWnd.RootFrame.Navigate(new TestSelection());
             }
             else
             {
-                var testSelection = new SavedTest();
-                RootWnd.RootFrame.Navigate(testSelection);                
+                RootWnd.RootFrame.Navigate(new SavedTest());                
             }            
         }
         /// <summary>

@@ -362,15 +362,13 @@ namespace RALBETO.Client.ObviVan.Presentation
                 {
                     // New practice tests of question type get a randomized guide. The trial flag
                     // is passed on to the randomizer.
-                    var xRandTest = XTest.CreateRandomXmlTest(UserTest.PracticeTestTestGuide, IsTrialTest);
-                    UserTest.PracticeTestTestGuide = xRandTest;
+                    UserTest.PracticeTestTestGuide = XTest.CreateRandomXmlTest(UserTest.PracticeTestTestGuide, IsTrialTest);
                 }
                 else
                 {
-                    int displayOrder = 0;
                     // Numbers the guide elements 1, 2, 3… in document order. Every element must
                     // have a displayOrder attribute or SetValue throws.
-                    UserTest.PracticeTestTestGuide.Elements().Aggregate(displayOrder, (i, q) =>
+                    UserTest.PracticeTestTestGuide.Elements().Aggregate(0, (i, q) =>
                     {
                         int num = i + 1;
                         q.Attribute("displayOrder").SetValue(num);
@@ -552,7 +550,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             // The script is taken from the matching selected question by id, or is null when none
             // matches. The word lists are copied with ToList, which throws if the service returns
             // null lists here.
-            List<IQuestion> temp = questions.Select(item =>
+            UserTest.Questions = questions.Select(item =>
             {
                 var question = new Question(item.Id, item.Name)
                 {
@@ -579,7 +577,6 @@ namespace RALBETO.Client.ObviVan.Presentation
                 return question;
             }).Cast<IQuestion>().ToList();
 
-            UserTest.Questions = temp;
             return new Tuple<bool, string>(true, _strDone);
         }
 

@@ -55,8 +55,7 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             if (Global.ClientSettings.Instance.IsValidationTool)
             {
-                var lst = new ValidationToolRespository(RootWnd.CommObject.UserProxyDataHandler.Proxy);
-                var window = new CodeEditor(lst, true, ETestRunType.Test) { SelectedData = RootWnd.SelectedData, UserSigned = RootWnd.UserSigned, CommObject = RootWnd.CommObject };
+                var window = new CodeEditor(new ValidationToolRespository(RootWnd.CommObject.UserProxyDataHandler.Proxy), true, ETestRunType.Test) { SelectedData = RootWnd.SelectedData, UserSigned = RootWnd.UserSigned, CommObject = RootWnd.CommObject };
                 window.Show();
                 RootWnd.Close();
             }

@@ -138,14 +138,12 @@ namespace RALBETO.Client.ObviVan.Presentation
             // trial rather than resuming the current one.
             IsTrialTest = true; AccessCode = null;
             Test = null; UserTest = null;
-            var testSelection = new TestSelection();
-            RootFrame.Navigate(testSelection);
+            RootFrame.Navigate(new TestSelection());
         }
 
         private void txtHelp_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var uri = ClientUri.Instance.UriHelp;
-            System.Diagnostics.Process.Start(new ProcessStartInfo(uri));
+            System.Diagnostics.Process.Start(new ProcessStartInfo(ClientUri.Instance.UriHelp));
             // Minimised so the help page opened in the default browser is not hidden behind this
             // window.
             WindowState = WindowState.Minimized;

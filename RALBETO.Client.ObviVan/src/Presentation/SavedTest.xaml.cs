@@ -147,7 +147,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             RootWnd.TitleText.Text = string.Empty;
             // Saved tests load before the statistics. SwitchServer reads
             // TestItemsControls.ItemsSource, so the list has to be set first.
-            var tResult = await GetSavedTests();
+            await GetSavedTests();
             var sResult = await GetUserStatistics();
 
             // False means GetUserStatistics already navigated to Access Codes, so the saved-test
@@ -180,13 +180,12 @@ namespace RALBETO.Client.ObviVan.Presentation
                 // PracticeTestContext.
                 if (RalbetoContext == null) return true;
                 var response = await PracticeTestContext.GetSavedTestsAsync( UserId, ClientSettings.Instance.CurrentLanguagePrefix );
-                var res = response;
 
-                if (res == null) return true;
+                if (response == null) return true;
 
                 // Each <test> element becomes one TestItem. ProductName joins category and
                 // product, e.g. "Office | Word".
-                var items = from t in res.Data.Elements("test")
+                var items = from t in response.Data.Elements("test")
                             select new TestItem
                             {
                                 ResultId = t.Element("testResultId").GetValue<long>(),
@@ -221,9 +220,8 @@ namespace RALBETO.Client.ObviVan.Presentation
             {
                 if (RalbetoContext == null) return true;
                 var response = await RalbetoContext.GetStatisticsAsync( UserId, ClientSettings.Instance.CurrentLanguagePrefix );
-                var res = response;
-                if( res == null || res.Data == null ) return true;  
-                var element = res.Data.Element( "c" );
+                if( response == null || response.Data == null ) return true;  
+                var element = response.Data.Element( "c" );
                 if( element == null || !element.HasAttributes ) return true;
 
                 var xElementTests = element.Attribute("tests");

@@ -63,13 +63,11 @@ namespace RALBETO.Client.ObviVan.Presentation
             {
                 // In the validation tool, Back goes to the validation confirm page, which must not
                 // run its Next path by itself (its flag means "go straight on").
-                var page4 = new ConfirmTestVt(new ValidationToolRespository(RootWnd.CommObject.UserProxyDataHandler.Proxy), false);
-                RootWnd.RootFrame.Navigate(page4);
+                RootWnd.RootFrame.Navigate(new ConfirmTestVt(new ValidationToolRespository(RootWnd.CommObject.UserProxyDataHandler.Proxy), false));
                 return;
             }
 
-            var page = new ConfirmTest();
-            RootWnd.RootFrame.Navigate(page);
+            RootWnd.RootFrame.Navigate(new ConfirmTest());
         }
 
         /// <summary>

@@ -530,8 +530,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             // this page is left.
             ClientSettings.Instance.IsAdaActive = adaIsChecked;
 
-            var confirmTestPage = new ConfirmTest("code");
-            RootWnd.RootFrame.Navigate(confirmTestPage);
+            RootWnd.RootFrame.Navigate(new ConfirmTest("code"));
         }
 
         /// <summary>
