@@ -49,7 +49,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             _strTitle = ResourceManagerService.GetResourceString("GlobalRsrc", "titleFeedback");
 
             InitializeComponent();
-            FlowDirection = (System.Windows.FlowDirection)Enum.ToObject(typeof(System.Windows.FlowDirection), Global.ClientSettings.Instance.FlowDirection);
+            FlowDirection = (FlowDirection)Global.ClientSettings.Instance.FlowDirection;
         }
         #endregion
 
@@ -78,7 +78,7 @@ namespace RALBETO.Client.ObviVan.Presentation
             RootWnd.TitleText.Visibility = Visibility.Visible;
             RootWnd.TitleText.Text = _strTitle;
 
-            if (Global.ClientSettings.Instance.IsValidationTool == true)
+            if (Global.ClientSettings.Instance.IsValidationTool)
             {
                 SaveCmd.IsEnabled = false;
                 SaveCmd.Visibility = Visibility.Hidden;
@@ -120,7 +120,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         private void BindQuestions(List<IQuestion> questions)
         {
-            if (Global.ClientSettings.Instance.IsValidationTool == true)
+            if (Global.ClientSettings.Instance.IsValidationTool)
             {
                 if (questions == null)
                     return;
@@ -129,7 +129,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 SectionContainer.ItemsSource = _sectionCollection;
                 foreach (var q in questions)
                 {
-                    SectionItem newSection = new SectionItem(int.Parse(q.NavId.ToString()), q.Name, q.PossiblePoints, q.EarnedPoints, q.PointsList, false, true);
+                    SectionItem newSection = new SectionItem(q.NavId, q.Name, q.PossiblePoints, q.EarnedPoints, q.PointsList, false, true);
                     _sectionCollection.Insert(_sectionCollection.Count == 0 ? 0 : _sectionCollection.Count, newSection);
                     if (q.PointsList.Count > 0)
                     {
@@ -137,7 +137,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                         foreach (var pnt in q.PointsList)
                         {
                             var pointName = string.Format("        Point ({0}) ", pointNum);
-                            var pointsEarned = pnt == true ? 1 : 0;
+                            var pointsEarned = pnt ? 1 : 0;
                             SectionItem newSubSection = new SectionItem(999, pointName, 1, pointsEarned, new List<bool> { pnt }, true, true);
                             _sectionCollection.Insert(_sectionCollection.Count == 0 ? 0 : _sectionCollection.Count, newSubSection);
                             pointNum++;
@@ -164,7 +164,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                         XElement xq = UserTest.GetXQuestion(ques.Id);
                         if (xq != null)
                         {
-                            points = xq.Elements().Cast<XElement>().Where(elem => elem.Attribute("id").Value == pntId).Select(elem => elem.Attribute("isCorrect").Value).SingleOrDefault();
+                            points = xq.Elements().Where(elem => elem.Attribute("id").Value == pntId).Select(elem => elem.Attribute("isCorrect").Value).SingleOrDefault();
                         }
 
                         SectionItem newSection = new SectionItem(projPointNum, pnt.Attribute("Pnt").Value, 1, Convert.ToInt32(points));

@@ -39,7 +39,7 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             _logger = LoggingService.Instance.GetLogger(typeof(Results));
             InitializeComponent();
-            FlowDirection = (System.Windows.FlowDirection) Enum.ToObject(typeof (System.Windows.FlowDirection), Global.ClientSettings.Instance.FlowDirection);
+            FlowDirection = (FlowDirection)Global.ClientSettings.Instance.FlowDirection;
         }
 
         #endregion

@@ -55,8 +55,8 @@ namespace RALBETO.Client.ObviVan.Presentation
             // The locale has to be switched before the strings are read, or the title and "select
             // one" text come from the previous culture.
             ResourceManagerService.ChangeLocale(ClientSettings.Instance.Culture);
-            _strTitle = (string)ResourceManagerService.GetResourceString("GlobalRsrc", "titleTestSelection");
-            _strSelOne = (string) ResourceManagerService.GetResourceString("GlobalRsrc", "txtSelectOne");
+            _strTitle = ResourceManagerService.GetResourceString("GlobalRsrc", "titleTestSelection");
+            _strSelOne = ResourceManagerService.GetResourceString("GlobalRsrc", "txtSelectOne");
 
             InitializeComponent();
 
