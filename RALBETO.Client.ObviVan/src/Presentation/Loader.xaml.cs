@@ -192,7 +192,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 
             // Every data element is projected, but only the first is used. Each attribute is read
             // through GetValue, so how a missing attribute behaves depends on that extension.
-            var qa = testElem.Elements("data").Select(
+            var testData = testElem.Elements("data").Select(
                 item =>
                 new
                 {
@@ -215,7 +215,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                     canReview = item.Attribute("canReview").GetValue<bool>()
                 }).ToList();
 
-            var result = qa.FirstOrDefault();
+            var result = testData.FirstOrDefault();
 
             if (result == null)
             {
@@ -370,9 +370,9 @@ namespace RALBETO.Client.ObviVan.Presentation
                     // have a displayOrder attribute or SetValue throws.
                     UserTest.PracticeTestTestGuide.Elements().Aggregate(0, (i, q) =>
                     {
-                        int num = i + 1;
-                        q.Attribute("displayOrder").SetValue(num);
-                        return num;
+                        int displayOrder = i + 1;
+                        q.Attribute("displayOrder").SetValue(displayOrder);
+                        return displayOrder;
                     });
                 }
             }
@@ -381,14 +381,14 @@ namespace RALBETO.Client.ObviVan.Presentation
             // receives null.
             foreach (var item in UserTest.Questions)
             {
-                var xElement1 = UserTest.PracticeTestTestGuide.Elements().FirstOrDefault(e => 
+                var guideElement = UserTest.PracticeTestTestGuide.Elements().FirstOrDefault(e => 
                     e.Attribute("id").GetValue<int>() == item.Id);
-                item.Update(xElement1);
+                item.Update(guideElement);
             }
         }
 
-        /// <param name="getXmlGuideFromUserTestXmlResult"></param>
-        private Tuple<bool, string> InitPracticeTestGuide(XElement getXmlGuideFromUserTestXmlResult)
+        /// <param name="guide"></param>
+        private Tuple<bool, string> InitPracticeTestGuide(XElement guide)
         {
             var result = false;
             var outOfSyncQuestionId = 0;
@@ -397,19 +397,19 @@ namespace RALBETO.Client.ObviVan.Presentation
             {
                 // The guide is passed by ref, so the helper may replace the element that later
                 // becomes the test guide.
-                var testGuideHelper = new TestGuideHelper(ref getXmlGuideFromUserTestXmlResult);
+                var testGuideHelper = new TestGuideHelper(ref guide);
                 // The navigation check reports a question id that is out of sync through
                 // outOfSyncQuestionId. Values of 0 or less mean none.
                 testGuideHelper.CheckNavigation(ref outOfSyncQuestionId);
 
                 // The guide is assigned before UpdateQuestion and again after it, so both the
                 // update and the reorder see the checked guide.
-                UserTest.PracticeTestTestGuide = getXmlGuideFromUserTestXmlResult;
+                UserTest.PracticeTestTestGuide = guide;
                 if (outOfSyncQuestionId > 0)
                 {
                     UserTest.UpdateQuestion(outOfSyncQuestionId);
                 }
-                UserTest.PracticeTestTestGuide = getXmlGuideFromUserTestXmlResult;
+                UserTest.PracticeTestTestGuide = guide;
                 InitDisplayOrderAndRandomizeTestGuide();
 
                 result = true;
@@ -439,29 +439,29 @@ namespace RALBETO.Client.ObviVan.Presentation
                     return;
                 }
 
-                WindowBase temp = null;
+                WindowBase runner = null;
 
                 if (UserTest.TestRunType == ETestRunType.Question)
                 {
-                    temp = new QuestionTestRunner();
+                    runner = new QuestionTestRunner();
                 }
                 else
                 {
                     if (UserTest.TestRunType == ETestRunType.ProjectBox)
                     {
-                        temp = new ProjectTestRunner();
+                        runner = new ProjectTestRunner();
                     }
                     else
                     {
                         if (UserTest.TestRunType == ETestRunType.ProjectFile)
                         {
-                            temp = new ProjectTestRunner();
+                            runner = new ProjectTestRunner();
                         }
                         else
                         {
                             if (UserTest.TestRunType == ETestRunType.SpreadSheet)
                             {
-                                temp = new QuestionTestRunner();
+                                runner = new QuestionTestRunner();
                             }
                             else
                             {
@@ -471,7 +471,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                     }
                 }
 
-                if (temp == null)
+                if (runner == null)
                 {
                     return;
                 }
@@ -480,16 +480,16 @@ namespace RALBETO.Client.ObviVan.Presentation
                 {
                     // SelectedData is handed on only in the validation tool, the only mode that
                     // reads it here.
-                    temp.SelectedData = SelectedData;
+                    runner.SelectedData = SelectedData;
                 }
 
-                temp.IsTrialTest = IsTrialTest;
-                temp.IsNewTest = IsNewTest;
-                temp.UserSigned = UserSigned;
-                temp.Test = Test;
-                temp.UserTest = UserTest;
-                temp.CommObject = CommObject;
-                temp.Show();
+                runner.IsTrialTest = IsTrialTest;
+                runner.IsNewTest = IsNewTest;
+                runner.UserSigned = UserSigned;
+                runner.Test = Test;
+                runner.UserTest = UserTest;
+                runner.CommObject = CommObject;
+                runner.Show();
             }
             catch (Exception)
             {
@@ -904,9 +904,9 @@ namespace RALBETO.Client.ObviVan.Presentation
                 }
 
                 LoaderSubTitleLabel.Content += $"{_strCreatingGuide}\r\n";
-                var initDocTestRes = await ClientGetXmlGuideAndInitialize();
-                LoaderSubTitleLabel.Content += $"{initDocTestRes.Item2}";
-                if (initDocTestRes.Item1)
+                var initGuideRes = await ClientGetXmlGuideAndInitialize();
+                LoaderSubTitleLabel.Content += $"{initGuideRes.Item2}";
+                if (initGuideRes.Item1)
                 {
                     OnGoNext();
                 }
