@@ -349,15 +349,15 @@ namespace RALBETO.Client.ObviVan.Presentation
                 // and logged.
                 var testId = Test != null ? Test.Id : UserTest.Id;
 
-                var test = await PracticeTestContext.GetNoteAsync(testId, ClientSettings.Instance.CurrentLanguagePrefix);
+                var response = await PracticeTestContext.GetNoteAsync(testId, ClientSettings.Instance.CurrentLanguagePrefix);
 
-                if (test == null) return;
+                if (response == null) return;
 
-                if (test.Data != null)
+                if (response.Data != null)
                 {
                     // Only the first note's "Text" attribute is shown; with no note, the text
                     // block keeps its current content.
-                    var note = (from n in test.Data.Elements("note")
+                    var note = (from n in response.Data.Elements("note")
                                 select new { Note = n.Attribute("Text").GetValue() }).FirstOrDefault();
                     if (note != null)
                         TestNoteText.Text = note.Note;

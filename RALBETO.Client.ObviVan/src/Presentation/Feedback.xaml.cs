@@ -153,14 +153,14 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         private void OnGoNext()
         {
-            var tgh = new BusinessLogic.Models.TestGuideHelper(UserTest.PracticeTestTestGuide);
+            var guideHelper = new BusinessLogic.Models.TestGuideHelper(UserTest.PracticeTestTestGuide);
             // The mode switches to ModeA2 when the guide has editor items but no submission items.
             // It is set before IsNavigable so that the check and the runner both see it.
-            if (tgh.CountItems(ENavigationCount.QuestionIdSubmission) == 0 && tgh.CountItems(ENavigationCount.QuestionIdEditor) > 0)
+            if (guideHelper.CountItems(ENavigationCount.QuestionIdSubmission) == 0 && guideHelper.CountItems(ENavigationCount.QuestionIdEditor) > 0)
             {
                 UserTest.NaviMode = ENavigationMode.ModeA2;
             }
-            if (tgh.IsNavigable())
+            if (guideHelper.IsNavigable())
             {
                 // A navigable guide hands control to a new runner window and closes this root
                 // window.
@@ -191,13 +191,13 @@ namespace RALBETO.Client.ObviVan.Presentation
                 // mode instead of the final list.
                 if (UserTest.NumberOfQuestions <= 1)
                 {
-                    var vtTest = new PresentationVt.CodeEditor(new ValidationToolRespository(RootWnd.CommObject.UserProxyDataHandler.Proxy), true, ETestRunType.Training)
+                    var codeEditor = new PresentationVt.CodeEditor(new ValidationToolRespository(RootWnd.CommObject.UserProxyDataHandler.Proxy), true, ETestRunType.Training)
                     {
                         SelectedData = RootWnd.SelectedData,
                         UserSigned = RootWnd.UserSigned,
                         CommObject = RootWnd.CommObject
                     };
-                    vtTest.Show();
+                    codeEditor.Show();
                     RootWnd.Close();
                     return;
                 }

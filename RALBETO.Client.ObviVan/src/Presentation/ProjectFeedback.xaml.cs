@@ -101,18 +101,18 @@ namespace RALBETO.Client.ObviVan.Presentation
 
         private void BindProject()
         {
-            var posiblePoints = UserTest.Questions.Sum(q => q.PossiblePoints);
+            var possiblePoints = UserTest.Questions.Sum(q => q.PossiblePoints);
             var earnedPoints = UserTest.Questions.Sum(q => q.EarnedPoints);
             var score = 0.0;
 
             if (earnedPoints > 0)
             {
-                score = ((double)earnedPoints / posiblePoints) * 100;
+                score = ((double)earnedPoints / possiblePoints) * 100;
             }
 
             TestTitleText.Content = UserTest.Name;
             TestScorePercent.Content = String.Format("{0:##0}%", score);
-            TestScoreTotals.Content = string.Format("{0}/{1}", earnedPoints, posiblePoints);
+            TestScoreTotals.Content = string.Format("{0}/{1}", earnedPoints, possiblePoints);
           
             BindQuestions(UserTest.Questions);
 
@@ -147,14 +147,14 @@ namespace RALBETO.Client.ObviVan.Presentation
             }
             else
             {
-                var sortedQuestions1 = questions?.OrderBy(q => q.NavId).ToArray();
+                var sortedQuestions = questions?.OrderBy(q => q.NavId).ToArray();
                 if (questions == null)
                     return;
 
                 _sectionCollection = new ObservableCollection<SectionItem>();
                 SectionContainer.ItemsSource = _sectionCollection;
                 var projPointNum = 1;
-                foreach (var ques in sortedQuestions1)
+                foreach (var ques in sortedQuestions)
                 {
                     foreach (var pnt in UserTest.ProjectPoints.Elements("p").Where(ee => ee.Attribute("QuesId").Value == Convert.ToString(ques.Id)).ToList())
                     {
@@ -181,34 +181,32 @@ namespace RALBETO.Client.ObviVan.Presentation
         {
             if (Global.ClientSettings.Instance.IsValidationTool)
             {
-                var win7 = new Results();
+                var results = new Results();
                 RootWnd.UserTest = UserTest;
                 RootWnd.Test = Test;
-                RootWnd.RootFrame.Navigate(win7);
+                RootWnd.RootFrame.Navigate(results);
             }
             else
             {
-                var win7 = new SaveComplete { SyncAction = ESyncAction.Complete };
-                RootWnd.RootFrame.Navigate(win7);
+                RootWnd.RootFrame.Navigate(new SaveComplete { SyncAction = ESyncAction.Complete });
             }
         }
 
         private void OnGotoSave()
         {
-            var win7 = new SaveComplete {SyncAction = ESyncAction.Save};
-            RootWnd.RootFrame.Navigate(win7);
+            RootWnd.RootFrame.Navigate(new SaveComplete {SyncAction = ESyncAction.Save});
         }
 
         private void OnRetry()
         {
             try
             {
-                var win7 = new ProjectTestRunner
+                var runner = new ProjectTestRunner
                 {
                     UserSigned = RootWnd.UserSigned, Test = Test, UserTest = UserTest,
                     CommObject = RootWnd.CommObject
                 };
-                win7.Show();
+                runner.Show();
                 RootWnd.Close();
             }
             catch (Exception e)

@@ -246,15 +246,15 @@ namespace RALBETO.Client.ObviVan.Presentation
             {
                 // A notice containing "visible=false" means nothing should be shown; any failure
                 // also hides the panel.
-                var noteMessageCmd = await NotificationMessages.GetCurrentNotification(ClientSettings.Instance.Language, "home", CommObject.UserProxyDataHandler.Proxy);
-                if (noteMessageCmd.Contains("visible=false"))
+                var message = await NotificationMessages.GetCurrentNotification(ClientSettings.Instance.Language, "home", CommObject.UserProxyDataHandler.Proxy);
+                if (message.Contains("visible=false"))
                 {
                     MessageCtrlGrid.Visibility = Visibility.Hidden;
                     return;
                 }
 
                 MessageCtrlGrid.Visibility = Visibility.Visible;
-                MessageCtrl.BoundMessage = new BusinessLogic.Items.NotificationMessageItem(noteMessageCmd, 3);
+                MessageCtrl.BoundMessage = new BusinessLogic.Items.NotificationMessageItem(message, 3);
             }
             catch (Exception) { MessageCtrlGrid.Visibility = Visibility.Hidden; }
         }

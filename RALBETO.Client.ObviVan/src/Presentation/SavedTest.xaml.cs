@@ -224,20 +224,20 @@ namespace RALBETO.Client.ObviVan.Presentation
                 var element = response.Data.Element( "c" );
                 if( element == null || !element.HasAttributes ) return true;
 
-                var xElementTests = element.Attribute("tests");
-                if( xElementTests != null )
+                var testsAttribute = element.Attribute("tests");
+                if( testsAttribute != null )
                 {
-                    var tests = xElementTests.Value;
+                    var tests = testsAttribute.Value;
                     if( !tests.IsBlank() )
                     {
                         Int32.TryParse( tests, out testCount );
                     }
                 }
 
-                var xElementCodes = element.Attribute("codes");
-                if( xElementCodes != null )
+                var codesAttribute = element.Attribute("codes");
+                if( codesAttribute != null )
                 {
-                    var codes = xElementCodes.Value;
+                    var codes = codesAttribute.Value;
                     if( !codes.IsBlank() )
                     {
                         Int32.TryParse( codes, out codeCount );

@@ -135,16 +135,16 @@ namespace RALBETO.Client.ObviVan.Presentation
             // The helper is already asynchronous, so no Task.Run is needed here. The await resumes
             // on the UI thread before the state and the controls are touched.
             // Offline the helper faults; that counts as no connection.
-            var connectionSuccessed = false;
+            var connected = false;
             try
             {
-                connectionSuccessed = await SysCheckHelper.CanConnectToObviVanAsync();
+                connected = await SysCheckHelper.CanConnectToObviVanAsync();
             }
             catch (Exception ex)
             {
                 _logger.LogE("SystemCheck internet check", ex);
             }
-            ViewModel.InternetConnectionCheck.State = connectionSuccessed ? ESysCheckItemState.Success : ESysCheckItemState.Failed;
+            ViewModel.InternetConnectionCheck.State = connected ? ESysCheckItemState.Success : ESysCheckItemState.Failed;
             InternetCheckUc.LinkButtonIsEnabled = true;
             TxtUpdateUser.Text = ResourceManagerService.GetResourceString("GlobalRsrc", "SystemCheck_OnInternetCheck_Finished");
             TasksHistory += $"{ResourceManagerService.GetResourceString("GlobalRsrc", "SystemCheck_OnInternetCheck_Finished")}\n";
@@ -568,12 +568,12 @@ namespace RALBETO.Client.ObviVan.Presentation
             {
                 try
                 {
-                    var overridenOutlookRestore = new OutlookHandle();
+                    var outlookHandle = new OutlookHandle();
                     // Each version is tried in its own try block, so a failure for 14 still lets
                     // 15 be attempted.
                     try
                     {
-                        overridenOutlookRestore.RestoreOutlookValues(ClientSettings.Instance.Language, "14");
+                        outlookHandle.RestoreOutlookValues(ClientSettings.Instance.Language, "14");
                     }
                     catch
                     {
@@ -582,7 +582,7 @@ namespace RALBETO.Client.ObviVan.Presentation
 
                     try
                     {
-                        overridenOutlookRestore.RestoreOutlookValues(ClientSettings.Instance.Language, "15");
+                        outlookHandle.RestoreOutlookValues(ClientSettings.Instance.Language, "15");
                     }
                     catch (Exception)
                     {

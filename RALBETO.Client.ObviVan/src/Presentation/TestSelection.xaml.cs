@@ -461,11 +461,11 @@ namespace RALBETO.Client.ObviVan.Presentation
                 }
             }
 
-            var type = ETestMode.None;
+            var mode = ETestMode.None;
             // Training wins if both radios read as checked. With neither checked the mode stays
             // None.
-            if (TrainingRadio.IsChecked != null && TrainingRadio.IsChecked.Value) type = ETestMode.Training;
-            else if (TestingRadio.IsChecked != null && TestingRadio.IsChecked.Value) type = ETestMode.Testing;
+            if (TrainingRadio.IsChecked != null && TrainingRadio.IsChecked.Value) mode = ETestMode.Training;
+            else if (TestingRadio.IsChecked != null && TestingRadio.IsChecked.Value) mode = ETestMode.Testing;
             
             var adaIsChecked = false;
             if (IsAdaRadio.IsChecked != null)
@@ -514,7 +514,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                     break;
             }
 
-            test.Mode = type;
+            test.Mode = mode;
             test.MinScore = minScore;
             // For example, a minimum score of 70 is shown as "70 pts.".
             test.StrMinScore = string.Format("{0} pts.", minScore);
