@@ -43,7 +43,7 @@ namespace RALBETO.Client.ObviVan.Presentation
         public static readonly DependencyProperty IsDarkThemeProperty = DependencyProperty.Register("IsDarkTheme",
             typeof (bool), typeof (Login), new PropertyMetadata(false));
 
-        public string _defaultIpAdress = "192.168.1.9";
+        public string _defaultIpAddress = "192.168.1.9";
         private IAuthenticationRepository _authenticationContext;
         private readonly ILog _logger = LogManager.GetLogger(typeof (Login));
         private readonly IValidationToolRespository _validationToolContext;
@@ -484,7 +484,7 @@ namespace RALBETO.Client.ObviVan.Presentation
                 var ipAddress = ClientSettings.Instance.IpAddressFromService;
                 if (ipAddress.IsBlank())
                 {
-                    ipAddress = "192.168.1.9";
+                    ipAddress = _defaultIpAddress;
                 }
 
                 // Request authentication from web service
