@@ -353,7 +353,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
             // Access needs the database path remembered, because `CurrentDb` is gone once the
             // database is closed. The Set method reads it while the application is still open, and
             // the Get method returns it later.
-            if (Application == RALBETO.Client.Models.Enum.EOfficeApp.AccessDb) {
+            if (Application == EOfficeApp.AccessDb) {
                 this.CreateMemberField("_userDbSavePath", "String");
                 CodeMemberMethod setUserDbSavePath = new CodeMemberMethod {
                     Name = "SetUserDbSavePath",
@@ -414,7 +414,7 @@ namespace RALBETO.VC.Engine.Dynamic.Code {
 
             // Here the Access members are added after the script methods, so they come later in
             // the generated class than in the single-script form.
-            if (Application == RALBETO.Client.Models.Enum.EOfficeApp.AccessDb) {
+            if (Application == EOfficeApp.AccessDb) {
                 this.CreateMemberField("_userDbSavePath", "String");
                 CodeMemberMethod setUserDbSavePath = new CodeMemberMethod {
                     Name = "SetUserDbSavePath",
