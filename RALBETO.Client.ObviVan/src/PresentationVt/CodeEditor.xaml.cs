@@ -1120,7 +1120,7 @@ namespace RALBETO.Client.ObviVan.PresentationVt
         {
             // Only ProjectV2 uses the project instructions page, which is keyed by test id rather
             // than question id.
-            if (_testType == ETestRunType.ProjectV2 || _testType == ETestRunType.ProjectV2)
+            if (_testType == ETestRunType.ProjectV2)
                 InstructionsBrowser.Navigate(UriProjectInstructions);
             else
                 InstructionsBrowser.Navigate(UriInstructions);
